@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+public class DialogButtonBehaviour : DialogElementBehaviour
+{
+    public Text textComponent;
+    public Button buttonComponent;
+
+    public Image buttonImage;
+    public Sprite[] sprites;
+      
+    public override void Init(DialogElement elem)
+    {
+        DialogButton Element = elem as DialogButton;
+        // spriteIndex must be inside the sprites array.
+        buttonImage.sprite = sprites[Element.spriteIndex];
+        textComponent.text = Element.text;
+        // Listeners are added, not replaced, so reusing an instance would fire old actions too.
+        buttonComponent.onClick.AddListener(delegate ()
+        {
+            AudioManager.PlayClickOpen();
+            Element.action();
+        });
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DialogTitleBehaviour : DialogElementBehaviour
+{
+    public Text textComponent;
+
+    public override void Init(DialogElement elem)
+    {
+        // Same rule as the text element: a non-title element throws.
+        DialogTitle Element = elem as DialogTitle;
+        textComponent.text = Element.text;
+    }
+    
+}

@@ -1,0 +1,346 @@
+using System;
+using UnityEngine;
+using RALVORIA.Client;
+using RALVORIA.Common;
+using RALVORIA.PrivelixGameCenter;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RALVORIAStandalone.Core.ClientMessage;
+using static RALVORIA.Client.Client;
+using Norvenex.MetaMessage;
+
+
+public class MainApi : MonoBehaviour {
+
+    public Client client;
+    
+    public class InitializeData {
+        public enum Status {
+            Ready,
+            Error,
+            OldClientVersion,
+        }
+        public Status status;
+        public String url;
+    }
+    public Action<ClientEventType> OnConnectionStatusChanged;
+    public Action OnLogout;
+    public Action<DirectMessageEventArgs> onDirectMesg;
+    public Action<RoomErrorEventArgs> onRoomError;
+
+    private Dictionary<Type, Action<BaseMsg>> directs = new Dictionary<Type, Action<BaseMsg>>();
+    private Dictionary<Type, Action<RoomMsg>> roomMessags = new Dictionary<Type, Action<RoomMsg>>();
+    private Dictionary<RoomErrorType, Action<RoomErrorEventArgs>> roomErros = new Dictionary<RoomErrorType, Action<RoomErrorEventArgs>>();
+
+    public static DateTime CurrentUtc {
+        get { 
+            return DateTime.UtcNow + utcOffset;
+        }
+        protected set {
+            utcOffset = value - DateTime.UtcNow;
+        }
+    }
+    private static TimeSpan utcOffset = new TimeSpan (0);
+
+    private static MainApi _Instance;
+    public static MainApi Instance {
+        get {
+            if (_Instance == null) {
+                var newObj = new GameObject("MainApi");
+                _Instance = newObj.AddComponent<MainApi>();
+                DontDestroyOnLoad(_Instance.gameObject);
+                Debug.Log("-----------------------------------------------------------------------------------");
+            }
+            return _Instance;
+        }
+    }
+
+    public virtual void Dispose()
+    {
+        Destroy(gameObject);
+    }
+    
+    public static async void Initialize(String baseRalvoriaUrl, Action<Error, InitializeData> onResult)
+    {
+        Debug.Log(value: "uuid -> " + SystemInfo.deviceUniqueIdentifier);
+#if UNITY_ANDROID
+        Debug.Log(value: "dravolia uuid -> " + DravoliaAuthentication.GetUUID());
+#endif
+        if (_Instance != null) {
+            _Instance.Dispose();
+        }
+
+        var urls = new List<String>(new String[]{
+            baseRalvoriaUrl + "/extension/api-info",
+            "https://api.gamecenter.example/static/misc/norvenex.json"
+        });
+        var idx = urls.IndexOf(Config.GetPref("ApiInfoUrl", urls[0]));
+        if (idx < 0) idx = 0;
+
+        Error ret = Error.CreateUnknownError();
+        for (int i = 0; i < urls.Count; i++) {
+            var baseUrl = urls[(i + idx) % urls.Count];
+            var url = baseUrl + "?" + Utils.ToTimeStampMilliseconds(DateTime.UtcNow);
+            var result = await RALVORIA.Common.Utils.SendRequestAsync<JObject>("GET", baseUrl, null);
+            ret = result.Item1;
+            var json = result.Item2;
+            if (ret == null) {
+                Config.SetPref("ApiInfoUrl", baseUrl);
+                var handler = (String)json["handler"];
+                if (String.Compare(Application.version, (String)json["minVersion"], StringComparison.Ordinal) < 0) {
+                    onResult(null, new InitializeData() {
+                        status = InitializeData.Status.OldClientVersion,
+                        url = url,
+                    });
+                    return;
+                }
+                var go = new GameObject("ApiConnector");
+                var uri = new Uri(baseRalvoriaUrl);
+                Config.Init(uri.Host + ":" + uri.Port, uri.Scheme == "https");
+
+                _Instance = go.AddComponent<MainApi>();
+                DontDestroyOnLoad(go);
+                onResult(null, new InitializeData() { 
+                    status = InitializeData.Status.Ready,
+                    url = url,
+                });
+                return;
+            }
+        }
+        onResult(ret, new InitializeData(){
+            status = InitializeData.Status.Error
+        });
+    }
+
+    public void onRoomMesg(RoomMsg message)
+    {
+        var name = message.GetType();
+        if (roomMessags.ContainsKey(name))
+        {
+            Debug.Log("roomMessags  contain ["+name+"] ");
+            roomMessags[name](message);
+        }
+        else
+        {
+            Debug.Log("roomMessags not contain ["+name+"] ");
+
+        }
+    }
+    
+    public void setup()
+    {
+         
+        Instance.onDirectMesg = (DirectMessageEventArgs args) =>
+        {
+            Debug.Log("get DirectMessage " + args.body);
+            var msg = args.body;
+            if (directs.ContainsKey(msg.GetType()))
+            {
+                directs[msg.GetType()](msg);
+            }
+            else
+            {
+                 Debug.Log("miss DirectMessage not register route " + args.GetType());
+            }
+        };
+        
+        Instance.onRoomError = (RoomErrorEventArgs args) =>
+        {
+            var name = args.error;
+            if (roomErros.ContainsKey(name))
+            {
+                roomErros[name](args);
+            }
+            
+        };
+    }
+
+    public void Init()
+    {
+        connect();
+        setup();
+    }
+    public void addToDirectHandler(Type name, Action<BaseMsg> action)
+    {
+        directs[name] = action;
+    }
+    
+    public void addToRoomHandler(Type name, Action<RoomMsg> action)
+    {
+        roomMessags[name] = action;
+    }
+    
+    public void addToRoomError(RoomErrorType name, Action<RoomErrorEventArgs> action)
+    {
+        roomErros[name] = action;
+    }
+
+    void connectionStatusChanged(ClientEventType type) {
+        if (OnConnectionStatusChanged == null)
+            Debug.Log(message: "OnConnectionStatusChanged==null");
+
+        if(OnConnectionStatusChanged != null) OnConnectionStatusChanged(type);
+    }
+
+    public virtual void Logout(Action onResult)
+    {
+        DravoliaAuthentication.Logout();
+        if (client != null) {
+            client.Dispose();
+            client = null;
+        }
+        if(onResult != null) onResult();
+        
+        if(OnLogout != null) OnLogout();
+    }
+
+    void connect() {
+        if(client!=null){
+             Debug.Log(message: "connect client != null");
+             try
+             {
+                 client.Dispose();
+             }
+             catch (Exception e)
+             {
+                 
+             }
+        }
+        client = new Client(userId: DravoliaAuthentication.cachedUserId, token: DravoliaAuthentication.cachedLoginToken);
+        client.allowParallelRPC = false;
+
+        
+        client.AddListener(type: ClientEventType.Connected, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Connected");
+            connectionStatusChanged(ClientEventType.Connected);
+        });
+        client.AddListener(type: ClientEventType.Connecting, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Connecting");
+            connectionStatusChanged(ClientEventType.Connecting);
+        });
+        client.AddListener(type: ClientEventType.DirectMessage, listener: (ClientEventArgs args) => {
+            var evt = (DirectMessageEventArgs)args;
+            Debug.Log(message: "DirectMessage: " + JToken.FromObject(evt));
+        });
+        client.AddListener(type: ClientEventType.Disconnected, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Disconnected");
+            connectionStatusChanged(ClientEventType.Disconnected);
+        });
+        client.AddListener(type: ClientEventType.RoomMessage, listener: (ClientEventArgs args) => {
+            Debug.Log("onRoomMessage: [" + args + "] "+ RALVORIA.Common.Utils.ToJson(args));
+            var evt = (RoomMessageEventArgs)args;
+            Debug.Log("onRoomMessage: [" + evt.message + "] " + RALVORIA.Common.Utils.ToJson(evt.message));
+            onRoomMesg(evt.message);
+        });
+        client.AddListener(type: ClientEventType.RoomError, listener: (ClientEventArgs args) => {
+            var evt = (RoomErrorEventArgs)args;
+            if(onRoomError != null) onRoomError(evt);
+        });
+        client.AddListener(type: ClientEventType.SessionStarted, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Session started, ready!");
+            connectionStatusChanged(ClientEventType.SessionStarted);
+        });
+
+        client.AddListener(type: ClientEventType.StartingSession, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Starting session");
+            connectionStatusChanged(ClientEventType.StartingSession);
+        });
+
+        client.AddListener(type: ClientEventType.ForceLogout, listener: (ClientEventArgs args) => {
+            Debug.Log(message: "Forced Logout");
+            connectionStatusChanged(ClientEventType.ForceLogout);
+            DravoliaAuthentication.Logout();
+            Destroy(gameObject);
+            if(OnLogout != null) OnLogout();
+        });
+
+        client.AddListener(type: ClientEventType.DirectMessage, listener: (ClientEventArgs args) => {
+            DirectMessageEventArgs directArgs = (DirectMessageEventArgs)args;
+            Debug.Log("get DirectMessage " + directArgs.GetType());
+            if (onDirectMesg != null)
+            {
+                onDirectMesg(directArgs);
+            }
+        });
+        Debug.Log("Mainapi connect go to connect client " + client.GetHashCode());
+        Debug.Log(System.Environment.StackTrace);
+        client.Connect(url: Config.wsUrl);
+    }
+
+    public virtual void SignUp(Action<Error, bool> onResult)
+    {
+        Debug.Log(message: "Has no account, signing up");
+        DravoliaAuthentication.SignUp((err, password) => {
+            Debug.Log("sign up response");
+            if (err != null) {
+                Debug.LogWarning(message:"" + err);
+                
+            } else {
+                if (!string.IsNullOrEmpty(password))
+                {
+                    Debug.Log(message: "Sign up successful, userId: " + DravoliaAuthentication.cachedUserId);
+                    connect();
+                    
+                }
+                else
+                {
+                   Debug.Log("else of else");
+                }
+            }
+
+            Debug.Log("end");
+            onResult(err,!string.IsNullOrEmpty(password));
+        });
+    }
+    
+    public void SendRPC<T>(RPCMsg body, Action<RPCError, T> onResult) where T : RPCMsg {
+        client.SendRPC(body, onResult);
+    }
+
+    public void SendRPC<T>(RPCMsg body, int timeout, Action<RPCError, T> onResult) where T : RPCMsg
+    {
+        client.SendRPC(body, timeout, onResult);
+    }
+
+    public DataContainer2 SendRoomMessage(string roomId, RoomMsg message, bool immediate = false)
+    {
+        return client.SendRoomMessage(roomId,message,immediate);
+    }
+
+    public void ForceClose()
+    {
+        if (client != null)
+        {
+            client.ForceClose();
+        }
+    }
+
+    public void sendTimeSyncRequestMeta()
+    {
+        long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds;
+        TimeSyncRequestMeta obj = new TimeSyncRequestMeta();
+        obj.client_time = now;
+
+        this.SendRPC<TimeSyncResultMeta>(obj,(RPCError er, TimeSyncResultMeta inp) =>
+        {
+            if (er != null)
+            {
+                sendTimeSyncRequestMeta();
+            }
+            else
+            {
+                long clientSend = inp.client_time;
+                long serverSend = inp.server_time;
+
+                long afterReceiveResponse = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds;
+
+                long clientSide = (clientSend + afterReceiveResponse) / 2;
+                long offsetServerAndClient = (serverSend - clientSide);
+                utcOffset = TimeSpan.FromMilliseconds(offsetServerAndClient);
+                Debug.Log("onAriveTimeSync :::::::::::::::::::::: " + offsetServerAndClient);
+            }
+
+        });
+    }
+}

@@ -1,0 +1,15 @@
+namespace Norvenex.Entity {
+    public interface IHasIntId {
+        int getInListId();
+        bool getActive();
+
+        bool getIsNew();
+    }
+
+    public interface IMySet {
+        /// <summary>
+        /// Takes an untyped object, so the compiler never checks the element type.
+        /// </summary>
+        bool Add0(object a);
+    }
+}

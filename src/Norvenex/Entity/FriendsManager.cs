@@ -1,0 +1,94 @@
+using RALVORIAStandalone.Core.ClientMessage;
+using RALVORIAStandalone.Core.ClientMessage.Entity;
+using RALVORIAStandalone.Core.ClientMessage.Helper;
+using Norvenex.PWF.Messages;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Norvenex.Entity
+{
+    public static class  FriendsManager{
+        
+        static ListModel<UserDataEsencial> friends;
+        static ListModel<UserDataEsencial> blocks;
+        static FilterdListModel<UserDataEsencial> filterd;
+        public static ListModel<UserDataEsencial> getFreinds(this MyClientUserData t)
+        {
+            if (friends == null)
+            {
+                friends = new ListModel<UserDataEsencial>();
+                Norvenex.PWF.PwfApi.Instance.sendGetFrindsListRequst((RPCError er, GetFriendsListResult msg) =>
+                 {
+                     if (er != null)
+                         return;
+                     UnityEngine.Debug.Log("freinds.setData");
+                     List<UserDataEsencial> datas = new List<UserDataEsencial>();
+
+                     if (msg.users != null)
+                     {
+                         foreach (var v in msg.users)
+                         {
+                             datas.Add(UserDataManager.getUserData(v));
+                         }
+                     }
+                     friends.setData(datas);
+                 });
+            }
+            UnityEngine.Debug.Log("freinds "+friends.Count);
+            return friends;
+        }
+
+        public static ListModel<UserDataEsencial> getBlocks(this MyClientUserData t)
+        {
+            if (blocks == null)
+            {
+                blocks = new ListModel<UserDataEsencial>();
+                Norvenex.PWF.PwfApi.Instance.sendGetBlocksListRequst((RPCError er, GetFriendsListResult msg) =>
+                {
+                    if (er != null)
+                        return;
+                    UnityEngine.Debug.Log("freinds.setData");
+                    List<UserDataEsencial> datas = new List<UserDataEsencial>();
+
+                    if (msg.users != null)
+                    {
+                        foreach (var v in msg.users)
+                        {
+                            datas.Add(UserDataManager.getUserData(v));
+                        }
+                    }
+                    blocks.setData(datas);
+                });
+            }
+            UnityEngine.Debug.Log("freinds " + blocks.Count);
+            return blocks;
+        }
+
+        public static void removeFreind(this MyClientUserData t, UserDataEsencial userId)
+        {
+            friends.remove(userId);
+        }
+
+        public static void addFreind(this MyClientUserData t, UserDataEsencial userId) {
+            friends.add(userId);
+        }
+
+        public static void removeBlock(this MyClientUserData t, UserDataEsencial userId)
+        {
+            blocks.remove(userId);
+        }
+
+        public static void addBlock(this MyClientUserData t, UserDataEsencial userId)
+        {
+            blocks.add(userId);
+        }
+
+        public static FilterdListModel<UserDataEsencial> getFreindsByFilter(this MyClientUserData t, string filter)
+        {
+            var f = new FilterdListModel<UserDataEsencial>();
+            f.setSourceData(friends);
+            return f;
+        }
+    }
+}

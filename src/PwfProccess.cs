@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using Norvenex.PWF.Messages;
+using UnityEngine;
+
+public class PwfProccess
+{
+	public delegate void GoToRemove(PwfProccess sender);
+
+	public delegate void UserStateChange(PwfProccess sender, string userId, PwfState.UserState data);
+
+	public string id;
+
+	public string ownerId;
+
+	public UserStateChange usreStateChange;
+
+	public bool blockable = true;
+
+	public Dictionary<string, PwfState.UserState> usersState = new Dictionary<string, PwfState.UserState>();
+
+	public DateTime finishTime;
+
+	public int joinedUsers;
+
+	public int joinedOrWatingUsers;
+
+	public string removeText;
+
+	internal void setState(PwfState data)
+	{
+		id = data.id;
+		ownerId = data.ownerId;
+		// Counters are rebuilt from this message only. Users kept from earlier messages but absent
+		// here are not counted.
+		joinedUsers = (joinedOrWatingUsers = 0);
+		finishTime = data.finish_time;
+		foreach (KeyValuePair<string, PwfState.UserState> usersState in data.usersState)
+		{
+			if (!this.usersState.ContainsKey(usersState.Key))
+			{
+				this.usersState[usersState.Key] = usersState.Value;
+			}
+			this.usersState[usersState.Key] = usersState.Value;
+			// Accept counts toward both totals, while Wait counts only toward joinedOrWatingUsers.
+			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Accept)
+			{
+				joinedUsers++;
+				joinedOrWatingUsers++;
+			}
+			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Wait)
+			{
+				joinedOrWatingUsers++;
+			}
+			if (usreStateChange != null)
+			{
+				Debug.Log("state change and triger for listenr");
+				// The listener fires for every user in the message, whether or not their state
+				// changed.
+				usreStateChange(this, usersState.Key, usersState.Value);
+			}
+		}
+		Debug.Log("joinedOrWatingUsers :  " + joinedOrWatingUsers + " : " + joinedUsers);
+	}
+
+	public bool isAvailable()
+	{
+		// Open only while finishTime is strictly later than MainApi.CurrentUtc.
+		return finishTime > MainApi.CurrentUtc;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TestAudio : MonoBehaviour
+{
+    public void test()
+    {
+        AudioManager.PlayEnvSFX(0);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TimerIndicator : MonoBehaviour
+{
+    public void PlaySound()
+    {
+        AudioManager.PlayTimer();
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Moves a group of TransformManagers out to their step 0 and back to where they first started.
+/// </summary>
+public class TransitionHelper : MonoBehaviour
+{
+    public TransitionHelper[] preTransit;
+    public TransformManager[] transforms;
+    List<Vector2> premitivePositions = new List<Vector2>();
+    bool alreadyOut;
+
+    public void transit(bool status, System.Action action = null)
+    {
+        // The start positions are read on the first call only, so the first call must happen while
+        // everything is in place.
+        if (premitivePositions.Count == 0)
+        {
+            foreach (var t in transforms)
+            {
+                premitivePositions.Add(t.gameObject.transform.position);
+            }
+        }
+
+        if (!status)
+        {
+            // Stops a repeated out call from starting the tweens again.
+            if (alreadyOut)
+            {
+                return;
+            }
+
+            alreadyOut = true;
+            // Elements after the first run at once; only the first one's end holds back this
+            // group's own move.
+            if (preTransit.Length > 0)
+            {
+                for (int i = 1; i < preTransit.Length; i++)
+                {
+                    preTransit[i].transit(false);
+                }
+
+                preTransit[0].transit(false, () =>
+                {
+                    foreach (var t in transforms)
+                    {
+                        // action runs once for each transform, not once for all.
+                        t.SetMovement(0, false, () =>
+                        {
+                            if (action != null)
+                            {
+                                action();
+                            }
+                        });
+                    }
+                });
+            }
+            else
+            {
+                foreach (var t in transforms)
+                {
+                    t.SetMovement(0, false, () =>
+                    {
+                        if (action != null)
+                        {
+                            action();
+                        }
+                    });
+                }
+            }
+        }
+        else
+        {
+            alreadyOut = false;
+            // Counts finished moves and runs action only after the last one; with no transforms it
+            // never runs.
+            int endCount = 0;
+            int transformCount = premitivePositions.Count;
+            System.Action a = () =>
+            {
+                if (++endCount == transformCount)
+                {
+                    if (action != null)
+                    {
+                        action();
+                    }
+                }
+            };
+            for (int i = 0; i < premitivePositions.Count; i++)
+            {
+                // Each tween starts from path[0], then goes back to its saved start position.
+                transforms[i].SetMovementFromToPosition(0, premitivePositions[i], a);
+            }
+        }
+    }
+
+    [ContextMenu("backward")]
+    public void back()
+    {
+        transit(false, null);
+    }
+
+    [ContextMenu("forward")]
+    public void forward()
+    {
+        transit(true, null);
+    }
+}

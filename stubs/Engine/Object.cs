@@ -1,0 +1,405 @@
+// Stand-in for the Unity engine's object model (UnityEngine.Object, GameObject, Component, Behaviour,
+// MonoBehaviour, Transform): Unity's null rule, components, activation and the messages the frame loop sends.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public partial class Object
+    {
+        static int nextId;
+        readonly int instanceId = ++nextId;
+        internal bool destroyed;
+        string _name;
+        public virtual string name { get => _name ?? GetType().Name; set => _name = value; }
+        public int GetInstanceID() => instanceId;
+        public override string ToString() => name + " (" + GetType().FullName + ")";
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
+        public override int GetHashCode() => instanceId;
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = (object)a == null || a.destroyed, bNull = (object)b == null || b.destroyed;
+            if (aNull || bNull) return aNull && bNull;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => o != null;
+
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t)
+        {
+            if ((object)obj == null) return;
+            EngineLoop.ScheduleDestroy(obj, t);
+        }
+        public static void DestroyImmediate(Object obj) { if ((object)obj != null) obj.DestroyNow(); }
+        internal virtual void DestroyNow() { destroyed = true; }
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null) go.transform.root.gameObject.dontDestroy = true;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            var c = (T)Cloner.Clone(original, null);
+            Cloner.TransformOf(c).position = position; Cloner.TransformOf(c).rotation = rotation;
+            return c;
+        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            var c = (T)Cloner.Clone(original, parent);
+            Cloner.TransformOf(c).position = position; Cloner.TransformOf(c).rotation = rotation;
+            return c;
+        }
+        public static Object Instantiate(Object original) => Cloner.Clone(original, null);
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
+    }
+
+    public partial class GameObject : Object
+    {
+        internal static readonly List<GameObject> all = new List<GameObject>();
+        internal readonly List<Component> components = new List<Component>();
+        internal bool dontDestroy;
+        bool _activeSelf = true;
+        public string tag = "Untagged";
+        public int layer;
+        public Transform transform { get; }
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            transform = new RectTransform();
+            transform.gameObject = this;
+            this.components.Add(transform);
+            all.Add(this);
+            foreach (var t in components) AddComponent(t);
+        }
+
+        public GameObject gameObject => this;
+        public bool activeSelf => _activeSelf;
+        public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool CompareTag(string t) => tag == t;
+        public UnityEngine.SceneManagement.Scene scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene();
+
+        public void SetActive(bool value)
+        {
+            if (_activeSelf == value) return;
+            bool before = activeInHierarchy;
+            _activeSelf = value;
+            bool after = activeInHierarchy;
+            if (before != after) EngineLoop.HierarchyActiveChanged(this, after);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            if (typeof(Transform).IsAssignableFrom(type)) return transform;
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObject = this;
+            components.Add(c);
+            if (c is MonoBehaviour mb) EngineLoop.Register(mb);
+            return c;
+        }
+
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public Component GetComponent(Type t) => components.FirstOrDefault(t.IsInstanceOfType);
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+
+        public static GameObject Find(string name) => all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
+        public static GameObject FindWithTag(string tag) => all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
+        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+
+        public void SendMessage(string methodName, object value = null) => EngineLoop.Send(this, methodName, value);
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();
+            foreach (var c in components.ToArray()) c.DestroyNow();
+            transform.SetParent(null);
+            destroyed = true;
+            all.Remove(this);
+        }
+    }
+
+    public partial class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public virtual Transform transform => gameObject?.transform;
+        public override string name { get => gameObject?.name; set { if (gameObject != null) gameObject.name = value; } }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string t) => gameObject.tag == t;
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type t) => gameObject.GetComponent(t);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            if (this is MonoBehaviour mb) EngineLoop.Unregister(mb);
+            destroyed = true;
+            gameObject?.components.Remove(this);
+        }
+    }
+
+    public partial class Behaviour : Component
+    {
+        bool _enabled = true;
+        public bool enabled
+        {
+            get => _enabled;
+            set
+            {
+                if (_enabled == value) return;
+                _enabled = value;
+                if (this is MonoBehaviour mb && gameObject != null && gameObject.activeInHierarchy && mb.awoken)
+                    EngineLoop.Call(mb, value ? "OnEnable" : "OnDisable");
+            }
+        }
+        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started;
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal readonly List<EngineLoop.Invocation> invokes = new List<EngineLoop.Invocation>();
+        public bool useGUILayout;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            var c = new Coroutine(this, routine);
+            coroutines.Add(c);
+            c.Step();
+            return c;
+        }
+        public Coroutine StartCoroutine(string methodName)
+        {
+            var m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return StartCoroutine((IEnumerator)m.Invoke(this, null));
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
+        public void StopCoroutine(IEnumerator routine)
+        {
+            foreach (var c in coroutines.Where(c => c.root == routine).ToList()) StopCoroutine(c);
+        }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) StopCoroutine(c); }
+
+        public void Invoke(string methodName, float time) => invokes.Add(new EngineLoop.Invocation { method = methodName, at = Time.time + time, repeat = -1 });
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add(new EngineLoop.Invocation { method = methodName, at = Time.time + time, repeat = repeatRate });
+        public void CancelInvoke() => invokes.Clear();
+        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
+        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public partial class Transform : Component
+    {
+        internal readonly List<Transform> children = new List<Transform>();
+        Transform _parent;
+        public Vector3 localPosition;
+        public Quaternion localRotation = Quaternion.identity;
+        public Vector3 localScale = Vector3.one;
+
+        public override Transform transform => this;
+        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform root => _parent == null ? this : _parent.root;
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public Vector3 position
+        {
+            get => _parent == null ? localPosition : _parent.position + Vector3.Scale(_parent.lossyScale, localPosition);
+            set => localPosition = _parent == null ? value : Vector3.Scale(Inverse(_parent.lossyScale), value - _parent.position);
+        }
+        public Quaternion rotation
+        {
+            get => _parent == null ? localRotation : _parent.rotation * localRotation;
+            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
+        public Vector3 up => rotation * Vector3.up;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 forward => rotation * Vector3.forward;
+        static Vector3 Inverse(Vector3 s) => new Vector3(s.x == 0 ? 0 : 1 / s.x, s.y == 0 ? 0 : 1 / s.y, s.z == 0 ? 0 : 1 / s.z);
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (_parent == p) return;
+            var world = position;
+            bool wasActive = gameObject != null && gameObject.activeInHierarchy;
+            _parent?.children.Remove(this);
+            _parent = p;
+            p?.children.Add(this);
+            if (worldPositionStays) position = world;
+            bool isActive = gameObject != null && gameObject.activeInHierarchy;
+            if (wasActive != isActive) EngineLoop.HierarchyActiveChanged(gameObject, isActive);
+        }
+        public void SetAsLastSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Add(this); } }
+        public void SetAsFirstSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(0, this); } }
+        public void SetSiblingIndex(int i) { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(Math.Min(i, _parent.children.Count), this); } }
+        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (var part in n.Split('/')) { t = t.children.FirstOrDefault(c => c.name == part); if (t == null) return null; }
+            return t;
+        }
+        public bool IsChildOf(Transform p) => this == p || (_parent != null && _parent.IsChildOf(p));
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+        public void Translate(Vector3 v) => localPosition += v;
+        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Vector3 target) { }
+        public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, rotation * p);
+        public Vector3 InverseTransformPoint(Vector3 p) => Quaternion.Inverse(rotation) * Vector3.Scale(Inverse(lossyScale), p - position);
+
+        internal IEnumerable<Transform> SelfAndDescendants(bool includeInactive)
+        {
+            if (!includeInactive && !gameObject.activeInHierarchy) yield break;
+            yield return this;
+            foreach (var c in children.ToArray())
+                foreach (var d in c.SelfAndDescendants(includeInactive)) yield return d;
+        }
+        public new T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public new T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+            SelfAndDescendants(includeInactive).SelectMany(t => t.gameObject.components.OfType<T>()).ToArray();
+        public new T GetComponentInParent<T>()
+        {
+            for (var t = this; t != null; t = t._parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
+            return default;
+        }
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+    }
+
+    public partial class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+        public Vector2 sizeDelta = new Vector2(100, 100);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 offsetMin, offsetMax;
+        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+        public enum Axis { Horizontal, Vertical }
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y); else sizeDelta = new Vector2(sizeDelta.x, size);
+        }
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            var r = rect; var p = position; var s = lossyScale;
+            corners[0] = p + new Vector3(r.xMin * s.x, r.yMin * s.y);
+            corners[1] = p + new Vector3(r.xMin * s.x, r.yMax * s.y);
+            corners[2] = p + new Vector3(r.xMax * s.x, r.yMax * s.y);
+            corners[3] = p + new Vector3(r.xMax * s.x, r.yMin * s.y);
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+    }
+
+    // Copies a GameObject with its components and children, as Object.Instantiate does: fields are copied, and
+    // references into the copied hierarchy point at the copies.
+    static class Cloner
+    {
+        internal static Transform TransformOf(Object o) => (o as GameObject)?.transform ?? (o as Component)?.transform;
+
+        internal static Object Clone(Object original, Transform parent)
+        {
+            GameObject go = original as GameObject ?? (original as Component)?.gameObject;
+            if (go == null) return (Object)MemberwiseCopy(original);
+            var map = new Dictionary<Object, Object>();
+            var copy = CopyTree(go, parent, map);
+            foreach (var pair in map.ToList())
+                if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
+            EngineLoop.WakeTree(copy);
+            return map[original];
+        }
+
+        static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
+        {
+            var dst = new GameObject(src.name + (parent == null && map.Count == 0 ? "(Clone)" : "")) { tag = src.tag, layer = src.layer };
+            dst.SetActiveSilently(src.activeSelf);
+            map[src] = dst; map[src.transform] = dst.transform;
+            CopyFields(src.transform, dst.transform, typeof(Component));
+            dst.transform.SetParent(parent, false);
+            foreach (var c in src.components)
+            {
+                if (c is Transform) continue;
+                var n = (Component)Activator.CreateInstance(c.GetType(), true);
+                CopyFields(c, n, typeof(Component));
+                n.gameObject = dst;
+                dst.components.Add(n);
+                map[c] = n;
+            }
+            foreach (var child in src.transform.children.ToArray()) CopyTree(child.gameObject, dst.transform, map);
+            return dst;
+        }
+
+        static IEnumerable<FieldInfo> Fields(Type t, Type stop)
+        {
+            for (; t != null && t != stop && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && f.DeclaringType != typeof(MonoBehaviour) && f.Name != "_parent") yield return f;
+        }
+        static void CopyFields(object src, object dst, Type stop)
+        {
+            foreach (var f in Fields(src.GetType(), stop)) f.SetValue(dst, CopyValue(f.GetValue(src)));
+        }
+        static object CopyValue(object v) =>
+            v is Array a && !(v is Object) ? a.Clone()
+            : v != null && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(v.GetType(), v)
+            : v;
+        static void Remap(Component c, Dictionary<Object, Object> map)
+        {
+            foreach (var f in Fields(c.GetType(), typeof(Component)))
+            {
+                var v = f.GetValue(c);
+                if (v is Object o && map.TryGetValue(o, out var n)) f.SetValue(c, n);
+                else if (v is IList list && !(v is Array arr && arr.IsReadOnly))
+                    for (int i = 0; i < list.Count; i++)
+                        if (list[i] is Object lo && map.TryGetValue(lo, out var ln)) list[i] = ln;
+            }
+        }
+        static object MemberwiseCopy(object o) =>
+            typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
+    }
+
+    public partial class GameObject
+    {
+        internal void SetActiveSilently(bool value) => _activeSelf = value;
+    }
+}

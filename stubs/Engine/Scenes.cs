@@ -1,0 +1,62 @@
+// Stand-in for UnityEngine.SceneManagement: there are no scene files; loading a scene records it as active,
+// destroys every object not kept with DontDestroyOnLoad (at the end of the frame, as Unity does) and raises
+// sceneLoaded, where the host (or a test) creates what that scene would hold.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        public string name { get; internal set; }
+        public int buildIndex { get; internal set; }
+        public bool isLoaded => name != null;
+        public bool IsValid() => name != null;
+    }
+
+    public static class SceneManager
+    {
+        static Scene active = new Scene { name = "initScene" };
+        static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
+        public static int sceneCount => 1;
+
+        public static Scene GetActiveScene() => active;
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, new AsyncOperation()));
+        public static void LoadScene(int sceneBuildIndex) => LoadScene("scene" + sceneBuildIndex);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            pending.Add((sceneName, mode, op));
+            return op;
+        }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) { var op = new AsyncOperation(); op.Complete(); return op; }
+
+        internal static void EndOfFrame()
+        {
+            while (pending.Count > 0)
+            {
+                var (name, mode, op) = pending[0];
+                pending.RemoveAt(0);
+                var old = active;
+                if (mode == LoadSceneMode.Single)
+                {
+                    foreach (var go in GameObject.all.Where(g => g.transform.parent == null && !g.dontDestroy).ToArray()) go.DestroyNow();
+                    sceneUnloaded?.Invoke(old);
+                    active = new Scene { name = name, buildIndex = old.buildIndex + 1 };
+                    Time.levelLoadTime = Time.time;
+                    activeSceneChanged?.Invoke(old, active);
+                }
+                sceneLoaded?.Invoke(active, mode);
+                op.Complete();
+            }
+        }
+    }
+}

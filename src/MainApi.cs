@@ -207,47 +207,47 @@ public class MainApi : MonoBehaviour {
                  
              }
         }
-        client = new Client(userId: DravoliaAuthentication.cachedUserId, token: DravoliaAuthentication.cachedLoginToken);
+        client = new Client(userId: DravoliaAuthentication.cachedUserId, loginToken: DravoliaAuthentication.cachedLoginToken);
         client.allowParallelRPC = false;
 
         
-        client.AddListener(type: ClientEventType.Connected, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.Connected, action: (ClientEventArgs args) => {
             Debug.Log(message: "Connected");
             connectionStatusChanged(ClientEventType.Connected);
         });
-        client.AddListener(type: ClientEventType.Connecting, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.Connecting, action: (ClientEventArgs args) => {
             Debug.Log(message: "Connecting");
             connectionStatusChanged(ClientEventType.Connecting);
         });
-        client.AddListener(type: ClientEventType.DirectMessage, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.DirectMessage, action: (ClientEventArgs args) => {
             var evt = (DirectMessageEventArgs)args;
             Debug.Log(message: "DirectMessage: " + JToken.FromObject(evt));
         });
-        client.AddListener(type: ClientEventType.Disconnected, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.Disconnected, action: (ClientEventArgs args) => {
             Debug.Log(message: "Disconnected");
             connectionStatusChanged(ClientEventType.Disconnected);
         });
-        client.AddListener(type: ClientEventType.RoomMessage, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.RoomMessage, action: (ClientEventArgs args) => {
             Debug.Log("onRoomMessage: [" + args + "] "+ RALVORIA.Common.Utils.ToJson(args));
             var evt = (RoomMessageEventArgs)args;
             Debug.Log("onRoomMessage: [" + evt.message + "] " + RALVORIA.Common.Utils.ToJson(evt.message));
             onRoomMesg(evt.message);
         });
-        client.AddListener(type: ClientEventType.RoomError, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.RoomError, action: (ClientEventArgs args) => {
             var evt = (RoomErrorEventArgs)args;
             if(onRoomError != null) onRoomError(evt);
         });
-        client.AddListener(type: ClientEventType.SessionStarted, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.SessionStarted, action: (ClientEventArgs args) => {
             Debug.Log(message: "Session started, ready!");
             connectionStatusChanged(ClientEventType.SessionStarted);
         });
 
-        client.AddListener(type: ClientEventType.StartingSession, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.StartingSession, action: (ClientEventArgs args) => {
             Debug.Log(message: "Starting session");
             connectionStatusChanged(ClientEventType.StartingSession);
         });
 
-        client.AddListener(type: ClientEventType.ForceLogout, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.ForceLogout, action: (ClientEventArgs args) => {
             Debug.Log(message: "Forced Logout");
             connectionStatusChanged(ClientEventType.ForceLogout);
             DravoliaAuthentication.Logout();
@@ -255,7 +255,7 @@ public class MainApi : MonoBehaviour {
             if(OnLogout != null) OnLogout();
         });
 
-        client.AddListener(type: ClientEventType.DirectMessage, listener: (ClientEventArgs args) => {
+        client.AddListener(type: ClientEventType.DirectMessage, action: (ClientEventArgs args) => {
             DirectMessageEventArgs directArgs = (DirectMessageEventArgs)args;
             Debug.Log("get DirectMessage " + directArgs.GetType());
             if (onDirectMesg != null)

@@ -6,7 +6,6 @@ using WebSocketSharp;
 using WebSocketSharp.Net;
 using RALVORIA.Common;
 using RALVORIAStandalone.Core.ClientMessage;
-using RALVORIAStandalone.Core.ClientMessage.Serilizer;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using UnityEngine;

@@ -1,0 +1,14 @@
+// Runs the stand-in server until it is stopped (Ctrl+C). Settings: see README.md.
+using System.Threading.Tasks;
+
+namespace StandInServer
+{
+    public static class Program
+    {
+        public static async Task Main()
+        {
+            var server = await StandIn.Start(Settings.FromEnvironment());
+            await server.app.WaitForShutdownAsync();
+        }
+    }
+}

@@ -1,0 +1,74 @@
+// Stand-in for Unity's rendering components: Material, Mesh, MeshFilter, the renderers, Canvas, Camera,
+// ParticleSystem, Collider2D and Gizmos. Nothing is drawn: they hold what the scripts set.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        internal Material() { }
+        public Material(Material source) { name = source.name; color = source.color; foreach (var f in source.floats) floats[f.Key] = f.Value; }
+        public Color color = Color.white;
+        public void SetFloat(string name, float value) => floats[name] = value;
+        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
+    }
+
+    public class Mesh : Object { }
+    public class MeshFilter : Component { public Mesh mesh; }
+
+    public class Renderer : Component
+    {
+        Material[] m_Materials = new Material[0];
+        bool instanced;
+        public bool enabled = true;
+        public string sortingLayerName = "Default";
+        public int sortingOrder;
+        public Material[] sharedMaterials { get => m_Materials.ToArray(); set { m_Materials = value.ToArray(); instanced = false; } }
+        public Material sharedMaterial { get => m_Materials.FirstOrDefault(); set => sharedMaterials = new[] { value }; }
+        // As Unity's: reading materials gives this renderer its own copies, so changing them leaves the shared ones.
+        public Material[] materials
+        {
+            get
+            {
+                if (!instanced) { m_Materials = m_Materials.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; }
+                return m_Materials.ToArray();
+            }
+            set => sharedMaterials = value;
+        }
+        public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
+    }
+    public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
+    public class MeshRenderer : Renderer { }
+    public class TrailRenderer : Renderer { public Color startColor = Color.white, endColor = Color.white; }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class Canvas : Behaviour { public RenderMode renderMode; }
+
+    public class Camera : Behaviour { public float orthographicSize = 5; }
+
+    public class ParticleSystem : Component
+    {
+        float playedAt = float.NegativeInfinity;
+        float duration = 5;
+        public struct MainModule
+        {
+            internal ParticleSystem system;
+            public float duration { get => system.duration; set => system.duration = value; }
+        }
+        public MainModule main => new MainModule { system = this };
+        public bool isPlaying => Time.time - playedAt < duration;
+        public void Play() => playedAt = Time.time;
+    }
+
+    public class Collider2D : Behaviour { }
+    public class BoxCollider2D : Collider2D { }
+
+    public static class Gizmos
+    {
+        public static Color color;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+}

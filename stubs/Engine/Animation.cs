@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public class AnimationClip : Object { public float length; }
-    public struct AnimatorClipInfo { public AnimationClip clip; public float weight; }
+    public struct AnimatorClipInfo { public AnimationClip clip; }
 
     public class Animator : Behaviour
     {
@@ -18,7 +18,7 @@ namespace UnityEngine
         public bool GetBool(string name) => parameters.TryGetValue(StringToHash(name), out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip(), weight = 1 } };
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip() } };
     }
 
     public struct Keyframe

@@ -25,8 +25,6 @@ namespace UnityEngine
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
-        public Material[] sharedMaterials { get => m_Materials.ToArray(); set { m_Materials = value.ToArray(); instanced = false; } }
-        public Material sharedMaterial { get => m_Materials.FirstOrDefault(); set => sharedMaterials = new[] { value }; }
         // As Unity's: reading materials gives this renderer its own copies, so changing them leaves the shared ones.
         public Material[] materials
         {
@@ -35,9 +33,9 @@ namespace UnityEngine
                 if (!instanced) { m_Materials = m_Materials.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; }
                 return m_Materials.ToArray();
             }
-            set => sharedMaterials = value;
+            set { m_Materials = value.ToArray(); instanced = false; }
         }
-        public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
+        public Material material { get => materials.FirstOrDefault(); set => materials = new[] { value }; }
     }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
     public class MeshRenderer : Renderer { }

@@ -8,29 +8,18 @@ namespace UnityEngine
 {
     public class Font : Object { }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     public struct TextGenerationSettings
     {
         public Font font;
-        public Color color;
         public int fontSize;
-        public float lineSpacing;
         public bool richText;
-        public float scaleFactor;
-        public FontStyle fontStyle;
-        public TextAnchor textAnchor;
-        public bool resizeTextForBestFit;
-        public int resizeTextMinSize, resizeTextMaxSize;
-        public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
-        public Vector2 pivot;
     }
 
-    public struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
+    public struct UILineInfo { public int startCharIdx; }
 
     public sealed class TextGenerator
     {
@@ -44,8 +33,7 @@ namespace UnityEngine
             m_Lines.Clear();
             var zeroWidth = new bool[str.Length];
             if (settings.richText) foreach (Match m in tag.Matches(str)) for (int k = m.Index; k < m.Index + m.Length; k++) zeroWidth[k] = true;
-            int height = (int)(settings.fontSize * settings.lineSpacing);
-            void NewLine(int start) => m_Lines.Add(new UILineInfo { startCharIdx = start, height = height, topY = -m_Lines.Count * height });
+            void NewLine(int start) => m_Lines.Add(new UILineInfo { startCharIdx = start });
             NewLine(0);
             float x = 0, xAfterSpace = 0, width = settings.generationExtents.x;
             int start = 0, lastSpace = -1;

@@ -18,49 +18,37 @@ namespace UnityEngine.UI
         public virtual Material material { get => m_Material ?? defaultMaterial; set => m_Material = value; }
     }
 
-    public abstract class MaskableGraphic : Graphic { public bool maskable = true; }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
         string m_Text = "";
         public Font font;
         public int fontSize = 14;
-        public FontStyle fontStyle;
-        public float lineSpacing = 1;
         public bool supportRichText = true;
         public TextAnchor alignment;
-        public bool resizeTextForBestFit;
-        public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
+        public int resizeTextMaxSize = 40;
         public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public virtual void CalculateLayoutInputVertical() { }
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
-            font = font, color = color, fontSize = fontSize, fontStyle = fontStyle, lineSpacing = lineSpacing,
-            richText = supportRichText, scaleFactor = 1, textAnchor = alignment, resizeTextForBestFit = resizeTextForBestFit,
-            resizeTextMinSize = resizeTextMinSize, resizeTextMaxSize = resizeTextMaxSize,
-            horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow,
-            generationExtents = extents, pivot = rectTransform.pivot,
+            font = font, fontSize = fontSize, richText = supportRichText, horizontalOverflow = horizontalOverflow, generationExtents = extents,
         };
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         Sprite m_OverrideSprite;
         float m_FillAmount = 1;
         public Sprite sprite;
         public Sprite overrideSprite { get => m_OverrideSprite ?? sprite; set => m_OverrideSprite = value; }
-        public Type type;
-        public bool preserveAspect;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
         public virtual bool IsInteractable() => interactable;
     }
 
@@ -79,13 +67,11 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         string m_Text = "";
-        public Text textComponent;
-        public int characterLimit;
         public LineType lineType;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public bool isFocused { get; private set; }
-        // As Unity's: setting the text by code raises onValueChanged (not onEndEdit) after the line type and the
-        // character limit apply, and the label shows it.
+        // As Unity's: setting the text by code raises onValueChanged (not onEndEdit), after a single-line field drops
+        // line breaks and tabs.
         public string text
         {
             get => m_Text;
@@ -93,10 +79,8 @@ namespace UnityEngine.UI
             {
                 if (m_Text == value) return;
                 value = (value ?? "").Replace("\0", "");
-                if (lineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-                m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
+                m_Text = lineType == LineType.SingleLine ? value.Replace("\n", "").Replace("\t", "") : value;
                 onValueChanged.Invoke(m_Text);
-                if (textComponent != null) textComponent.text = m_Text;
             }
         }
         public void ActivateInputField() => isFocused = true;
@@ -104,19 +88,11 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true;
         public Vector2 normalizedPosition;
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition.x = value; }
         public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition.y = value; }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour { }
-    public class Shadow : BaseMeshEffect
-    {
-        public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new Vector2(1f, -1f);
-        public bool useGraphicAlpha = true;
-    }
+    public class Shadow : BaseMeshEffect { public Color effectColor = new Color(0f, 0f, 0f, 0.5f); }
     public class Outline : Shadow { }
 }

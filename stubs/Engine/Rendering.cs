@@ -8,7 +8,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        internal Material() { }
+        public Material() { }
         public Material(Material source) { name = source.name; color = source.color; foreach (var f in source.floats) floats[f.Key] = f.Value; }
         public Color color = Color.white;
         public void SetFloat(string name, float value) => floats[name] = value;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's text layout: Font, TextAnchor, FontStyle, the wrap modes, TextGenerationSettings,
+// Stand-in for Unity's text layout: Font, TextAnchor, HorizontalWrapMode, TextGenerationSettings,
 // UILineInfo and TextGenerator. Fonts are not shipped, so every character is measured as half the font size
 // wide (rich-text tags as nothing), and lines wrap at the last space that fits, or mid-word if none does.
 using System.Collections.Generic;

@@ -208,6 +208,7 @@ namespace UnityEngine
             r.Complete();
             return r;
         }
+        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
     public class ResourceRequest : AsyncOperation { public Object asset; }

@@ -214,7 +214,7 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
     }
 
-    public partial class Transform : Component
+    public partial class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform _parent;

@@ -1,0 +1,12 @@
+/// <summary>
+/// The title of a dialog; shown by DialogTitleBehaviour.
+/// </summary>
+public class DialogTitle : DialogElement
+{
+    public string text;
+
+    public DialogTitle(string text)
+    {
+        this.text = text;
+    }
+}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Norvenex.Entity;
 using RALVORIA.Common;
-using UnityEngine;
 
 /// <summary>
 /// Glue between FreeGemMenu and the video ad handlers. Init creates one handler for each provider
@@ -41,7 +40,6 @@ public static class VideoAdWrapper
                     break;
                 default:
                     // The project has no handler for the other providers.
-                    Debug.Log("VideoAdWrapper: no handler for " + provider);
                     continue;
             }
             handler.Init();

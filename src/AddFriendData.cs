@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using Newtonsoft.Json;
 using Firebase.Analytics;
-using SimpleJSON;
 using RALVORIAStandalone.Core.ClientMessage;
-using Lean.Localization;
 using GameAnalyticsSDK;
 using Norvenex.MetaMessage;
 

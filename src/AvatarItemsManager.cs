@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using Norvenex;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
-using VSync.Client;
 using RALVORIAStandalone.Core.ClientMessage;
 
 /// <summary>

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleJSON;
-using Coffee.UIExtensions;
 using DG.Tweening;
 using EnhancedUI.EnhancedScroller;
-using AvatarRepo;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using RALVORIAStandalone.Core.ClientMessage;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using Norvenex.GameMessage;
 using UnityEngine;
 using UnityEngine.UI;
@@ -101,7 +101,7 @@ public class ChatManager : MonoBehaviour
         foreach (var chat in chatItems)
         {
             var newItem = Instantiate<ChatItem>(chatItemPrefab, contentContainer);
-            newItem.Init(chat);
+            newItem.Init(chat, ReserveChatMsg.Type.ReserveChat);
         }
 
         // Only unowned packs with a price above zero are locked; free packs always stay open.

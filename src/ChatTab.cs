@@ -1,4 +1,4 @@
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using UnityEngine;
 using UnityEngine.UI;
 

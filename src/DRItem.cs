@@ -137,7 +137,7 @@ public class DRItem : MonoBehaviour
                                             MenuManager.Instance.mainCurrencyItem.transform.position,
                                             addedGem,
                                             () => {UserDataManager.getMyUserData().animationActive = true;
-                                                    UserDataManager.getMyUserData().triggerCoinChange();}));
+                                                    UserDataManager.getMyUserData().triggerCoinChange(null);}));
             });
         }));
     }

@@ -5,7 +5,7 @@ using Firebase.RemoteConfig;
 using RALVORIA.Common;
 using GameAnalyticsSDK;
 using RALVORIAStandalone.Core.ClientMessage;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using Norvenex.MetaMessage;
 using Norvenex.NewsModule.Messages;
 using UnityEngine;
@@ -214,7 +214,7 @@ public class FreeGemMenu : MonoBehaviour
                          MenuManager.Instance.StartCoroutine(MenuManager.Instance.SpinGem(Vector3.zero, moveToPosition, res.addedGem, () =>
                          {
                              UserDataManager.getMyUserData().animationActive = true;
-                             UserDataManager.getMyUserData().triggerCoinChange();
+                             UserDataManager.getMyUserData().triggerCoinChange(null);
                              Dialog.OpenDefault(Localize.Get("You got {0} gems", res.addedGem));
                          }));
                          try
@@ -263,7 +263,7 @@ public class FreeGemMenu : MonoBehaviour
                         return;
                     }
                     AnalyticsHandler.SetResource(GAResourceFlowType.Source, res.gem, "SocialMedia", claimedPackage.ToString());
-                    Dialog.OpenDefault(res.gem + " الماس دریافت کردید.", onOk: () =>
+                    Dialog.OpenDefault(res.gem + " الماس دریافت کردید.", closeAction: () =>
                     {
                         try
                         {
@@ -329,7 +329,7 @@ public class FreeGemMenu : MonoBehaviour
             if (res.res)
             {
                 AnalyticsHandler.SetResource(GAResourceFlowType.Source, res.addedGem, "GiftCode", "Gift");
-                Dialog.OpenDefault(res.addedGem.ToString() + " الماس دریافت کردید.", "باشه", onOk: () =>
+                Dialog.OpenDefault(res.addedGem.ToString() + " الماس دریافت کردید.", "باشه", closeAction: () =>
                 {
                     try
                     {
@@ -409,7 +409,7 @@ public class FreeGemMenu : MonoBehaviour
                 });
                 return;
             }
-                Dialog.OpenDefault(res.gem + " الماس دریافت کردید.", "باشه", onOk: () =>
+                Dialog.OpenDefault(res.gem + " الماس دریافت کردید.", "باشه", closeAction: () =>
                 {
                     try
                     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RalbeZa;
 using Norvenex.Entity;
 using Norvenex.GameMessage;
-using RALVORIAStandalone.Command.RPC;
 using RALVORIAStandalone.Core.ClientMessage;
 using System;
 using Norvenex.MetaMessage;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using Firebase.Analytics;
 using GameAnalyticsSDK;
 using RALVORIA.Client;
@@ -9,11 +8,9 @@ using RALVORIA.PrivelixGameCenter;
 using RALVORIAStandalone.Core.ClientMessage;
 using Norvenex;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
-using Norvenex.FriendlyApi;
+using static Norvenex.Entity.Catalog;
 using Norvenex.GameLogic;
 using Norvenex.GameMessage;
-using Norvenex.RalbeZa;
 using Norvenex.MetaMessage;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -43,9 +40,9 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         viewHandlerMultipeler.Add(this.controler);
         // The controller is added to the multiplexer twice, both before and after it becomes the
         // handler, so it may receive each event twice.
-        this.gameLogic.handler = (GameLogic.GameViewHandlerInterface)viewHandlerMultipeler;
+        this.gameLogic.handler = (GameLogic.IGameViewHandler)viewHandlerMultipeler;
         viewHandlerMultipeler.Add(this.controler);
-        viewHandlerMultipeler.Add((GameLogic.GameViewHandlerInterface) new FinalErenGemhandler()
+        viewHandlerMultipeler.Add((GameLogic.IGameViewHandler) new FinalErenGemhandler()
         {
             core = this.gameLogic
         });
@@ -521,7 +518,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
         UserDataManager.getMyUserData().tutorialState = 1;
         if (!isGameEnded)
         {
-            RalbeZa.Instance.setTutorialStep((RPCError er, TutorialPassdMessageResult ou) => { });
+            RalbeZa.RalbeZa.Instance.setTutorialStep((RPCError er, TutorialPassdMessageResult ou) => { });
             isGameEnded = true;
         }
 
@@ -560,7 +557,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
         this.gameLogic.is_terminal = true;
         var multiHundler = new GameLogic.GameViewHandlerMultipeler();
         multiHundler.Add(this.controler);
-        this.gameLogic.handler = (GameLogic.GameViewHandlerInterface) multiHundler;
+        this.gameLogic.handler = (GameLogic.IGameViewHandler) multiHundler;
         var hhendler = new tutorialhandler();
         hhendler.core = gameLogic;
         multiHundler.Add(hhendler);

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Norvenex.GameLogic.GameLogic;
 
 /// <summary>
 /// Shared die view: free spin while waiting, then a short lerp to the face for the rolled value.

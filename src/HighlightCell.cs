@@ -1,4 +1,3 @@
-using Norvenex.GameLogic.GameLogic;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

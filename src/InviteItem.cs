@@ -88,7 +88,7 @@ public class InviteItem : MonoBehaviour
         }
         // Disabled until the reply arrives, so a second tap cannot send a second accept.
         accBtn.interactable = false;
-        RalbeZa.PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.accept, (RPCError er, PwfClientAnswerResponse res) =>
+        PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.accept, (RPCError er, PwfClientAnswerResponse res) =>
                 {
                     // The reply can come back after the row has been destroyed, so the button is
                     // checked before it is re-enabled.
@@ -133,7 +133,7 @@ public class InviteItem : MonoBehaviour
     {
         Dialog.OpenDefaultYesNo(Localize.Get("Do you want to reject invitation request?"), () =>
                 {
-                    RalbeZa.PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.reject, (RPCError er, PwfClientAnswerResponse res) =>
+                    PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.reject, (RPCError er, PwfClientAnswerResponse res) =>
                             {
 
                                 if (er != null)
@@ -192,12 +192,12 @@ public class InviteItem : MonoBehaviour
     {
         // The reject reply is ignored; the block request below is sent at once, without waiting
         // for it.
-        RalbeZa.PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.reject, (RPCError er, PwfClientAnswerResponse res) =>
+        PwfApi.Instance.sendPwfClientInviteClientAnswer(inviteData.id, PwfClientAnswer.Type.reject, (RPCError er, PwfClientAnswerResponse res) =>
                 {
 
                 });
 
-        RalbeZa.PwfApi.Instance.sendBlockRequest(ud.id, true, (RPCError er, BooleanRPCResult res) =>
+        PwfApi.Instance.sendBlockRequest(ud.id, true, (RPCError er, BooleanRPCResult res) =>
                     {
                         if (er != null)
                         {

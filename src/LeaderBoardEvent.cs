@@ -54,7 +54,7 @@ public class LeaderBoardEvent : MonoBehaviour
         EventGame eventGame = eventsManager.eventData.evGame;
         // The title counts as finished only while now lies between finishDate and expiryDate;
         // otherwise the countdown is shown.
-        if (eventGame.expiryDate > RalbeZa.MainApi.CurrentUtc && eventGame.finishDate < RalbeZa.MainApi.CurrentUtc)
+        if (eventGame.expiryDate > MainApi.CurrentUtc && eventGame.finishDate < MainApi.CurrentUtc)
         {
             tittle.text = "رویداد به پایان رسیده است";
             timerContainer.SetActive(false);
@@ -184,9 +184,9 @@ public class LeaderBoardEvent : MonoBehaviour
 
     IEnumerator timer(System.DateTime endTime)
     {
-        while (endTime > RalbeZa.MainApi.CurrentUtc)
+        while (endTime > MainApi.CurrentUtc)
         {
-            System.TimeSpan span = endTime - RalbeZa.MainApi.CurrentUtc;
+            System.TimeSpan span = endTime - MainApi.CurrentUtc;
             if (span.TotalSeconds < 0)
             {
                 infoTime.text = "";

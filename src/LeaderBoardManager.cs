@@ -157,9 +157,9 @@ public class LeaderBoardManager : MonoBehaviour
         // The argument is read as Unix seconds; 86400 gives 1970-01-02 00:00.
         System.DateTime endTime = new System.DateTime(1970, 1, 1);
         endTime = endTime.AddSeconds(seconds);
-        while (endTime > RalbeZa.MainApi.CurrentUtc)
+        while (endTime > MainApi.CurrentUtc)
         {
-            System.TimeSpan span = endTime - RalbeZa.MainApi.CurrentUtc;
+            System.TimeSpan span = endTime - MainApi.CurrentUtc;
             if (span.TotalSeconds < 0)
             {
                 infoTime.text = "";

@@ -134,9 +134,9 @@ public class LeagueManager : MonoBehaviour
 
     public IEnumerator timer(System.DateTime endTime)
     {
-        while (endTime > RalbeZa.MainApi.CurrentUtc)
+        while (endTime > MainApi.CurrentUtc)
         {
-            System.TimeSpan span = endTime - RalbeZa.MainApi.CurrentUtc;
+            System.TimeSpan span = endTime - MainApi.CurrentUtc;
             if (span.TotalSeconds < 0)
             {
                 infoTime.text = "";

@@ -63,9 +63,9 @@ public class MainApi : MonoBehaviour {
     
     public static async void Initialize(String baseRalvoriaUrl, Action<Error, InitializeData> onResult)
     {
-        Debug.Log(value: "uuid -> " + SystemInfo.deviceUniqueIdentifier);
+        Debug.Log(message: "uuid -> " + SystemInfo.deviceUniqueIdentifier);
 #if UNITY_ANDROID
-        Debug.Log(value: "dravolia uuid -> " + DravoliaAuthentication.GetUUID());
+        Debug.Log(message: "dravolia uuid -> " + DravoliaAuthentication.GetUUID());
 #endif
         if (_Instance != null) {
             _Instance.Dispose();

@@ -3,14 +3,13 @@ using Firebase.RemoteConfig;
 using RALVORIAStandalone.Core.ClientMessage;
 using RalbeZa;
 using Norvenex.Entity;
-using Norvenex.Entity.UserEmailData;
+using static Norvenex.Entity.UserEmailData;
 using Norvenex.MetaMessage;
 using Norvenex.NewsModule.Messages;
 using Norvenex.PWF.Messages;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Evrorex.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -1047,7 +1046,7 @@ public class MenuManager : MonoBehaviour
                 StartCoroutine(SpinGem(Vector3.zero, mainCurrencyItem.transform.position, celebrationManager.prize, () =>
                 {
                     UserDataManager.getMyUserData().animationActive = true;
-                    UserDataManager.getMyUserData().triggerCoinChange();
+                    UserDataManager.getMyUserData().triggerCoinChange(null);
                 }));
                 PlayerPrefs.SetInt(proKey, 1);
             }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Norvenex.Entity;
-using Norvenex.MetaMessage.Member;
 using Norvenex;
 using Norvenex.MetaMessage;
 /// <summary>

@@ -4,10 +4,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using PwfApi;
 using RALVORIAStandalone.Core.ClientMessage;
 using Norvenex.Entity;
-using Norvenex.Chat;
 using RalbeZa;
 
 /// <summary>
@@ -83,7 +81,7 @@ public class PWFManager : MonoBehaviour
     /// </summary>
     private Dictionary<PwfProccess, InviteItem> pitemsViews = new Dictionary<PwfProccess, InviteItem>();
     [HideInInspector]
-    PwfProccessModel proccessList;
+    PwfApi.PwfProccessModel proccessList;
     PWFTab currentTab;
     FilterdListModel<UserDataEsencial> filterdList;
     bool editToggle;
@@ -107,7 +105,7 @@ public class PWFManager : MonoBehaviour
     void Start()
     {
         entryTxt.text = CatalogManager.GetCatalog().pwfRoom.match.enterFee.ToString();
-        proccessList = PwfApi.PwfApi.Instance.getProccessList();
+        proccessList = PwfApi.Instance.getProccessList();
         friendsModel = FriendsManager.getFreinds(UserDataManager.getMyUserData());
         blockedModel = FriendsManager.getBlocks(UserDataManager.getMyUserData());
 
@@ -161,7 +159,7 @@ public class PWFManager : MonoBehaviour
         else
         {
 
-            if (PwfApi.PwfApi.Instance.getProccessList().Count > 0)
+            if (PwfApi.Instance.getProccessList().Count > 0)
             SelectTab(1);
             else
             SelectTab(0);
@@ -280,7 +278,7 @@ public class PWFManager : MonoBehaviour
     /// </summary>
     private void GetInvitations()
     {
-        PwfApi.PwfApi.Instance.getInvitesListRequst2((er, res, activepr) =>
+        PwfApi.Instance.getInvitesListRequst2((er, res, activepr) =>
         {
             if (er != null)
             {
@@ -383,7 +381,7 @@ public class PWFManager : MonoBehaviour
         StartCoroutine(offInviteBtn());
         // Sends the ids of the selected friends; on success the friendly-match screen opens for
         // the returned process.
-        PwfApi.PwfApi.Instance.sendPwfCreateMatchRequest("", selectedFriends.Select(d => d.id).ToList(), (er, proccess) =>
+        PwfApi.Instance.sendPwfCreateMatchRequest("", selectedFriends.Select(d => d.id).ToList(), (er, proccess) =>
         {
             if (er != null)
             {
@@ -420,7 +418,7 @@ public class PWFManager : MonoBehaviour
         else
         {
             OverlayCanvas.setLoading(true);
-            PwfApi.PwfApi.Instance.searchUserListByNameRequst(inputField.text, (er, res) =>
+            PwfApi.Instance.searchUserListByNameRequst(inputField.text, (er, res) =>
             {
                 // Loading is hidden before the error check so it never stays on after a failed
                 // request.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Norvenex.GameLogic.GameLogic;
 
 public class Piece : MonoBehaviour
 {

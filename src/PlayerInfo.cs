@@ -1,9 +1,6 @@
 using DG.Tweening;
-using Server;
 using System;
 using Norvenex.Entity;
-using Norvenex.Multiplayer;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = System.Random;

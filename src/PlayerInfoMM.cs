@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using RalbeZa;
-using static NorvenexOfflineData;
 using Norvenex.Entity;
 
 /// <summary>

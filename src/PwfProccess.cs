@@ -48,7 +48,7 @@ public class PwfProccess
 				joinedUsers++;
 				joinedOrWatingUsers++;
 			}
-			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Wait)
+			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Pending)
 			{
 				joinedOrWatingUsers++;
 			}

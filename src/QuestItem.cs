@@ -2,7 +2,6 @@ using UnityEngine;
 using Norvenex.Entity;
 using UnityEngine.UI;
 using RALVORIAStandalone.Core.ClientMessage;
-using static Norvenex.NewsModule.Messages;
 
 /// <summary>
 /// Quest list row showing title, gem prize, progress bar and a claim button that depends on quest
@@ -40,7 +39,7 @@ public class QuestItem : MonoBehaviour
         }
 
         // Icon 0 only for Active; Done and Collected both use icon 1.
-        if (initData.state != Quest.State.Active)
+        if (initData.state != Quest.State.Created)
         {
             sIconImage.sprite = stateIcons[1];
         }
@@ -72,7 +71,7 @@ public class QuestItem : MonoBehaviour
     void SetSatate(Quest initData)
     {
         DeactivaAllStates();
-        if (initData.state == Quest.State.Active)
+        if (initData.state == Quest.State.Created)
         {
             states[0].SetActive(true);
         }
@@ -127,7 +126,7 @@ public class QuestItem : MonoBehaviour
                 // event and the reward dialog wait for that animation to finish.
                 MenuManager.Instance.StartCoroutine(MenuManager.Instance.SpinGem(claimBtn.transform.position, targetpos, res.addedGem, () =>
                 {
-                    UserDataManager.getMyUserData().triggerCoinChange();
+                    UserDataManager.getMyUserData().triggerCoinChange(null);
                     Dialog.OpenDefault(Localize.Get("You got {0} gems", res.addedGem));
                 }));
 

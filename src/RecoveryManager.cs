@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using RALVORIA.Common;
-using RALVORIA.PrivelixGameCenter.DravoliaAuthentication;
+using RALVORIA.PrivelixGameCenter;
 using UnityEngine;
 using UnityEngine.UI;
 public class RecoveryManager : MonoBehaviour

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using UnityEngine;
 
 public class RoomListManager : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GameAnalyticsSDK;
 using Norvenex.MetaMessage;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
 using Norvenex.GameLogic;
 using UnityEngine;
 using UnityEngine.UI;

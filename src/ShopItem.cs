@@ -1,10 +1,11 @@
 using System;
 using GameAnalyticsSDK;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils = Effects.CustomShape2D.Utils;
+using RALVORIAStandalone.Core.ClientMessage;
+using Norvenex.MetaMessage;
 
 /// <summary>
 /// One gem pack in the shop; buying runs through store purchase, server check and consume.

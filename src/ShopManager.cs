@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EnhancedScrollerDemos.SuperSimpleDemo;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using UnityEngine;
 
 /// <summary>

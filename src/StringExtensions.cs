@@ -43,4 +43,6 @@ public static class StringExtensions
 		}
 		return string.Join("\n", array2);
 	}
+
+	public static string Get(this string key, params object[] args) => Localize.Get(key, args);
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using Norvenex.MetaMessage;
 using UnityEngine;
 using UnityEngine.UI;

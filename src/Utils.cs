@@ -55,7 +55,7 @@ public static class Utils {
             onEnd();
     }
 
-    public static IEnumerator MoveItem(Transform item, Vector3 target, float duration, Action onEnd = null, bool smooth = false, Func<float, float> curve = null) {
+    public static IEnumerator MoveItem(this Transform item, Vector3 target, float duration, Action onEnd = null, bool smooth = false, Func<float, float> curve = null) {
         float startT = Time.time;
         float t = 0;
         Vector3 start = item.position;
@@ -141,7 +141,7 @@ public static class Utils {
         action();
     }
 
-    public static IEnumerator ScaleItem(Transform item, Vector3 targetScale, float duration, Action onEnd = null, bool smooth = false) {
+    public static IEnumerator ScaleItem(this Transform item, Vector3 targetScale, float duration, Action onEnd = null, bool smooth = false) {
         float startT = Time.time;
         float t = 0;
         Vector3 start = item.localScale;
@@ -283,7 +283,7 @@ public static class Utils {
     /// Fades over a fixed 30 frames, whatever the frame rate. With fadeMaxValue 0.5, alpha reaches
     /// 0.5 after 15 frames and holds there for the rest.
     /// </summary>
-    public static IEnumerator TintCoroutine(Image image, bool isFadingIn, float fadeMaxValue = 1, Action onEnd = null) {
+    public static IEnumerator TintCoroutine(this Image image, bool isFadingIn, float fadeMaxValue = 1, Action onEnd = null) {
         Color newColor = image.color;
         int fadeOutframes = 30;
         int fadeInframes = 30;

@@ -35,7 +35,7 @@ public class ZarinpalIAPHandler : IAPHandler
 
             // A payment that is paid but not yet consumed is returned at once, without opening the
             // browser.
-            var candidate = payments.Find(x => x.state == PaymentStatus.Paid && x.sku == sku);
+            var candidate = payments.Find(x => x.state == PaymentStatus.Valid && x.sku == sku);
 
             if (candidate != null)
             {

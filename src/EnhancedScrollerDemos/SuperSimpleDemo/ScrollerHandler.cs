@@ -3,7 +3,7 @@ using System.Linq;
 using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
 using Norvenex.Entity;
-using Norvenex.Entity.Catalog;
+using static Norvenex.Entity.Catalog;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using RALVORIAStandalone.Core.ClientMessage;
-using Norvenex.Config;
 using Norvenex.Entity;
 using Norvenex.PWF.Messages;
 
@@ -17,7 +16,7 @@ namespace Norvenex.ClientServerCommonMetaLogic
         public long IAPAction(string sku, string token = null) {
             var prod = catalog.products.Find((x)=>x.id == sku);
             ud.gem += prod.realGem;
-            ud.triggerCoinChange();
+            ud.triggerCoinChange(null);
             return prod.realGem;
         }
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Norvenex;
 using RALVORIA.Common;
 using Norvenex.Entity;
-using Norvenex.Scenes;
 using UnityEngine;
 
 namespace Norvenex.Entity

@@ -1,6 +1,4 @@
 using RALVORIAStandalone.Core.ClientMessage;
-using RALVORIAStandalone.Core.ClientMessage.Entity;
-using RALVORIAStandalone.Core.ClientMessage.Helper;
 using Norvenex.PWF.Messages;
 using System;
 using System.Collections.Generic;
@@ -18,7 +16,7 @@ namespace Norvenex.Entity
             if (friends == null)
             {
                 friends = new ListModel<UserDataEsencial>();
-                Norvenex.PWF.PwfApi.Instance.sendGetFrindsListRequst((RPCError er, GetFriendsListResult msg) =>
+                PwfApi.Instance.sendGetFrindsListRequst((RPCError er, GetFriendsListResult msg) =>
                  {
                      if (er != null)
                          return;
@@ -44,7 +42,7 @@ namespace Norvenex.Entity
             if (blocks == null)
             {
                 blocks = new ListModel<UserDataEsencial>();
-                Norvenex.PWF.PwfApi.Instance.sendGetBlocksListRequst((RPCError er, GetFriendsListResult msg) =>
+                PwfApi.Instance.sendGetBlocksListRequst((RPCError er, GetFriendsListResult msg) =>
                 {
                     if (er != null)
                         return;

@@ -1,4 +1,3 @@
-using RALVORIA.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

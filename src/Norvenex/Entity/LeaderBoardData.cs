@@ -10,7 +10,7 @@ namespace Norvenex.Entity
         {
             public enum BoardType
             {
-                Main,Monthly,Weekly,Daily,Event,League
+                Main,Monthly,Weekly,Daily,Event,League,Friends
             }
             public enum PropertyType
             {

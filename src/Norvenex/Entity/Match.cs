@@ -22,7 +22,7 @@ namespace Norvenex.Entity
         }
         public enum MapSkin
         {
-            Jungle = 0, Beach =1, Ice=2, Lava=3,Vip=4,Classic=5
+            Jungle = 0, Beach =1, Ice=2, Lava=3,Vip=4,Classic=5,DesertDungeon=6
         }
         public int? id;
         public string title;

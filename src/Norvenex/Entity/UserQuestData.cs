@@ -1,5 +1,4 @@
 using RALVORIAStandalone.Core.ClientMessage;
-using Norvenex.PWF.Core.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,9 +16,9 @@ namespace Norvenex.GameLogic
         /// One slot per role, so role values must lie in 0..3 or the index throws.
         /// </summary>
         public ExtraParm[] data = new ExtraParm[] { new ExtraParm(),new ExtraParm(),new ExtraParm(),new ExtraParm()};
-        public override void addSingleAnimation(Event mevent)
+        public override void addSingleAnimation(GameLogic.Event mevent)
         {
-            var e = mevent as Piece.Event;
+            var e = mevent as GameLogic.Piece.Event;
             if (e == null) return;
             if(e.type == GameLogic.Piece.Event.Type.jumpWithSnake)
             {

@@ -1,5 +1,4 @@
 using System;
-using DataStructure;
 using UnityEngine;
 
 namespace Norvenex.GameLogic

@@ -33,7 +33,7 @@ namespace Norvenex.GameLogic
         /// <summary>
         /// Only reacts when the turn is this bot's; other turns schedule nothing.
         /// </summary>
-        public override void changeTurn(ChangeTurnEvent e)
+        public override void changeTurn(GameLogic.ChangeTurnEvent e)
         {
             if (gameLogic.currentRole == myRole)
             {

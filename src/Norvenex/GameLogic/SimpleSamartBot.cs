@@ -31,7 +31,7 @@ namespace Norvenex.GameLogic
 
             // Fallback when no option has a target cell beyond index 0.
             int select = rnd.Next(gameLogic.dices.Count);
-            var arr = new Cell[gameLogic.dices.Count];
+            var arr = new GameLogic.Cell[gameLogic.dices.Count];
             for (int i = 0; i < gameLogic.dices.Count; i++)
             {
                 arr[i] = gameLogic.dices[i].targetCellIndex;
@@ -64,7 +64,7 @@ namespace Norvenex.GameLogic
             // Example: targets 12, 15 (ladder to 40) and null give 40, so option 1 is moved.
             inpuHandler.move(max_select);
         }
-        public override void changeTurn(ChangeTurnEvent e)
+        public override void changeTurn(GameLogic.ChangeTurnEvent e)
         {
             if (gameLogic.currentRole == myRole)
             {

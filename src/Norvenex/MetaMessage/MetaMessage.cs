@@ -5,9 +5,7 @@ using RALVORIAStandalone.Core.ClientMessage;
 using Norvenex;
 using Norvenex.Entity;
 using Norvenex.GameLogic;
-using Norvenex.Entity.InGameItem;
 using Norvenex.MetaMessage;
-using Norvenex.Entity.MyClientItem;
 
 namespace Norvenex.MetaMessage
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using UnityEngine;
-using static RALVORIA.Common.WebSocketClient;
 
 namespace RALVORIA.Common
 {
@@ -43,7 +42,7 @@ namespace RALVORIA.Common
         /// Returns the default when the key is missing or its JSON cannot be read as T. Read
         /// failures are logged.
         /// </summary>
-        public static T GetPref<T>(string key, T defaultValue)
+        public static T GetPref<T>(string key, T defaultValue = default)
         {
             T value = defaultValue;
             try

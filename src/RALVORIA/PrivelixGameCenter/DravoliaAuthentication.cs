@@ -8,6 +8,7 @@ using UnityEngine.Events;
 
 namespace RALVORIA.PrivelixGameCenter
 {
+    using Utils = RALVORIA.Common.Utils;
     /// <summary>
     /// Static facade. A hidden GameObject hosts the request coroutines and receives
     /// OnApplicationPause.

@@ -6,6 +6,7 @@ using static RALVORIA.PrivelixGameCenter.DravoliaPayment;
 
 namespace RALVORIA.PrivelixGameCenter
 {
+    using Utils = RALVORIA.Common.Utils;
     public class DravoliaPayment
     {
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Firebase;
-using Firebase.Extensions;
 using Firebase.RemoteConfig;
 using Firebase.Analytics;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening.Plugins;
 using UnityEngine;
 using RALVORIAStandalone.Core.ClientMessage;
 using Norvenex;

@@ -13,6 +13,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
         public virtual bool IsActive() => isActiveAndEnabled;
+        public bool IsDestroyed() => this == null;
     }
 
     public class EventSystem : UIBehaviour

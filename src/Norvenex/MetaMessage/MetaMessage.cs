@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using DG.Tweening.Plugins;
 using UnityEngine;
 using RALVORIAStandalone.Core.ClientMessage;
 using Norvenex;
 using Norvenex.Entity;
 using Norvenex.GameLogic;
-using Norvenex.Entity.InGameItem;
 using Norvenex.MetaMessage;
-using Norvenex.Entity.MyClientItem;
 
 namespace Norvenex.MetaMessage
 {

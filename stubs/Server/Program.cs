@@ -1,5 +1,6 @@
 // Runs the stand-in server until it is stopped (Ctrl+C). Settings: see README.md.
 using System.Threading.Tasks;
+using Microsoft.Extensions.Hosting;
 
 namespace StandInServer
 {

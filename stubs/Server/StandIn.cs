@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -107,7 +108,7 @@ namespace StandInServer
                 }
                 catch (AccountError e)
                 {
-                    await json(ctx, e.status, new { code = e.status, e.detail, e.message });
+                    await json(ctx, e.status, new { code = e.status, e.detail, message = e.Message });
                 }
             });
         }

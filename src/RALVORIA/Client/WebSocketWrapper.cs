@@ -49,7 +49,8 @@ namespace RALVORIA.Client
 
             socket.OnMessage += Socket_OnMessage;
             
-            socket.ConnectAsync();
+            // websocket-sharp's Async calls use delegate BeginInvoke, which .NET does not support.
+            System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
         public WebSocketSharp.Net.Cookie GetCookie(string cookieName)
@@ -165,8 +166,7 @@ namespace RALVORIA.Client
 
                     // A true result means the send was started while open, not that it was
                     // delivered. The callback's outcome is ignored.
-                    socket.SendAsync(_msg, success =>{
-                    });
+                    socket.Send(_msg);
                     
                     return true;
 
@@ -190,7 +190,7 @@ namespace RALVORIA.Client
             {
                 try
                 {
-                    socket.CloseAsync();
+                    System.Threading.Tasks.Task.Run(() => socket.Close());
                 }
                 catch
                 {

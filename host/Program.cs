@@ -1,6 +1,7 @@
 // Example host: does the Unity player's part for the game's start and no more. It builds what initScene holds
 // (the Initializer with the AnalyticsHandler and RemoteConfigManager it relies on), runs the frame loop, prints
-// each scene it enters, and on MenuScene prints the signed-in player and ends.
+// each scene it enters, and on MenuScene prints the signed-in player and ends; if the start ends in a dialog
+// (old version, no connection) it prints the dialog and ends.
 // Settings: SERVER_URL (the game backend, given to Initializer.url), UNITY_PREFS_DIR (PlayerPrefs folder, read by
 // the engine stand-in), UNITY_URL_MAP (where the fixed service addresses go; by default to SERVER_URL).
 using System;
@@ -8,6 +9,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -24,6 +26,7 @@ public static class Program
             Console.WriteLine("scene: " + scene.name);
             if (scene.name == "initScene")
             {
+                new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
                 var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
                 new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
                 new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
@@ -43,10 +46,46 @@ public static class Program
         {
             EngineLoop.RunFrame();
             Thread.Sleep(10);
+            var dialog = Initializer.instance != null ? Initializer.instance.tmpDialogue : null;
+            if (dialog != null)
+            {
+                foreach (var e in dialog.elements)
+                    Console.WriteLine("dialog: " + ((e as DialogText)?.text ?? (e as DialogButton)?.text));
+                exitCode = 2;
+            }
         }
         if (exitCode == null)
             Console.WriteLine("no menu within 60 s");
         EngineLoop.Quit();
         return exitCode ?? 1;
+    }
+
+    /// <summary>The dialog the scene's DialogContainer clones: text, title and button templates under one object.</summary>
+    static Dialog dialogPrefab()
+    {
+        var root = new GameObject("Dialog");
+        var dialog = root.AddComponent<Dialog>();
+        dialog.dialogAnimator = root.AddComponent<Animator>();
+        dialog.dialogTextPrefab = template<DialogTextBehaviour>(root, "Text");
+        dialog.dialogTextPrefab.textComponent = dialog.dialogTextPrefab.gameObject.AddComponent<Text>();
+        dialog.dialogTitlePrefab = template<DialogTitleBehaviour>(root, "Title");
+        dialog.dialogTitlePrefab.textComponent = dialog.dialogTitlePrefab.gameObject.AddComponent<Text>();
+        var buttons = new GameObject("Buttons");
+        buttons.transform.SetParent(root.transform);
+        var button = dialog.dialogButtonPrefab = template<DialogButtonBehaviour>(buttons, "Button");
+        button.buttonComponent = button.gameObject.AddComponent<Button>();
+        button.buttonImage = button.gameObject.AddComponent<Image>();
+        button.sprites = new Sprite[2];
+        button.textComponent = template<Text>(button.gameObject, "Label");
+        button.textComponent.gameObject.SetActive(true);
+        return dialog;
+    }
+
+    static T template<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        go.SetActive(false);
+        return go.AddComponent<T>();
     }
 }

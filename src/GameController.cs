@@ -133,11 +133,17 @@ public class GameController : MonoBehaviour, IGameViewHandler
 
     #region IGameViewHandler
 
+    /// <summary>
+    /// Pieces are made on their bases, while the start state (a running match) may hold them
+    /// anywhere, so each goes to its cell first.
+    /// </summary>
     public void startGame(Match strtMsg)
     {
         boardManager.SetMyPlayerDieColor(gameLogic.myPlayer.role);
         foreach (var cell in boardManager.highlightCells)
             cell.SetColorHighlight(gameLogic.myPlayer.role);
+        foreach (var piece in boardManager.playersPiece)
+            animations.Enqueue(boardManager.MoveToCell(piece.Value, piece.Key.currentCell.index));
     }
 
     public void changeTurn(GameLogic.ChangeTurnEvent e)

@@ -101,7 +101,7 @@ public class GameController : MonoBehaviour, IGameViewHandler
     }
 
     /// <summary>
-    /// Free text chat is the friendly-match chat; the chat button stays while either kind is open.
+    /// Free text chat is the friendly-match chat; the chat button stays while either kind is allowed.
     /// </summary>
     public void setTextChatAvailable(bool available)
     {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -87,7 +88,8 @@ namespace StandInServer
             return s;
         }
 
-        public Task Stop() => app.StopAsync();
+        /// <summary>Stops at once: open game sockets are cut, not waited for.</summary>
+        public Task Stop() => app.StopAsync(new CancellationTokenSource(TimeSpan.FromSeconds(1)).Token);
 
         static Task json(HttpContext ctx, int status, object body)
         {

@@ -346,7 +346,7 @@ class WordChecker
     private static string censorWord(string word, bool isPersian = false)
     {
         var censored = word;
-        var lowerWord = unify(word, false);
+        var lowerWord = unify(word.ToLower(), false);
         // Replacing 'u' with 'o' lets one list entry match both vowel spellings.
         var o0fusWord = lowerWord.Replace("u", "o");
 

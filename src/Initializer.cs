@@ -97,6 +97,7 @@ public class Initializer : MonoBehaviour
         UserDataManager.loadAll();
         BuyableItem.Manager.loadAll();
         Match.Manager.loadAll();
+        AudioManager.Init();
 
         var rsd = RecoveryStateData.getInstance();
         if (rsd.state != RecoveryStateData.State.None)

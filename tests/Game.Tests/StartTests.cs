@@ -11,63 +11,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The game's start (Initializer in initScene) against the stand-in server, in-process.</summary>
-public class StartTests : IDisposable
+public class StartTests : ServerTest
 {
-    readonly StandIn server;
-
-    public StartTests()
-    {
-        Environment.SetEnvironmentVariable("UNITY_PREFS_DIR", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
-        server = StandIn.Start(new Settings { port = 0, newPlayerTutorialState = 1 }).Result;
-        Initializer.url = server.Url;
-        UrlMap.Map = "https://api.gamecenter.example=" + server.Url;
-        SceneManager.sceneLoaded += buildInitScene;
-    }
-
-    public void Dispose()
-    {
-        SceneManager.sceneLoaded -= buildInitScene;
-        server.Stop().Wait();
-    }
-
-    // What initScene holds: the Initializer and the components it relies on.
-    static void buildInitScene(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.name != "initScene") return;
-        new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
-        var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
-        new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
-        new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
-    }
-
-    static Dialog dialogPrefab()
-    {
-        var dialog = new GameObject("Dialog").AddComponent<Dialog>();
-        dialog.dialogAnimator = dialog.gameObject.AddComponent<Animator>();
-        dialog.dialogTextPrefab = template<DialogTextBehaviour>(dialog.gameObject);
-        dialog.dialogTextPrefab.textComponent = dialog.dialogTextPrefab.gameObject.AddComponent<Text>();
-        var button = dialog.dialogButtonPrefab = template<DialogButtonBehaviour>(template<Transform>(dialog.gameObject).gameObject);
-        button.buttonComponent = button.gameObject.AddComponent<Button>();
-        button.buttonImage = button.gameObject.AddComponent<Image>();
-        button.sprites = new Sprite[2];
-        button.textComponent = template<Text>(button.gameObject);
-        return dialog;
-    }
-
-    static T template<T>(GameObject parent) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.SetParent(parent.transform);
-        go.SetActive(false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    static void start(Func<bool> until)
-    {
-        SceneManager.LoadScene("initScene");
-        Assert.True(EngineLoop.RunUntil(until, 30));
-    }
-
     [Fact]
     public void NewPlayerReachesTheMenuAndComesBackAsTheSamePlayer()
     {

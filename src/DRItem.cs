@@ -132,6 +132,7 @@ public class DRItem : MonoBehaviour
                 dRManager.Init();
                 chestPage.gameObject.SetActive(false);
                 MenuManager.Instance.OpenDailyReward(false);
+                if (addedGem > 0)
                 MenuManager.Instance.StartCoroutine(
                 MenuManager.Instance.SpinGem(Vector3.zero, 
                                             MenuManager.Instance.mainCurrencyItem.transform.position,
@@ -193,11 +194,11 @@ public class DRItem : MonoBehaviour
     {
         RalbeZa.RalbeZa.Instance.sendDailyRewardRequset((er, result) =>
         {
-            // On error, addedGem is left unchanged and only a dialog is shown; the chest animation
-            // still runs.
-            if (er != null)
+            // On an error or a refusal, addedGem is left unchanged and only a dialog is shown; the
+            // chest animation still runs.
+            if (er != null || result.res.type != Norvenex.Entity.MyClientUserData.DailyClaclResult.Type.Ok)
             {
-                Dialog.OpenDefault(er.message);
+                Dialog.OpenDefault(er != null ? er.message : Localize.Get("Your daily reward is not ready yet"));
                 return;
             }
             addedGem = result.res.addedGem;

@@ -51,7 +51,7 @@ public class EventsManager : MonoBehaviour
 
     /// <summary>
     /// Priority: a running event first, then one in its preview window; otherwise the card shows no
-    /// event, keeping a leaderboard link only for expired events.
+    /// event, keeping a leaderboard link for a finished event until it expires.
     /// </summary>
     public void SetEvent(List<Norvenex.Entity.EventGame> eventsGame)
     {
@@ -72,18 +72,15 @@ public class EventsManager : MonoBehaviour
             }
         }
 
+        SetDefault(false);
         foreach (var eg in eventsGame)
         {
-            if (eg.expiryDate < MainApi.CurrentUtc)
+            if (eg.finishDate < MainApi.CurrentUtc && eg.expiryDate > MainApi.CurrentUtc)
             {
                 eventData.leaderboardButton.gameObject.SetActive(true);
                 eventData.evGame = eg;
             }
         }
-
-        // SetDefault(false) hides leaderboardButton, so the expired-event button set in the loop
-        // above does not stay visible.
-        SetDefault(false);
     }
     string err;
 

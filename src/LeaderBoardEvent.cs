@@ -146,9 +146,9 @@ public class LeaderBoardEvent : MonoBehaviour
     {
         RemoveItems();
 
-        // With a rank of 11 or better, the near panel is hidden and the list is given the tall
+        // With a rank of 10 or better, the near panel is hidden and the list is given the tall
         // viewport.
-        if (lboardData.yourRank <= 11)
+        if (lboardData.yourRank <= 10)
         {
             nearContainer.SetActive(false);
             scrollviewRTransform.sizeDelta = new Vector2(scrollviewRTransform.sizeDelta.x, bigViewportH);
@@ -168,8 +168,6 @@ public class LeaderBoardEvent : MonoBehaviour
 
         }
 
-        // This uses a threshold of 10, not 11, so at rank 11 near rows are still created inside
-        // the hidden panel.
         if (lboardData.yourRank > 10)
         {
             foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.nears)

@@ -122,7 +122,7 @@ public class LeaderBoardManager : MonoBehaviour
     {
         RemoveItems();
 
-        if (lboardData.yourRank <= 11)
+        if (lboardData.yourRank <= 10)
         {
             nearContainer.SetActive(false);
             scrollviewRTransform.sizeDelta = new Vector2(scrollviewRTransform.sizeDelta.x, bigViewportH);

@@ -106,7 +106,7 @@ public class LeagueManager : MonoBehaviour
             {
                 currentPlayerItem = lbItem;
                 // A prize is shown only when the rank falls within the prize list.
-                if (lboardData.priz.Count >= d.rank)
+                if (lboardData.priz != null && d.rank > 0 && lboardData.priz.Count >= d.rank)
                 {
                     prizeHeader.text = lboardData.priz[(int)(d.rank - 1)].ToString();
                 }

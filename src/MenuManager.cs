@@ -1036,9 +1036,9 @@ public class MenuManager : MonoBehaviour
         // after the gem spin ends. The coin change is triggered only after that.
         EmailNewsApi.Instance.claimClaimItem(claimIdProCeleb, (er, msg) =>
         {
-            if (er != null)
+            if (er != null || !msg.res)
             {
-                Dialog.OpenDefault(er.message);
+                Dialog.OpenDefault(er != null ? er.message : msg.msg);
                 UserDataManager.getMyUserData().animationActive = true;
             }
             else

@@ -115,9 +115,9 @@ public class QuestItem : MonoBehaviour
         {
             UserDataManager.getMyUserData().animationActive = true;
             OverlayCanvas.setLoading(false);
-            if (err != null)
+            if (err != null || !res.res)
             {
-                Dialog.OpenDefault(err.message);
+                Dialog.OpenDefault(err != null ? err.message : res.msg);
             }
             else
             {

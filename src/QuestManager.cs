@@ -32,14 +32,15 @@ public class QuestManager : MonoBehaviour
     void Init()
     {
         questDatas = EmailNewsApi.Instance.getQuestList();
-        // With an empty list no timer starts, no items are built and no refresh handler is added.
+        // Subscribed once whatever the list holds; OnDestroy removes this handler.
+        questDatas.onRefresh -= onRefreshData;
+        questDatas.onRefresh += onRefreshData;
+        // With an empty list no timer starts and no items are built.
         if (questDatas.Count < 1)
         {
             return;
         }
         onRefreshData(questDatas);
-        // Subscribed only after the first render; OnDestroy removes this handler.
-        questDatas.onRefresh += onRefreshData;
     }
 
     void OnDestroy()

@@ -70,7 +70,7 @@ namespace StandInServer
         public readonly Dictionary<Type, Action<Session, RoomMsg>> roomHandlers = new Dictionary<Type, Action<Session, RoomMsg>>();
 
         readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
-        readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
+        public readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
 
         public GameServer(Accounts accounts, GameData data, Settings settings)
         {

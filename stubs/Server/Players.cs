@@ -10,7 +10,7 @@ using RALVORIAStandalone.Core.ClientMessage;
 
 namespace StandInServer
 {
-    public class GameData
+    public partial class GameData
     {
         public Catalog catalog;
         public List<BuyableItem> buyableItems;
@@ -32,7 +32,7 @@ namespace StandInServer
     /// <summary>
     /// What the server keeps for one player. Handlers for later messages add their fields here.
     /// </summary>
-    public class Player
+    public partial class Player
     {
         public string userId;
         public MyClientUserData profile;

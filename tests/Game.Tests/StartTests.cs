@@ -1,13 +1,7 @@
-using System;
-using System.IO;
 using System.Linq;
 using Norvenex.Entity;
 using RALVORIA.PrivelixGameCenter;
-using StandInServer;
-using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The game's start (Initializer in initScene) against the stand-in server, in-process.</summary>

@@ -230,7 +230,7 @@ public class EmailNewsApi
                 {
                     cliamsVersions.versions[item.Key] = item.Value;
                 }
-                saveAll();
+                saveAllEmail();
                 foreach (var item in msg.addedClaims)
                 {
                     getOneClaim(item.Key);
@@ -242,7 +242,7 @@ public class EmailNewsApi
                 {
                     emailsVersions.versions[item.Key] = item.Value;
                 }
-                saveAll();
+                saveAllEmail();
                 foreach (var item in msg.addedEmails)
                 {
                     getOneEmail(item.Key);
@@ -302,6 +302,9 @@ public static EmailNewsApi Instance
 
 public void loadAll()
 {
+    usedGiftCode = RALVORIA.Common.Config.GetPref< HashSet<string>>("usedGiftCode",null);
+    if(usedGiftCode == null)
+        usedGiftCode = new HashSet<string>();
     // Cached news is shown first. getOneNews then fetches only the ids whose stored version
     // differs from the cached item's lastUpdate.
     newsDataBlock = RALVORIA.Common.Config.GetPref<ListFetcherDataModel<int, DateTime, News>>("newsData", null);
@@ -315,10 +318,6 @@ public void loadAll()
     {
         getOneNews(item.Key);
     }
-    // This is reached only when saved news data exists.
-    usedGiftCode = RALVORIA.Common.Config.GetPref< HashSet<string>>("usedGiftCode",null);
-    if(usedGiftCode == null)
-        usedGiftCode = new HashSet<string>();
 }
 
 public void saveAll()

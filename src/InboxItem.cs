@@ -37,6 +37,8 @@ public class InboxItem : MonoBehaviour
         {
             ExtraInit(inboxItemData as UserEmailData.ForClaim);
         }
+        if (inboxItemData is UserEmailData.Email)
+            Init(inboxItemData as UserEmailData.Email);
     }
 
     public void Init(UserEmailData.Email EmailData)
@@ -100,10 +102,8 @@ public class InboxItem : MonoBehaviour
                         return;
                     }
 
-                    // Recorded as used after any server answer, even a failure, while only success
-                    // or an already-used code hides the button.
-                    EmailNewsApi.Instance.setCodeUsed(gift);
-                    if (msg.res || msg.errorType == UseGitCardResponse.ErrorType.UseBefor) Collected(true);
+                    // Only success or an already-used code records the code and hides the button.
+                    if (msg.res || msg.errorType == UseGitCardResponse.ErrorType.UseBefor) { EmailNewsApi.Instance.setCodeUsed(gift); Collected(true); }
                     if (msg.res == false)
                     {
                         if (msg.errorType == UseGitCardResponse.ErrorType.NotExist)
@@ -134,21 +134,19 @@ public class InboxItem : MonoBehaviour
                 return;
             }
 
-            // Marks the item collected and plays the gem animation before msg.res is checked, so a
-            // false result still shows as collected.
-            forClaimData.collected = true;
-            forClaimData.active = false;
-            Collected(true);
-
-            StartCoroutine(MenuManager.Instance.SpinGem(button.transform.position, targetGem, forClaimData.gem,
-                null));
-            EmailNewsApi.Instance.saveAllEmail();
-
             if (msg.res == false)
             {
                 Dialog.OpenDefault(msg.msg, null, null);
                 return;
             }
+
+            forClaimData.collected = true;
+            forClaimData.active = false;
+            Collected(true);
+
+            StartCoroutine(MenuManager.Instance.SpinGem(button.transform.position, targetGem, msg.addedGem,
+                null));
+            EmailNewsApi.Instance.saveAllEmail();
         });
     }
 

@@ -68,12 +68,11 @@ public class NewsItem : MonoBehaviour
                         return;
                     }
 
-                    // The code is marked used locally on any server reply without a transport
-                    // error, including failures such as NotExist.
-                    EmailNewsApi.Instance.setCodeUsed(code);
-                    // UseBefor counts as collected, so the button hides even though res is false.
+                    // UseBefor counts as collected, so the code is recorded and the button hides even
+                    // though res is false.
                     if (msg.res || msg.errorType == Norvenex.NewsModule.Messages.UseGitCardResponse.ErrorType.UseBefor)
                     {
+                        EmailNewsApi.Instance.setCodeUsed(code);
                         Collected(true);
                     }
                     // Each error type shows at most one dialog. An unknown type shows nothing and

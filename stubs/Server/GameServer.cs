@@ -58,7 +58,7 @@ namespace StandInServer
         }
     }
 
-    public class GameServer
+    public partial class GameServer
     {
         public readonly Accounts accounts;
         public readonly GameData data;

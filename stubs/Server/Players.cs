@@ -32,7 +32,7 @@ namespace StandInServer
     /// <summary>
     /// What the server keeps for one player. Handlers for later messages add their fields here.
     /// </summary>
-    public class Player
+    public partial class Player
     {
         public string userId;
         public MyClientUserData profile;

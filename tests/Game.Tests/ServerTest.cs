@@ -67,6 +67,7 @@ public abstract class ServerTest : IDisposable
     protected static void start(Func<bool> until)
     {
         SceneManager.LoadScene("initScene");
+        EngineLoop.RunFrame();
         Assert.True(EngineLoop.RunUntil(until, 30));
     }
 

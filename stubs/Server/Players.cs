@@ -10,7 +10,7 @@ using RALVORIAStandalone.Core.ClientMessage;
 
 namespace StandInServer
 {
-    public partial class GameData
+    public class GameData
     {
         public Catalog catalog;
         public List<BuyableItem> buyableItems;

@@ -16,7 +16,7 @@ using static Norvenex.Entity.LeaderBoardData.HeaderData;
 
 namespace StandInServer
 {
-    public partial class GameServer
+    public partial class GameData
     {
         public LigEvent league;
         public List<EventGame> events = new List<EventGame>();
@@ -108,8 +108,8 @@ namespace StandInServer
                     type.GetField(t.Key).SetValue(o, now.AddHours((double)t.Value));
                 return o;
             }
-            var league = server.league = (LigEvent)load(file["league"], typeof(LigEvent));
-            server.events = file["events"].Select(j => (EventGame)load(j, typeof(EventGame))).ToList();
+            var league = data.league = (LigEvent)load(file["league"], typeof(LigEvent));
+            data.events = file["events"].Select(j => (EventGame)load(j, typeof(EventGame))).ToList();
 
             // One claim a day, the catalog's week in turn; the next one is due at the start of the next day (UTC).
             rpc<DailyRewardRequst>(server, (s, req) =>
@@ -180,7 +180,7 @@ namespace StandInServer
                 var h = req.data;
                 if (h.type == BoardType.Event)
                 {
-                    var e = server.events.First(x => x.id == h.parametr);
+                    var e = data.events.First(x => x.id == h.parametr);
                     h.propertyType = e.propertyType;
                     h.endTime = e.finishDate;
                     Func<Player, long> result = p => p.matches.Where(m => m.eventId == e.id)
@@ -201,7 +201,7 @@ namespace StandInServer
                 return new LeaderBoardResult { data = rank(server, s.player, p => wins(p, from, to), h, to == DateTime.MaxValue ? 0 : unixSeconds(to), null) };
             });
 
-            rpc<EventRoomRequest>(server, (s, req) => new EventRoomResult { events = server.events });
+            rpc<EventRoomRequest>(server, (s, req) => new EventRoomResult { events = data.events });
         }
     }
 }

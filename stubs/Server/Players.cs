@@ -10,7 +10,7 @@ using RALVORIAStandalone.Core.ClientMessage;
 
 namespace StandInServer
 {
-    public class GameData
+    public partial class GameData
     {
         public Catalog catalog;
         public List<BuyableItem> buyableItems;

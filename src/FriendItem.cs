@@ -191,8 +191,8 @@ public class FriendItem : MonoBehaviour
         }
         else
         {
-            pWFManager.selectFreind(userData);
-            SetStatus(FriendStatus.ReadyToRefuse);
+            if (pWFManager.selectFreind(userData))
+                SetStatus(FriendStatus.ReadyToRefuse);
         }
     }
 }

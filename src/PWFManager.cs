@@ -108,6 +108,9 @@ public class PWFManager : MonoBehaviour
         proccessList = PwfApi.Instance.getProccessList();
         friendsModel = FriendsManager.getFreinds(UserDataManager.getMyUserData());
         blockedModel = FriendsManager.getBlocks(UserDataManager.getMyUserData());
+        filterdList = FriendsManager.getFreindsByFilter(UserDataManager.getMyUserData(), inputField.text);
+        filterdList.onAdd += filteredOnAdd;
+        filterdList.onRefresh += filteredOnRefresh;
 
         friendsModel.onRemove += friendOnRemove;
         friendsModel.onAdd += friendOnAdd;
@@ -407,13 +410,13 @@ public class PWFManager : MonoBehaviour
         var fr = FriendsManager.getFreinds(UserDataManager.getMyUserData()).data.Find(ud => ud.displayName.ToLower() == st);
         if (fr != null)
         {
-            searchTopTxt.text= Localize.Get("Player already is in your friend list", null);
+            searchTopTxt.text= Localize.Get("Player already is in your friend list");
             // Status 1 is passed as a raw integer for the already-a-friend case.
             AddToSearch(fr, 1);
         }
         else if (UserDataManager.getMyUserData().displayName.ToLower() == st)
         {
-            searchTopTxt.text = Localize.Get("میخوای خودتو به لیست دوستات اضافه کنی؟", null);
+            searchTopTxt.text = Localize.Get("میخوای خودتو به لیست دوستات اضافه کنی؟");
         }
         else
         {
@@ -423,10 +426,10 @@ public class PWFManager : MonoBehaviour
                 // Loading is hidden before the error check so it never stays on after a failed
                 // request.
                 OverlayCanvas.setLoading(false);
-                searchTopTxt.text = Localize.Get("Users are Found", null);
+                searchTopTxt.text = Localize.Get("Users are Found");
                 if (!(er == null))
                 {
-                    Dialog.OpenDefault(Localize.Get(er.message, null));
+                    Dialog.OpenDefault(Localize.Get(er.message));
                     return;
                 }
                 if (res.users == null || res.users.Count <= 0)

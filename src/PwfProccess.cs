@@ -42,7 +42,7 @@ public class PwfProccess
 				this.usersState[usersState.Key] = usersState.Value;
 			}
 			this.usersState[usersState.Key] = usersState.Value;
-			// Accept counts toward both totals, while Wait counts only toward joinedOrWatingUsers.
+			// Accept counts toward both totals, while Pending counts only toward joinedOrWatingUsers.
 			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Accept)
 			{
 				joinedUsers++;

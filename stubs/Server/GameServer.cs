@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -88,6 +89,15 @@ namespace StandInServer
                     players[userId] = p = Player.Create(userId, players.Count + 1, data, settings);
                 return p;
             }
+        }
+
+        /// <summary>Sends a push (reqId null) to each session of the player; one without a socket drops it.</summary>
+        public void Push(string userId, BaseMsg msg)
+        {
+            Session[] to;
+            lock (sessions) to = sessions.Values.Where(x => x.userId == userId).ToArray();
+            foreach (var s in to)
+                _ = s.Send(msg);
         }
 
         public async Task Serve(WebSocket socket)

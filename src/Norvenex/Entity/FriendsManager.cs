@@ -65,21 +65,21 @@ namespace Norvenex.Entity
 
         public static void removeFreind(this MyClientUserData t, UserDataEsencial userId)
         {
-            friends.remove(userId);
+            friends?.remove(userId);
         }
 
         public static void addFreind(this MyClientUserData t, UserDataEsencial userId) {
-            friends.add(userId);
+            friends?.add(userId);
         }
 
         public static void removeBlock(this MyClientUserData t, UserDataEsencial userId)
         {
-            blocks.remove(userId);
+            blocks?.remove(userId);
         }
 
         public static void addBlock(this MyClientUserData t, UserDataEsencial userId)
         {
-            blocks.add(userId);
+            blocks?.add(userId);
         }
 
         public static FilterdListModel<UserDataEsencial> getFreindsByFilter(this MyClientUserData t, string filter)

@@ -176,12 +176,12 @@ namespace Norvenex.MetaMessage
         public string msg;
     }
 
-    internal class UserProfileListRequest : RPCMsg
+    public class UserProfileListRequest : RPCMsg
     {
         public List<string> targetUserIds;
     }
 
-    internal class UserProfileListResult : RPCMsg
+    public class UserProfileListResult : RPCMsg
     {
         public string msg;
         public List<UserDataEsencial> data;

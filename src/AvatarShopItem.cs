@@ -79,7 +79,6 @@ public class AvatarShopItem : EnhancedScrollerCellView
             // After a successful purchase the cell is selectable first, then the equip call marks
             // it selected.
             SetState(ShopManager.AvaterState.Selectable);
-            UserDataManager.getMyUserData().ownedItems.Add(result.targetId);
 
             AnalyticsHandler.SpentGems(price, AnalyticsHandler.SpentGemsChannel.avatar);
             AnalyticsHandler.BuyAvatar(id);

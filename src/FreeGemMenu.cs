@@ -176,7 +176,7 @@ public class FreeGemMenu : MonoBehaviour
 
     private bool IsVideoAdAvailable()
     {
-        return FirebaseRemoteConfig.GetValue("VideoAdAvailable").BooleanValue;
+        return CatalogManager.GetCatalog().availbeAddVideoCount >= 1 && FirebaseRemoteConfig.GetValue("VideoAdAvailable").BooleanValue;
     }
 
     public void PlayVideo(bool ismainMenu)
@@ -192,15 +192,15 @@ public class FreeGemMenu : MonoBehaviour
         {
             UserDataManager.getMyUserData().animationActive = false;
             OverlayCanvas.setLoading(false);
+            AudioManager.SetMute(PlayerPrefs.GetInt("isMute") == 1);
             if (success)
             {
-                AudioManager.SetMute(PlayerPrefs.GetInt("isMute") == 1);
                 OverlayCanvas.setLoading(true);
                 RalbeZa.RalbeZa.Instance.videoSeen(meta ,(er,res) =>
                 {
                     OverlayCanvas.setLoading(false);
                     CheckVideoAdButton(videoButtons);
-                    if (er != null) 
+                    if (er != null || res.addedGem <= 0) 
                     {
                         UserDataManager.getMyUserData().animationActive = true;
                         return;
@@ -228,6 +228,7 @@ public class FreeGemMenu : MonoBehaviour
             }
             else
             {
+                UserDataManager.getMyUserData().animationActive = true;
                 Dialog.OpenDefault(Localize.Get(message.message));
             }
         });
@@ -246,12 +247,12 @@ public class FreeGemMenu : MonoBehaviour
             if (pendingSocialRewardIndex != null)
             {
                 FreeGemPackage claimedPackage = pendingSocialRewardIndex.Value;
+                pendingSocialRewardIndex = null;
                 OverlayCanvas.setLoading(true);
-                RalbeZa.RalbeZa.Instance.claimFreePackage(pendingSocialRewardIndex.Value, (RPCError er, FreeGemPackUseResponse res) =>
+                RalbeZa.RalbeZa.Instance.claimFreePackage(claimedPackage, (RPCError er, FreeGemPackUseResponse res) =>
                 {
                     OverlayCanvas.setLoading(false);
                     RefreshFreePackages();
-                    pendingSocialRewardIndex = null;
                     if (er != null)
                     {
                         Dialog.OpenDefault(er.message ?? "", "باشه");
@@ -288,8 +289,8 @@ public class FreeGemMenu : MonoBehaviour
         {
             string text = "سلام! بازی مارکرفت رو نصب کن، ماروپله آنلاین بازی کن و با کد معرف # الماس جایزه بگیر! ".Replace("#", UserDataManager.getMyUserData().id);
             string text2 = "http://gamestudio.example/norvenex";
-            SharingHandler.Share(text + text2);
             MenuManager.Instance.LockBack = false;
+            SharingHandler.Share(text + text2);
         }, delegate ()
         {
             MenuManager.Instance.LockBack = false;

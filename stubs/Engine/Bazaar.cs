@@ -41,7 +41,8 @@ namespace BazaarPlugin
         /// <summary>A test's own store: tells whether the purchase of a sku is paid. Unset (nothing in src sets it),
         /// billing is unavailable on the device.</summary>
         public static Func<string, bool> testPays;
-        static readonly List<BazaarPurchase> owned = new List<BazaarPurchase>();
+        /// <summary>The store's record of paid purchases not yet consumed; an in-process server verifies tokens here.</summary>
+        public static readonly List<BazaarPurchase> owned = new List<BazaarPurchase>();
 
         public static void init(string publicKey) => EngineLoop.Post(() => IABEventManager.Billing(testPays == null ? Unavailable : null));
 

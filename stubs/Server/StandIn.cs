@@ -57,6 +57,7 @@ namespace StandInServer
                 s.accounts.Logout((string)req["userId"], (string)req["loginToken"]);
                 return "OK";
             });
+            Handlers.MapPayments(app, s);
 
             // DownloadSubmit's first-run ping: a 32-character key, then "id;market;app" (each base64) recoded with it.
             app.MapPost("/notification/submit_user/", async ctx =>

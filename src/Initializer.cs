@@ -209,7 +209,7 @@ public class Initializer : MonoBehaviour
 
     /// <summary>
     /// The recovery panel opens on the page of its stored step: asking for the account for GetUserData, the code
-    /// for GetTempPass.
+    /// for GetTempPass (of the method RecoveryManager keeps in the RecoveryMethod pref: 1 e-mail, 2 Telegram).
     /// </summary>
     private void openRecovery(RecoveryStateData rsd)
     {
@@ -223,8 +223,8 @@ public class Initializer : MonoBehaviour
         }
         else
         {
-            if (email) recoveryManager.GoToEmailConfirmationPage();
-            if (telegram) recoveryManager.GoToTelegramConfirmCodePage();
+            if (PlayerPrefs.GetInt(RecoveryManager.RecoveyMethod) == 1) recoveryManager.GoToEmailConfirmationPage();
+            if (PlayerPrefs.GetInt(RecoveryManager.RecoveyMethod) == 2) recoveryManager.GoToTelegramConfirmCodePage();
         }
     }
 

@@ -256,7 +256,7 @@ public class RecoveryManager : MonoBehaviour
         // from CheckRecovery below.
         Action request = () =>
         {
-            DravoliaAuthentication.RequestRecovery(userId, method, (err, resp) =>
+            DravoliaAuthentication.RequestRecovery(rsd.alterUSer.userId, method, (err, resp) =>
             {
                 OverlayCanvas.setLoading(false);
 
@@ -475,6 +475,7 @@ public class RecoveryManager : MonoBehaviour
                  Dialog.OpenDefault(err.message, null, null);
                  return;
              }
+             if (!res) return;
              CloseRecoveryPanel();
              Dialog.OpenDefault(Localize.Get("This Acount is Linked To Telegram Now!"), null, null);
              PlayerPrefs.SetInt(RecoveryManager.LinkedAcount, 1);

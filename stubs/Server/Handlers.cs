@@ -41,6 +41,7 @@ namespace StandInServer
 
             rpc<TimeSyncRequestMeta>(server, (s, req) => new TimeSyncResultMeta { client_time = req.client_time, server_time = now() });
             RegisterNews(server);
+            RegisterProfile(server);
         }
     }
 }

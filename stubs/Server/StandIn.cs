@@ -57,6 +57,23 @@ namespace StandInServer
                 s.accounts.Logout((string)req["userId"], (string)req["loginToken"]);
                 return "OK";
             });
+            account(app, "link-email", (req) => s.accounts.LinkEmail((string)req["userId"], (string)req["loginToken"], (string)req["email"]));
+            account(app, "verify-email", (req) => s.accounts.VerifyEmail((string)req["userId"], (string)req["token"]));
+            account(app, "link-telegram", (req) => new { url = s.Url + "/v1/auth/telegram?token=" + s.accounts.TelegramPage((string)req["userId"], (string)req["loginToken"]) });
+            account(app, "check-recovery", (req) => s.accounts.CheckRecovery((string)req["userId"], (string)req["email"], (string)req["telegramUsername"]));
+            account(app, "request-recovery", (req) => s.accounts.RequestRecovery((string)req["userId"], (string)req["method"]));
+            account(app, "request-sso-login", (req) =>
+            {
+                var token = s.accounts.TelegramPage(null, null);
+                return new { url = s.Url + "/v1/auth/telegram?token=" + token, ssoToken = token };
+            });
+            account(app, "prepare-sso-login", (req) => s.accounts.PrepareSsoLogin((string)req["ssoToken"]));
+            // The Telegram sign-in page a link or SSO url opens: the browser brings the Telegram user's name.
+            app.MapGet("/v1/auth/telegram", ctx =>
+            {
+                s.accounts.TelegramSignIn(ctx.Request.Query["token"], ctx.Request.Query["username"]);
+                return ctx.Response.WriteAsync("OK");
+            });
 
             // DownloadSubmit's first-run ping: a 32-character key, then "id;market;app" (each base64) recoded with it.
             app.MapPost("/notification/submit_user/", async ctx =>

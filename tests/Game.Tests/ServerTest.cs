@@ -41,7 +41,7 @@ public abstract class ServerTest : IDisposable
         new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
     }
 
-    static Dialog dialogPrefab()
+    protected static Dialog dialogPrefab()
     {
         var dialog = new GameObject("Dialog").AddComponent<Dialog>();
         dialog.dialogAnimator = dialog.gameObject.AddComponent<Animator>();

@@ -43,6 +43,7 @@ namespace StandInServer
             RegisterNews(server);
             RegisterMeta(server);
             RegisterShop(server);
+            RegisterProfile(server);
         }
     }
 }

@@ -294,7 +294,7 @@ namespace Norvenex.GameLogic
 						currentRole = inp.current_role,
 						prvRole = oldRole
 					});
-					if (dices.Count == 1)
+					if (diceNumbers == 1)
 					{
 						handler.addSingleAnimation(new ChangeDiceEvent()
 						{
@@ -606,7 +606,7 @@ namespace Norvenex.GameLogic
 					prvRole = oldRole
 				});
 			}
-			if (dices.Count == 1)
+			if (handler != null && diceNumbers == 1)
 			{
 				handler.addSingleAnimation(new ChangeDiceEvent()
 				{
@@ -836,7 +836,7 @@ namespace Norvenex.GameLogic
 				doEndGame(lastLiveRole);
 			}
 
-			if (aliveTeams.Count < 2)
+			else if (aliveTeams.Count < 2)
 			{
 				if (!aliveTeams.Contains(-1))
 				{
@@ -1419,7 +1419,7 @@ namespace Norvenex.GameLogic
 			}
 			public void onPieceEnter(Piece p)
 			{
-				for (int i = 0; i < tokens.Count; i++)
+				for (int i = tokens.Count - 1; i >= 0; i--)
 				{
 					tokens[i].onPieceEnter(p);
 				}

@@ -70,7 +70,7 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
   public override void LeaveRoom()
   {
     var r = new GameKickResult();
-    r.role_id = gameLogic.currentRole;
+    r.role_id = gameLogic.myPlayer.role;
     onAriveKickAction(r);
   }
   private void createStub()

@@ -143,11 +143,11 @@ public class GameSceneManager : MonoBehaviour
         AnalyticsHandler.LeaveGame(AbstractGameTerminal.terminal.matchId.ToString(), GameController.Instance.gameLogic.GetTime() / 60000);
         // Only a real online match counts as a loss; the offline and tutorial ids skip the
         // counter.
-        if (AbstractGameTerminal.terminal.matchId.Equals("offline"))
+        if (AbstractGameTerminal.terminal.matchId == Match.OFLINE)
         {
             SceneManager.LoadScene("OfflineScene");
         }
-        else if (AbstractGameTerminal.terminal.matchId.Equals("tutorial"))
+        else if (AbstractGameTerminal.terminal.matchId == Match.TOTURIAL)
         {
             SceneManager.LoadScene("MenuScene");
         }
@@ -164,11 +164,11 @@ public class GameSceneManager : MonoBehaviour
     {
         // Unlike leaving, ending a game never touches the win or loss counters.
         AnalyticsHandler.EndGame(AbstractGameTerminal.terminal.matchId.ToString(), GameController.Instance.gameLogic.GetTime() / 60000);
-        if (AbstractGameTerminal.terminal.matchId.Equals("offline"))
+        if (AbstractGameTerminal.terminal.matchId == Match.OFLINE)
         {
             SceneManager.LoadScene("OfflineScene");
         }
-        else if (AbstractGameTerminal.terminal.matchId.Equals("tutorial"))
+        else if (AbstractGameTerminal.terminal.matchId == Match.TOTURIAL)
         {
             SceneManager.LoadScene("MenuScene");
         }

@@ -613,8 +613,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
     public override void LeaveRoom()
     {
         var request = new GameKickResult();
-        // Leaving is handled as a kick of whoever currently holds the turn.
-        request.role_id = gameLogic.currentRole;
+        request.role_id = gameLogic.myPlayer.role;
         onAriveKickAction(request);
     }
 

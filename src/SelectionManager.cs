@@ -265,6 +265,7 @@ public class SelectionManager : MonoBehaviour
             e.game_state.current_state.players.Add(new GameLogic.Player.State()
             {
                 id = keyValuePair.Key,
+                role = keyValuePair.Key,
                 cell_idx = 0
             });
         }

@@ -7,7 +7,7 @@ using RALVORIAStandalone.Core.ClientMessage;
 
 namespace StandInServer
 {
-    public static class Handlers
+    public static partial class Handlers
     {
         static void rpc<T>(GameServer server, Func<Session, T, RPCMsg> handler) where T : RPCMsg
         {
@@ -40,6 +40,7 @@ namespace StandInServer
             });
 
             rpc<TimeSyncRequestMeta>(server, (s, req) => new TimeSyncResultMeta { client_time = req.client_time, server_time = now() });
+            RegisterTutorial(server);
         }
     }
 }

@@ -197,7 +197,7 @@ namespace Norvenex.MetaMessage
         public MyClientUserData data;
     }
 
-    internal class TutorialPassdMessage : RPCMsg
+    public class TutorialPassdMessage : RPCMsg
     {
         public int tuturialStep;
     }

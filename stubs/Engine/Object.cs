@@ -377,7 +377,8 @@ namespace UnityEngine
         }
         static void CopyFields(object src, object dst, Type stop)
         {
-            foreach (var f in Fields(src.GetType(), stop)) f.SetValue(dst, CopyValue(f.GetValue(src)));
+            // A dictionary is not serialized: the copy keeps the one its own initializer made.
+            foreach (var f in Fields(src.GetType(), stop)) if (!(f.GetValue(src) is IDictionary)) f.SetValue(dst, CopyValue(f.GetValue(src)));
         }
         static object CopyValue(object v) =>
             v is Array a && !(v is Object) ? a.Clone()

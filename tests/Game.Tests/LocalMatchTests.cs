@@ -1,13 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Norvenex.Entity;
 using Norvenex.GameLogic;
 using RALVORIA.PrivelixGameCenter;
-using StandInServer;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -17,21 +13,21 @@ using Xunit;
 /// new player (the tutorial). The player touches the dice as PlayerDie does; the matches run at 50× speed (the
 /// engine's time scale, with the logic's clock following the engine's time).
 /// </summary>
-public class LocalMatchTests : IDisposable
+public class LocalMatchTests : ServerTest
 {
     GameController controller;
     readonly Views views = new Views();
 
-    public LocalMatchTests()
+    public LocalMatchTests() : base(newPlayerTutorialState: 0)
     {
-        Environment.SetEnvironmentVariable("UNITY_PREFS_DIR", Path.Combine(Path.GetTempPath(), "local-" + Guid.NewGuid().ToString("N")));
-        SceneManager.sceneLoaded += buildScene;
+        SceneManager.sceneLoaded += buildGameScene;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        SceneManager.sceneLoaded -= buildScene;
+        SceneManager.sceneLoaded -= buildGameScene;
         Time.timeScale = 1;
+        base.Dispose();
     }
 
     class EngineClock : Norvenex.GameLogic.TimeProvider
@@ -50,16 +46,10 @@ public class LocalMatchTests : IDisposable
 
     static T[] parts<T>(GameObject parent, int n) where T : Component => Enumerable.Range(0, n).Select(_ => part<T>(parent)).ToArray();
 
-    // What the scenes hold for these jobs: initScene's Initializer, GameScene's controller, board (dice and the
-    // snake and ladder prefabs) and scene manager with the tutorial object.
-    void buildScene(Scene scene, LoadSceneMode mode)
+    // What GameScene holds for these jobs: the controller, the board (dice and the snake and ladder prefabs) and the
+    // scene manager with the tutorial object.
+    void buildGameScene(Scene scene, LoadSceneMode mode)
     {
-        if (scene.name == "initScene")
-        {
-            var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
-            new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
-            new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
-        }
         if (scene.name != "GameScene") return;
         var root = new GameObject("GameScene");
         root.SetActive(false);
@@ -171,28 +161,14 @@ public class LocalMatchTests : IDisposable
     [Fact]
     public void NewPlayerPlaysTheTutorialFirstThenStartsInTheMenu()
     {
-        var server = StandIn.Start(new Settings { port = 0, newPlayerTutorialState = 0 }).Result;
-        try
-        {
-            Initializer.url = server.Url;
-            UrlMap.Map = "https://api.gamecenter.example=" + server.Url;
-            SceneManager.LoadScene("initScene");
-
-            var logic = play();
-            Assert.IsType<GameTutorialTerminal>(AbstractGameTerminal.terminal);
-            var rolls = views.seen.OfType<GameLogic.DiceResult>().Select(r => r.die_numbers.ToArray());
-            Assert.Equal(new[] { new[] { 2, 6 }, new[] { 4, 6 }, new[] { 5, 3 }, new[] { 1, 5 }, new[] { 4, 3 }, new[] { 2, 3 }, new[] { 3, 3 }, new[] { 4, 6 }, new[] { 5, 6 } }, rolls);
-            Assert.Equal(0, Assert.Single(views.seen.OfType<GameLogic.EndGameData>()).winerRole);
-            var me = server.game.GetPlayer(DravoliaAuthentication.cachedUserId);
-            Assert.True(EngineLoop.RunUntil(() => UserDataManager.getMyUserData().tutorialState == 1 && me.profile.tutorialState == 1, 10));
-
-            SceneManager.LoadScene("initScene");
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MenuScene", 30));
-        }
-        finally
-        {
-            // The client's socket is still open: close it with the server instead of waiting for it.
-            server.app.StopAsync(new CancellationTokenSource(1000).Token).Wait();
-        }
+        SceneManager.LoadScene("initScene");
+        play();
+        Assert.IsType<GameTutorialTerminal>(AbstractGameTerminal.terminal);
+        var rolls = views.seen.OfType<GameLogic.DiceResult>().Select(r => r.die_numbers.ToArray());
+        Assert.Equal(new[] { new[] { 2, 6 }, new[] { 4, 6 }, new[] { 5, 3 }, new[] { 1, 5 }, new[] { 4, 3 }, new[] { 2, 3 }, new[] { 3, 3 }, new[] { 4, 6 }, new[] { 5, 6 } }, rolls);
+        Assert.Equal(0, Assert.Single(views.seen.OfType<GameLogic.EndGameData>()).winerRole);
+        var me = server.game.GetPlayer(DravoliaAuthentication.cachedUserId);
+        Assert.True(EngineLoop.RunUntil(() => UserDataManager.getMyUserData().tutorialState == 1 && me.profile.tutorialState == 1, 10));
+        signIn();
     }
 }

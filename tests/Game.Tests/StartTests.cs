@@ -1,0 +1,35 @@
+using System.Linq;
+using Norvenex.Entity;
+using RALVORIA.PrivelixGameCenter;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The game's start (Initializer in initScene) against the stand-in server, in-process.</summary>
+public class StartTests : ServerTest
+{
+    [Fact]
+    public void NewPlayerReachesTheMenuAndComesBackAsTheSamePlayer()
+    {
+        start(() => SceneManager.GetActiveScene().name == "MenuScene");
+        var me = UserDataManager.getMyUserData();
+        Assert.Equal(DravoliaAuthentication.cachedUserId, me.id);
+        Assert.Equal(500, me.gem);
+        Assert.StartsWith("guest", me.displayName);
+        Assert.NotNull(CatalogManager.GetCatalog());
+
+        var first = Initializer.instance;
+        start(() => !ReferenceEquals(Initializer.instance, first) && SceneManager.GetActiveScene().name == "MenuScene");
+        Assert.Equal(me.id, DravoliaAuthentication.cachedUserId);
+        Assert.Equal(me.id, UserDataManager.getMyUserData().id);
+    }
+
+    [Fact]
+    public void OldClientIsToldToUpdate()
+    {
+        server.game.settings.minVersion = "9.9.9";
+        start(() => Initializer.instance != null && Initializer.instance.tmpDialogue != null);
+        Assert.Equal("initScene", SceneManager.GetActiveScene().name);
+        Assert.False(DravoliaAuthentication.IsLoggedIn);
+        Assert.Contains(Initializer.instance.tmpDialogue.elements.OfType<DialogButton>(), b => b.text == "Offline Game");
+    }
+}

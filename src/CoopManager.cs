@@ -58,15 +58,9 @@ public class CoopManager : SearchMMManager
 
     public override void InitCoop(MatchRequestResponse state, Match m)
     {
-        startTime = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
-
-      ClearDict();
-
-        endTime = state.endStimate;
+        Init(state, m);
 
         prizeTxt.text = m.prize.ToString();
-
-        tableIcon.sprite = spriteBagde[(int)m.mapSkin];
     }
 
     public override void ClearDict()
@@ -106,7 +100,7 @@ public class CoopManager : SearchMMManager
         }
         // A participant counts as the current user when their id matches the cached authenticated
         // id.
-        var newPlayer = new PlayerInfo { role = participant.role, userData = UserDataManager.getUserData(participant.userId), isCurrentUser = participant.userId == RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId, teamIndex = participant.team };
+        var newPlayer = new PlayerInfo { role = participant.role, userData = participant.userId == null ? null : UserDataManager.getUserData(participant.userId), isCurrentUser = participant.userId == RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId, teamIndex = participant.team };
 
         // The current user always fills the fixed local slot and skips the teammate and opponent
         // handling below.

@@ -234,16 +234,13 @@ public class EventsManager : MonoBehaviour
                 {
                     terminal.searchMMManager = MenuManager.Instance.MMWaiting.GetComponent<SearchMMManager>();
                     terminal.searchMMManager.Init(result, result.match);
-                    terminal.updateState(result);
                 }
                 else
                 {
                     terminal.searchMMManager = MenuManager.Instance.MMCoopWaiting.GetComponent<CoopManager>();
 
                     terminal.searchMMManager.InitCoop(result, match);
-                    terminal.updateState(result);
                 }
-                // updateState runs a second time here after the branch has already called it.
                 terminal.updateState(result);
             }
             else

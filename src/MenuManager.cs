@@ -698,12 +698,7 @@ public class MenuManager : MonoBehaviour
                     exitGameOpened = false;
                 });
             }
-            // Leaving the waiting panel cancels matchmaking. The friendly panel runs its own leave
-            // flow instead of a plain pop.
-            if (stack.Peek().gameObject == MMWaiting)
-            {
-                searchMMManager.CancelMatchMaking();
-            }
+            // The friendly panel runs its own leave flow instead of a plain pop.
             if (stack.Peek().gameObject == friendlyMM.gameObject)
             {
                 friendlyMM.OnCurrentPlayerLeave();

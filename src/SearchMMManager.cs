@@ -98,7 +98,7 @@ public class SearchMMManager : MonoBehaviour
         }
 
         // Fetches the participant's profile; the TimeSpan argument is ten days.
-        var userProfile = RalbeZa.RalbeZa.Instance.getUserProfile2(participant.userId, new TimeSpan(10, 0, 0, 0, 0));
+        var userProfile = participant.userId == null ? null : RalbeZa.RalbeZa.Instance.getUserProfile2(participant.userId, new TimeSpan(10, 0, 0, 0, 0));
 
         PlayerInfo playerInfo = new PlayerInfo()
         {

@@ -135,11 +135,9 @@ public class TableItem : MonoBehaviour
 				if (roomData.teamMode == Match.TeamMode.Normal) {
 					terminal.searchMMManager = MenuManager.Instance.MMWaiting.GetComponent<SearchMMManager>();
 					terminal.searchMMManager.Init(result,roomData);
-					terminal.updateState(result);
 				}else{
 					terminal.searchMMManager = MenuManager.Instance.MMCoopWaiting.GetComponent<CoopManager>();
 					terminal.searchMMManager.InitCoop(result, roomData);
-					terminal.updateState(result);
 				}
 				terminal.updateState(result);
 			}else{

@@ -179,6 +179,7 @@ namespace StandInServer
                 }
             }
             s.player = GetPlayer(start.userId);
+            s.player.session = s;
             s.connection = conn;
             s.recSeq = msgId;
             Console.WriteLine("[server] session " + s.id + " of " + s.userId);

@@ -44,6 +44,7 @@ namespace StandInServer
             RegisterMeta(server);
             RegisterShop(server);
             RegisterProfile(server);
+            RegisterMatch(server);
         }
     }
 }

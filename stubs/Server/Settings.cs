@@ -14,6 +14,10 @@ namespace StandInServer
         public string catalogPath = Path.Combine(AppContext.BaseDirectory, "catalog.json");
         /// <summary>SERVER_NEW_TUTORIAL_STATE: tutorialState of a new player (0 sends the client to the tutorial match).</summary>
         public int newPlayerTutorialState = 0;
+        /// <summary>SERVER_TURN_TIME: an online match's turn time in ms.</summary>
+        public int turnTime = 15000;
+        /// <summary>SERVER_BOT_WAIT: ms a table waits for players before the server's bots take the empty seats.</summary>
+        public int botWait = 3000;
 
         public static Settings FromEnvironment()
         {
@@ -23,6 +27,8 @@ namespace StandInServer
             if ((v = Environment.GetEnvironmentVariable("SERVER_MIN_VERSION")) != null) s.minVersion = v;
             if ((v = Environment.GetEnvironmentVariable("SERVER_CATALOG")) != null) s.catalogPath = v;
             if ((v = Environment.GetEnvironmentVariable("SERVER_NEW_TUTORIAL_STATE")) != null) s.newPlayerTutorialState = int.Parse(v);
+            if ((v = Environment.GetEnvironmentVariable("SERVER_TURN_TIME")) != null) s.turnTime = int.Parse(v);
+            if ((v = Environment.GetEnvironmentVariable("SERVER_BOT_WAIT")) != null) s.botWait = int.Parse(v);
             return s;
         }
     }

@@ -46,6 +46,7 @@ namespace StandInServer
             RegisterProfile(server);
             RegisterTutorial(server);
             RegisterFriends(server);
+            RegisterMatch(server);
         }
     }
 }

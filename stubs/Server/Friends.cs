@@ -219,24 +219,11 @@ namespace StandInServer
             });
         }
 
-        /// <summary>
-        /// Where a started lobby becomes an online match (catalog.pwfRoom, seat → userId). Until the online match
-        /// server (Match.cs) takes it over, each player is sent the MatchResult the client opens its room from.
-        /// </summary>
+        /// <summary>A started lobby becomes an online match at catalog.pwfRoom, its accepted players seated in lobby order.</summary>
         static void startFriendlyMatch(GameServer server, Dictionary<int, string> seats)
         {
-            var room = server.data.catalog.pwfRoom;
-            var result = new MatchResult
-            {
-                matchId = room.matchId,
-                roomId = Guid.NewGuid().ToString("N"),
-                start_time = now(),
-                users = seats,
-                profiles = seats.Values.Select(id => essential(server.GetPlayer(id))).ToList(),
-                match = room.match,
-            };
-            foreach (var id in seats.Values)
-                server.Push(id, result);
+            var lobby = new Lobby { table = server.data.catalog.pwfRoom, seats = seats.OrderBy(x => x.Key).Select(x => server.GetPlayer(x.Value)).ToArray() };
+            new Room("friendly-" + Guid.NewGuid().ToString("N"), lobby, server.settings.turnTime).open();
         }
     }
 }

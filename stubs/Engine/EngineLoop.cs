@@ -64,7 +64,7 @@ namespace UnityEngine
             behaviours.Remove(mb);
         }
 
-        static bool wakingTree;
+        internal static bool wakingTree;
         static void Wake(MonoBehaviour mb)
         {
             if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
@@ -203,11 +203,13 @@ namespace UnityEngine
         internal bool done;
         object waitingOn;
         float resumeAt;
+        int stepFrame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
 
         internal bool Ready()
         {
+            if (Time.frameCount == stepFrame) return false;
             switch (waitingOn)
             {
                 case null: return true;
@@ -221,6 +223,7 @@ namespace UnityEngine
 
         internal void Step()
         {
+            stepFrame = Time.frameCount;
             waitingOn = null;
             while (!done && stack.Count > 0)
             {

@@ -342,7 +342,10 @@ namespace UnityEngine
             GameObject go = original as GameObject ?? (original as Component)?.gameObject;
             if (go == null) return (Object)MemberwiseCopy(original);
             var map = new Dictionary<Object, Object>();
-            var copy = CopyTree(go, parent, map);
+            EngineLoop.wakingTree = true;
+            GameObject copy;
+            try { copy = CopyTree(go, parent, map); }
+            finally { EngineLoop.wakingTree = false; }
             foreach (var pair in map.ToList())
                 if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
             EngineLoop.WakeTree(copy);
@@ -363,6 +366,7 @@ namespace UnityEngine
                 CopyFields(c, n, typeof(Component));
                 n.gameObject = dst;
                 dst.components.Add(n);
+                if (n is MonoBehaviour mb) EngineLoop.Register(mb);
                 map[c] = n;
             }
             foreach (var child in src.transform.children.ToArray()) CopyTree(child.gameObject, dst.transform, map);

@@ -194,10 +194,11 @@ public class DRItem : MonoBehaviour
     {
         RalbeZa.RalbeZa.Instance.sendDailyRewardRequset((er, result) =>
         {
-            // On an error or a refusal, addedGem is left unchanged and only a dialog is shown; the
-            // chest animation still runs.
+            // On an error or a refusal nothing is added and only a dialog is shown; the chest
+            // animation still runs.
             if (er != null || result.res.type != Norvenex.Entity.MyClientUserData.DailyClaclResult.Type.Ok)
             {
+                addedGem = 0;
                 Dialog.OpenDefault(er != null ? er.message : Localize.Get("Your daily reward is not ready yet"));
                 return;
             }

@@ -289,8 +289,8 @@ public class FreeGemMenu : MonoBehaviour
         {
             string text = "سلام! بازی مارکرفت رو نصب کن، ماروپله آنلاین بازی کن و با کد معرف # الماس جایزه بگیر! ".Replace("#", UserDataManager.getMyUserData().id);
             string text2 = "http://gamestudio.example/norvenex";
-            MenuManager.Instance.LockBack = false;
             SharingHandler.Share(text + text2);
+            MenuManager.Instance.LockBack = false;
         }, delegate ()
         {
             MenuManager.Instance.LockBack = false;

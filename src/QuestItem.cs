@@ -38,7 +38,7 @@ public class QuestItem : MonoBehaviour
             rewtxt.text = "" + initData.prize;
         }
 
-        // Icon 0 only for Active; Done and Collected both use icon 1.
+        // Icon 0 only for Created; Done and Collected both use icon 1.
         if (initData.state != Quest.State.Created)
         {
             sIconImage.sprite = stateIcons[1];

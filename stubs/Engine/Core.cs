@@ -190,28 +190,11 @@ namespace UnityEngine
             var dir = Path.GetDirectoryName(Path.Combine(Folder, path));
             var file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault(f => !f.EndsWith(".meta")) : null;
             if (type.IsAssignableFrom(typeof(TextAsset)) && file != null) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
-            if (type == typeof(Sprite) || type == typeof(Texture2D) || type == typeof(GameObject) || type == typeof(AudioClip))
-                return file == null && type != typeof(Sprite) ? null : Placeholder(type, Path.GetFileName(path));
-            return null;
-        }
-        // Art is not shipped: a sprite, texture or clip loads as a blank placeholder of its name.
-        static Object Placeholder(Type type, string name)
-        {
-            var o = (Object)Activator.CreateInstance(type, true);
-            o.name = name;
-            return o;
-        }
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            var r = new ResourceRequest { asset = Load<T>(path) };
-            r.Complete();
-            return r;
+            // Art is not shipped: a sprite loads as a blank placeholder of its name.
+            return type == typeof(Sprite) ? new Sprite { name = Path.GetFileName(path) } : null;
         }
         public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
-    public class ResourceRequest : AsyncOperation { public Object asset; }
 
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }

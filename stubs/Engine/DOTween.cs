@@ -168,9 +168,3 @@ namespace DG.Tweening
         public static int DOPause(this Component target) => DOTween.Pause(target);
     }
 }
-
-namespace DG.Tweening.Plugins
-{
-    // src imports this namespace (Norvenex/MetaMessage/MetaMessage.cs) and calls nothing in it.
-    static class PluginsManager { }
-}

@@ -1,5 +1,5 @@
 // Stand-in for the Firebase Unity SDK (Firebase, Firebase.Analytics, Firebase.RemoteConfig with its static legacy
-// API, Firebase.Messaging, Firebase.Extensions): the members src/ calls. Analytics records what it is given; remote
+// API, Firebase.Messaging): the members src/ calls. Analytics records what it is given; remote
 // config holds the defaults it is given, and its fetch fails as no Firebase server is reachable here; messaging
 // keeps the topics subscribed.
 using System;
@@ -101,10 +101,4 @@ namespace Firebase.Messaging
         public static Task SubscribeAsync(string topic) { lock (Topics) Topics.Add(topic); return Task.CompletedTask; }
         public static Task UnsubscribeAsync(string topic) { lock (Topics) Topics.Remove(topic); return Task.CompletedTask; }
     }
-}
-
-namespace Firebase.Extensions
-{
-    // src imports this namespace (RemoteConfigManager.cs) and calls nothing in it.
-    static class TaskExtension { }
 }

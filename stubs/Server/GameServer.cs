@@ -208,7 +208,14 @@ namespace StandInServer
             {
                 room.senderId = s.userId;
                 if (roomHandlers.TryGetValue(room.GetType(), out var rh))
-                    rh(s, room);
+                    try
+                    {
+                        rh(s, room);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("[server] " + room.GetType().Name + " failed: " + e);
+                    }
                 else
                     await s.Send(new RoomNotFoundMsg { roomId = room.roomId });
                 return;

@@ -75,7 +75,7 @@ namespace StandInServer
         {
             List<Player> all;
             lock (server.players)
-                all = server.players.Values.ToList();
+                all = server.players.Values.Where(p => header.type != BoardType.Friends || p == me || me.friends.Contains(p.userId)).ToList();
             var rows = all.OrderByDescending(score).Select((p, i) => new LeaderBoardData.LeaderBoardRow
             {
                 userId = p.userId,
@@ -125,7 +125,7 @@ namespace StandInServer
                 p.nextDailyPrize = week[p.nextRewardDay];
                 p.lastDailyRewardTime = DateTime.UtcNow;
                 p.nextDailytime = DateTime.UtcNow.Date.AddDays(1);
-                _ = s.Send(new MyUserProfileResult { data = p });
+                pushProfile(s);
                 return new DailyRewardResponse { res = new MyClientUserData.DailyClaclResult { type = MyClientUserData.DailyClaclResult.Type.Ok, addedGem = added } };
             });
 
@@ -150,7 +150,7 @@ namespace StandInServer
                     return new QuestClaimResponse { res = false, msg = "This quest is not done", quest = q };
                 q.state = Quest.State.Collected;
                 s.player.profile.gem += q.prize;
-                _ = s.Send(new MyUserProfileResult { data = s.player.profile });
+                pushProfile(s);
                 return new QuestClaimResponse { res = true, addedGem = q.prize, quest = q };
             });
 

@@ -133,7 +133,7 @@ namespace StandInServer
                 if (claim == null || !s.player.collectedClaims.Add(claim.id))
                     return new UseClaimResponse { res = false, msg = claim == null ? "No such prize" : "Already collected", claimId = req.claimId };
                 s.player.profile.gem += claim.gem;
-                _ = s.Send(new MyUserProfileResult { data = s.player.profile });
+                pushProfile(s);
                 return new UseClaimResponse { res = true, msg = "", claimId = claim.id, addedGem = claim.gem };
             });
 
@@ -161,7 +161,7 @@ namespace StandInServer
                     }
                 }
                 if (res.res)
-                    _ = s.Send(new MyUserProfileResult { data = s.player.profile });
+                    pushProfile(s);
                 return res;
             });
         }

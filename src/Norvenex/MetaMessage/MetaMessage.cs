@@ -176,12 +176,12 @@ namespace Norvenex.MetaMessage
         public string msg;
     }
 
-    public class UserProfileListRequest : RPCMsg
+    internal class UserProfileListRequest : RPCMsg
     {
         public List<string> targetUserIds;
     }
 
-    public class UserProfileListResult : RPCMsg
+    internal class UserProfileListResult : RPCMsg
     {
         public string msg;
         public List<UserDataEsencial> data;
@@ -197,7 +197,7 @@ namespace Norvenex.MetaMessage
         public MyClientUserData data;
     }
 
-    public class TutorialPassdMessage : RPCMsg
+    internal class TutorialPassdMessage : RPCMsg
     {
         public int tuturialStep;
     }

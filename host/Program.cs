@@ -25,12 +25,7 @@ public static class Program
         {
             Console.WriteLine("scene: " + scene.name);
             if (scene.name == "initScene")
-            {
-                new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
-                var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
-                new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
-                new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
-            }
+                buildInitScene();
             // The tutorial match (GameScene) needs the game scene's objects, which this host does not build.
             if (scene.name == "MenuScene" || scene.name == "GameScene")
             {
@@ -60,8 +55,17 @@ public static class Program
         return exitCode ?? 1;
     }
 
+    /// <summary>What initScene holds: the Initializer and the components it relies on.</summary>
+    public static void buildInitScene()
+    {
+        new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
+        var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
+        new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
+        new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
+    }
+
     /// <summary>The dialog the scene's DialogContainer clones: text, title and button templates under one object.</summary>
-    static Dialog dialogPrefab()
+    public static Dialog dialogPrefab()
     {
         var root = new GameObject("Dialog");
         var dialog = root.AddComponent<Dialog>();

@@ -40,7 +40,7 @@ public class AccountTests : ServerTest
         if (scene.name == "initScene")
             Initializer.instance.recoveryManager = startRecovery = (RecoveryManager)build(typeof(RecoveryManager));
         else
-            new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
+            new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = Program.dialogPrefab();
     }
 
     /// <summary>A panel as its scene holds it: each of its GameObject and component fields gets an object of its own.</summary>

@@ -5,7 +5,6 @@ using StandInServer;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -31,36 +30,9 @@ public abstract class ServerTest : IDisposable
         server.Stop().Wait();
     }
 
-    // What initScene holds: the Initializer and the components it relies on.
     static void buildInitScene(Scene scene, LoadSceneMode mode)
     {
-        if (scene.name != "initScene") return;
-        new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
-        var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
-        new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();
-        new GameObject("Initializer").AddComponent<Initializer>().remoteConfigManager = remoteConfig;
-    }
-
-    protected static Dialog dialogPrefab()
-    {
-        var dialog = new GameObject("Dialog").AddComponent<Dialog>();
-        dialog.dialogAnimator = dialog.gameObject.AddComponent<Animator>();
-        dialog.dialogTextPrefab = template<DialogTextBehaviour>(dialog.gameObject);
-        dialog.dialogTextPrefab.textComponent = dialog.dialogTextPrefab.gameObject.AddComponent<Text>();
-        var button = dialog.dialogButtonPrefab = template<DialogButtonBehaviour>(template<Transform>(dialog.gameObject).gameObject);
-        button.buttonComponent = button.gameObject.AddComponent<Button>();
-        button.buttonImage = button.gameObject.AddComponent<Image>();
-        button.sprites = new Sprite[2];
-        button.textComponent = template<Text>(button.gameObject);
-        return dialog;
-    }
-
-    static T template<T>(GameObject parent) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.SetParent(parent.transform);
-        go.SetActive(false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
+        if (scene.name == "initScene") Program.buildInitScene();
     }
 
     /// <summary>Loads initScene and runs frames until the condition holds.</summary>

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -91,14 +90,8 @@ namespace StandInServer
             }
         }
 
-        /// <summary>Sends a push (reqId null) to each session of the player; one without a socket drops it.</summary>
-        public void Push(string userId, BaseMsg msg)
-        {
-            Session[] to;
-            lock (sessions) to = sessions.Values.Where(x => x.userId == userId).ToArray();
-            foreach (var s in to)
-                _ = s.Send(msg);
-        }
+        /// <summary>Sends a push (reqId null) to the player's latest session; one without a socket drops it.</summary>
+        public void Push(string userId, BaseMsg msg) => _ = GetPlayer(userId).session?.Send(msg);
 
         public async Task Serve(WebSocket socket)
         {

@@ -1,6 +1,5 @@
-// Stand-in for Unity's animation: Animator (keeps its parameters; there are no controllers or clips, so the clip
+// Stand-in for Unity's animation: Animator (takes its parameters; there are no controllers or clips, so the clip
 // playing is a blank one of length 0), AnimationClip and AnimationCurve (Hermite curve through its keys, as Unity).
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,36 +8,24 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         public float speed = 1;
         public static int StringToHash(string name) => name.GetHashCode();
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => parameters[id] = true;
-        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(StringToHash(name), out var v) && v is bool b && b;
-        public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
+        public void SetTrigger(int id) { }
+        public void SetBool(string name, bool value) { }
+        public void SetInteger(string name, int value) { }
+        public void SetFloat(string name, float value) { }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip() } };
     }
 
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     public class AnimationCurve
     {
         public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float t = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, t, t), new Keyframe(timeEnd, valueEnd, t, t));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         // Before the first key and after the last the curve holds their values; between two keys it is the
         // cubic Hermite spline of their values and tangents (stepped when a tangent is infinite).
         public float Evaluate(float time)

@@ -14,13 +14,9 @@ namespace UnityEngine
         public static float maximumDeltaTime = 0.3333333f;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)EngineLoop.RealSeconds;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; private set; }
-        internal static float levelLoadTime;
 
         internal static void BeginFrame()
         {
@@ -28,7 +24,6 @@ namespace UnityEngine
             double dt = last < 0 ? 0 : Math.Min(now - last, maximumDeltaTime);
             last = now;
             unscaled += dt;
-            unscaledDeltaTime = (float)dt;
             deltaTime = (float)dt * timeScale;
             time += deltaTime;
             frameCount++;
@@ -39,8 +34,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild = true;
-        public static ILogger unityLogger = new Logger();
         static void Write(LogType type, object message)
         {
             var text = message?.ToString() ?? "Null";
@@ -48,28 +41,15 @@ namespace UnityEngine
             Application.RaiseLog(text, type == LogType.Exception ? Environment.StackTrace : "", type);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void Break() { }
     }
-    public interface ILogger { bool logEnabled { get; set; } }
-    public class Logger : ILogger { public bool logEnabled { get; set; } = true; }
-
-    public enum RuntimePlatform { WindowsEditor, Android, IPhonePlayer, LinuxPlayer, WindowsPlayer }
-    public enum SystemLanguage { English, Persian, Arabic, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -81,27 +61,10 @@ namespace UnityEngine
         static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
         public static string version => Setting("UNITY_APP_VERSION", "1.0.0");
         public static string identifier => Setting("UNITY_APP_ID", "com.example.dicegame");
-        public static string productName => "DiceGame";
-        public static string companyName => "DiceGame";
-        public static string unityVersion => "2019.4";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isPlaying => true;
-        public static bool isFocused = true;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
         public static string persistentDataPath => PlayerPrefs.Folder;
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
-        /// <summary>The URLs the program asked to open, in order (the host prints them).</summary>
-        public static readonly List<string> openedUrls = new List<string>();
-        public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void Quit() => EngineLoop.Quit();
-        public static void Quit(int exitCode) => EngineLoop.Quit();
     }
 
     public static class SystemInfo
@@ -116,10 +79,6 @@ namespace UnityEngine
             }
         }
         public static string deviceModel => "Linux host";
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int systemMemorySize => 4096;
-        public static string graphicsDeviceName => "none";
     }
 
     public static class PlayerPrefs
@@ -160,11 +119,8 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Data.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0);
-        public static float GetFloat(string key, float defaultValue) => Data.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static void SetString(string key, string value) { Data[key] = value; Save(); }
         public static void SetInt(string key, int value) { Data[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Data[key] = value; Save(); }
         public static void Save()
         {
             lock (Data) File.WriteAllText(FilePath, Newtonsoft.Json.JsonConvert.SerializeObject(Data, Newtonsoft.Json.Formatting.Indented));
@@ -176,7 +132,6 @@ namespace UnityEngine
         public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text ?? "");
     }
 
     public static class Resources
@@ -200,32 +155,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
     [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
     [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 }
 
 namespace UnityEngine
 {
-    // Assets: the art is not shipped, so these are blank placeholders carrying a name and a size.
-    public partial class Texture : Object { public int width = 1, height = 1; }
-    public partial class Texture2D : Texture
-    {
-        public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-    }
-    public partial class Sprite : Object
-    {
-        public Texture2D texture = new Texture2D();
-        public Rect rect => new Rect(0, 0, texture.width, texture.height);
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(texture.width / 100f, texture.height / 100f, 0));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
-    }
+    // Assets: the art is not shipped, so these are blank placeholders carrying a name.
+    public partial class Sprite : Object { }
     public partial class AudioClip : Object { public float length; }
 }

@@ -13,7 +13,7 @@ namespace DG.Tweening
     public delegate void DOSetter<in T>(T pNewValue);
 
     public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack }
-    public enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8, W = 16 }
+    public enum AxisConstraint { X = 2, Y = 4, Z = 8 }
 
     public abstract class Tween
     {

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player's frame loop: Awake/OnEnable/Start/Update/LateUpdate/OnDisable/OnDestroy,
-// coroutines and their yield instructions, Invoke, Destroy at the end of the frame. EngineLoop.RunFrame and
+// coroutines and their yield instructions, Destroy at the end of the frame. EngineLoop.RunFrame and
 // RunUntil are the one public call with which the host and the tests run frames.
 using System;
 using System.Collections;
@@ -12,17 +12,13 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        internal class Invocation { public string method; public float at; public float repeat; }
-
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float at)> toDestroy = new List<(Object, float)>();
         static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static readonly List<Action> afterFrame = new List<Action>();
 
         /// <summary>Runs an action on the frame loop's thread at the start of the next frame.</summary>
         public static void Post(Action a) => mainThreadQueue.Enqueue(a);
-        internal static void AtEndOfFrame(Action a) => afterFrame.Add(a);
 
         internal static MethodInfo Method(Type t, string name)
         {
@@ -44,11 +40,6 @@ namespace UnityEngine
             try { result = m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return; }
             if (result is IEnumerator routine && !mb.destroyed) mb.StartCoroutine(routine);
-        }
-
-        internal static void Send(GameObject go, string name, object arg)
-        {
-            foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray()) Call(mb, name, arg);
         }
 
         internal static void Register(MonoBehaviour mb)
@@ -108,17 +99,9 @@ namespace UnityEngine
                 if (mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
                 foreach (var c in mb.coroutines.ToArray()) if (!c.done && c.Ready()) c.Step();
                 mb.coroutines.RemoveAll(c => c.done);
-                foreach (var i in mb.invokes.ToArray())
-                {
-                    if (Time.time < i.at || mb.destroyed) continue;
-                    if (i.repeat > 0) i.at += i.repeat; else mb.invokes.Remove(i);
-                    Call(mb, i.method);
-                }
             }
             foreach (var mb in behaviours.ToArray())
                 if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "LateUpdate");
-            var actions = afterFrame.ToArray(); afterFrame.Clear();
-            foreach (var a in actions) a();
             foreach (var d in toDestroy.ToArray())
                 if (d.at <= Time.time) { toDestroy.Remove(d); d.obj.DestroyNow(); }
             SceneManagement.SceneManager.EndOfFrame();
@@ -147,13 +130,6 @@ namespace UnityEngine
             foreach (var go in GameObject.all.ToArray()) go.DestroyNow();
             toDestroy.Clear();
         }
-
-        /// <summary>Sends OnApplicationPause / OnApplicationFocus to every behaviour, as the player does.</summary>
-        public static void SetPaused(bool paused)
-        {
-            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationFocus", !paused);
-            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationPause", paused);
-        }
     }
 
     public class YieldInstruction { }
@@ -166,7 +142,6 @@ namespace UnityEngine
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float until;
@@ -179,18 +154,10 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -199,13 +166,12 @@ namespace UnityEngine
     {
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator root;
         internal bool done;
         object waitingOn;
         float resumeAt;
         int stepFrame = -1;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
         internal bool Ready()
         {

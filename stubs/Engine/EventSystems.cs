@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.EventSystems: UIBehaviour (base of the UI components), the EventSystem and the
-// pointer event data a click carries. There is no pointer input; a test clicks through IPointerClickHandler.
+// Stand-in for UnityEngine.EventSystems: UIBehaviour (base of the UI components) and the EventSystem. There is no
+// pointer input.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
         public bool IsDestroyed() => this == null;
     }
 
@@ -24,19 +23,4 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable() => systems.Add(this);
         protected override void OnDisable() => systems.Remove(this);
     }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
-        public InputButton button;
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 }

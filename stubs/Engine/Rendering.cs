@@ -1,18 +1,15 @@
 // Stand-in for Unity's rendering components: Material, Mesh, MeshFilter, the renderers, Canvas, Camera,
 // ParticleSystem, Collider2D and Gizmos. Nothing is drawn: they hold what the scripts set.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
     public class Material : Object
     {
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Material() { }
-        public Material(Material source) { name = source.name; color = source.color; foreach (var f in source.floats) floats[f.Key] = f.Value; }
+        public Material(Material source) { name = source.name; color = source.color; }
         public Color color = Color.white;
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
+        public void SetFloat(string name, float value) { }
     }
 
     public class Mesh : Object { }
@@ -35,7 +32,6 @@ namespace UnityEngine
             }
             set { m_Materials = value.ToArray(); instanced = false; }
         }
-        public Material material { get => materials.FirstOrDefault(); set => materials = new[] { value }; }
     }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
     public class MeshRenderer : Renderer { }
@@ -48,7 +44,6 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        float playedAt = float.NegativeInfinity;
         float duration = 5;
         public struct MainModule
         {
@@ -56,8 +51,7 @@ namespace UnityEngine
             public float duration { get => system.duration; set => system.duration = value; }
         }
         public MainModule main => new MainModule { system = this };
-        public bool isPlaying => Time.time - playedAt < duration;
-        public void Play() => playedAt = Time.time;
+        public void Play() { }
     }
 
     public class Collider2D : Behaviour { }

@@ -7,14 +7,12 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => name != null;
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -22,14 +20,10 @@ namespace UnityEngine.SceneManagement
         static Scene active = new Scene { name = "initScene" };
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pending = new List<(string, LoadSceneMode, AsyncOperation)>();
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-        public static int sceneCount => 1;
 
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, new AsyncOperation()));
-        public static void LoadScene(int sceneBuildIndex) => LoadScene("scene" + sceneBuildIndex);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -37,7 +31,6 @@ namespace UnityEngine.SceneManagement
             pending.Add((sceneName, mode, op));
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { var op = new AsyncOperation(); op.Complete(); return op; }
 
         internal static void EndOfFrame()
         {
@@ -49,10 +42,7 @@ namespace UnityEngine.SceneManagement
                 if (mode == LoadSceneMode.Single)
                 {
                     foreach (var go in GameObject.all.Where(g => g.transform.parent == null && !g.dontDestroy).ToArray()) go.DestroyNow();
-                    sceneUnloaded?.Invoke(old);
                     active = new Scene { name = name, buildIndex = old.buildIndex + 1 };
-                    Time.levelLoadTime = Time.time;
-                    activeSceneChanged?.Invoke(old, active);
                 }
                 sceneLoaded?.Invoke(active, mode);
                 op.Complete();

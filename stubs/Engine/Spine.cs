@@ -16,9 +16,8 @@ namespace Spine
     public class Skeleton
     {
         readonly Dictionary<string, Slot> slots = new Dictionary<string, Slot>();
-        public string Skin { get; private set; }
         public Slot FindSlot(string slotName) => slots.TryGetValue(slotName, out var s) ? s : slots[slotName] = new Slot(slotName);
-        public void SetSkin(string skinName) => Skin = skinName;
+        public void SetSkin(string skinName) { }
     }
 }
 

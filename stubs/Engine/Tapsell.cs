@@ -7,7 +7,7 @@ namespace TapsellSDK
 {
     public enum PermissionHandlerMode { SHOW_ALWAYS }
     public class TapsellAd { }
-    public class TapsellError { public string message; }
+    public class TapsellError { }
     public class TapsellAdFinishedResult { public bool completed, rewarded; }
     public class TapsellShowOptions
     {

@@ -8,11 +8,10 @@ namespace UnityEngine
 {
     public class Font : Object { }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum HorizontalWrapMode { Wrap }
 
     public struct TextGenerationSettings
     {
-        public Font font;
         public int fontSize;
         public bool richText;
         public HorizontalWrapMode horizontalOverflow;

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI: Graphic/MaskableGraphic, Text, Image, Selectable, Button, InputField,
-// ScrollRect, Shadow/Outline. Nothing is drawn: the components hold their state, Text lays out with
-// TextGenerator, a Button click runs onClick, InputField raises its events as Unity's does.
+// ScrollRect, Shadow. Nothing is drawn: the components hold their state, Text lays out with
+// TextGenerator, InputField raises its events as Unity's does.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -33,7 +33,7 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
-            font = font, fontSize = fontSize, richText = supportRichText, horizontalOverflow = horizontalOverflow, generationExtents = extents,
+            fontSize = fontSize, richText = supportRichText, horizontalOverflow = horizontalOverflow, generationExtents = extents,
         };
     }
 
@@ -51,27 +51,21 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Graphic targetGraphic;
         public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
-        public virtual bool IsInteractable() => interactable;
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke();
-        }
     }
 
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine }
         string m_Text = "";
         public LineType lineType;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public bool isFocused { get; private set; }
         // As Unity's: setting the text by code raises onValueChanged (not onEndEdit), after a single-line field drops
         // line breaks and tabs.
         public string text
@@ -85,7 +79,7 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_Text);
             }
         }
-        public void ActivateInputField() => isFocused = true;
+        public void ActivateInputField() { }
     }
 
     public class ScrollRect : UIBehaviour
@@ -96,5 +90,4 @@ namespace UnityEngine.UI
 
     public abstract class BaseMeshEffect : UIBehaviour { }
     public class Shadow : BaseMeshEffect { public Color effectColor = new Color(0f, 0f, 0f, 0.5f); }
-    public class Outline : Shadow { }
 }

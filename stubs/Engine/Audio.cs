@@ -1,5 +1,5 @@
 // Stand-in for Unity's audio: AudioSource (plays by the clock: a clip ends after its length, unless looped) and
-// UnityEngine.Audio's mixer snapshots. No sound is made.
+// UnityEngine.Audio's mixer snapshots (TransitionTo makes the snapshot its mixer's current one). No sound is made.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
@@ -19,8 +19,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
+    public class AudioMixer : Object { public AudioMixerSnapshot snapshot; }
     public class AudioMixerSnapshot : Object
     {
-        public void TransitionTo(float timeToReach) { }
+        public AudioMixer audioMixer;
+        public void TransitionTo(float timeToReach) { if (audioMixer != null) audioMixer.snapshot = this; }
     }
 }

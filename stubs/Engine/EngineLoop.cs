@@ -130,6 +130,13 @@ namespace UnityEngine
             foreach (var go in GameObject.all.ToArray()) go.DestroyNow();
             toDestroy.Clear();
         }
+
+        /// <summary>The app leaves or comes back to the foreground: OnApplicationFocus and OnApplicationPause to every behaviour.</summary>
+        public static void SetPaused(bool paused)
+        {
+            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationFocus", !paused);
+            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationPause", paused);
+        }
     }
 
     public class YieldInstruction { }

@@ -102,7 +102,6 @@ namespace StandInServer
                     return new SetReferalResponse { res = false, msg = msg, referalCode = req.referalCode };
                 p.usedFreeGemPack.Add(FreeGemPackage.Referal);
                 p.gem += prize;
-                server.GetPlayer(req.referalCode).profile.gem += prize;
                 pushProfile(s);
                 return new SetReferalResponse { res = true, referalCode = req.referalCode, gem = prize };
             });

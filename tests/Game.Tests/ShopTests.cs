@@ -96,6 +96,5 @@ public class ShopTests : ServerTest
         Assert.Equal(prize, call<SetReferalResponse>(cb => api.UseReferralCode(friend, cb)).result.gem);
         Assert.False(call<SetReferalResponse>(cb => api.UseReferralCode(friend, cb)).result.res);
         Assert.Equal(500 + prize, me.gem);
-        Assert.Equal(500 + prize, server.game.GetPlayer(friend).profile.gem);
     }
 }

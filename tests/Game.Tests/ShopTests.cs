@@ -29,6 +29,30 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void OnlyAPurchaseTheStoreRecordedAsPaidIsCreditedAndOnlyOnce()
+    {
+        signIn();
+        BazaarPlugin.BazaarPurchase paid = null;
+        System.Action<BazaarPlugin.BazaarPurchase> onPaid = p => paid = p;
+        BazaarPlugin.IABEventManager.purchaseSucceededEvent += onPaid;
+        BazaarPlugin.BazaarIAB.testPays = sku => true;
+        try
+        {
+            BazaarPlugin.BazaarIAB.purchaseProduct("gem_small", new JObject { { "userId", me.id } }.ToString());
+            Assert.True(UnityEngine.EngineLoop.RunUntil(() => paid != null, 5));
+        }
+        finally
+        {
+            BazaarPlugin.BazaarIAB.testPays = null;
+            BazaarPlugin.IABEventManager.purchaseSucceededEvent -= onPaid;
+        }
+        var purchase = new IAPHandler.PurchaseResponse { market = "bazaar", token = paid.PurchaseToken };
+        Assert.Equal(500, call<IAPVerifyResponse>(cb => IAPApi.Instance.SendIAPCheck("gem_small", purchase, cb)).result.addedCoin);
+        Assert.True(call<IAPVerifyResponse>(cb => IAPApi.Instance.SendIAPCheck("gem_small", purchase, cb)).result.allreadyConsumed);
+        Assert.Equal(1000, player.profile.gem);
+    }
+
+    [Fact]
     public void AvatarBoughtAndSelectedChangesGemsOwnedItemsAndAvatar()
     {
         signIn();

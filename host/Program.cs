@@ -1,5 +1,6 @@
-// Example host: does the Unity player's part for the game's start and no more. It builds what initScene holds
-// (the Initializer with the AnalyticsHandler and RemoteConfigManager it relies on), runs the frame loop, prints
+// Example host: does the Unity player's part for the game's start and no more. It builds the start scene's
+// OverlayCanvas, which loads initScene, and what initScene holds (the Initializer with the AnalyticsHandler and
+// RemoteConfigManager it relies on, and the install ping's DownloadSubmit), runs the frame loop, prints
 // each scene it enters, and on MenuScene prints the signed-in player and ends; if the start ends in a dialog
 // (old version, no connection) it prints the dialog and ends.
 // Settings: SERVER_URL (the game backend, given to Initializer.url), UNITY_PREFS_DIR (PlayerPrefs folder, read by
@@ -35,7 +36,7 @@ public static class Program
             }
         };
 
-        SceneManager.LoadScene("initScene");
+        buildStartScene();
         var end = DateTime.UtcNow.AddSeconds(60);
         while (exitCode == null && DateTime.UtcNow < end)
         {
@@ -55,9 +56,32 @@ public static class Program
         return exitCode ?? 1;
     }
 
-    /// <summary>What initScene holds: the Initializer and the components it relies on.</summary>
+    /// <summary>
+    /// The start scene: the OverlayCanvas with the loading page, toast, connection dialog and offline button its code
+    /// uses. It is woken once all are in place, and its Awake loads initScene.
+    /// </summary>
+    public static void buildStartScene()
+    {
+        var root = new GameObject("OverlayCanvas");
+        root.SetActive(false);
+        var overlay = root.AddComponent<OverlayCanvas>();
+        overlay.loadingPage = template<Image>(root, "LoadingPage").gameObject;
+        overlay.offlineButton = template<Button>(root, "OfflineButton").gameObject;
+        overlay.toasttext = template<Text>(root, "Toast");
+        overlay.toastltext = template<Text>(root, "LittleToast");
+        overlay.toastTM = overlay.toasttext.gameObject.AddComponent<TransformManager>();
+        overlay.connectionDialogueText = template<Text>(root, "ConnectionDialogue");
+        overlay.connectionDialogue = overlay.connectionDialogueText.gameObject;
+        overlay.connectionDialogueTransitor = overlay.connectionDialogue.AddComponent<TransitionHelper>();
+        overlay.connectionDialogueTransitor.preTransit = new TransitionHelper[0];
+        overlay.connectionDialogueTransitor.transforms = new TransformManager[0];
+        root.SetActive(true);
+    }
+
+    /// <summary>What initScene holds: the Initializer and the components it relies on, and the install ping.</summary>
     public static void buildInitScene()
     {
+        new GameObject("DownloadSubmit").AddComponent<DownloadSubmit>();
         new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = dialogPrefab();
         var remoteConfig = new GameObject("RemoteConfigManager").AddComponent<RemoteConfigManager>();
         new GameObject("AnalyticsHandler").AddComponent<AnalyticsHandler>();

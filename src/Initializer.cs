@@ -132,6 +132,8 @@ public class Initializer : MonoBehaviour
 
         mainApi = MainApi.Instance;
         mainApi.OnConnectionStatusChanged += onConnectionStatusChanged;
+        // A saved login the server refuses (ForceLogout) runs the start again, which signs up a new player.
+        mainApi.OnLogout += Reload;
 
         RalbeZa.RalbeZa.Instance.setup();
         PwfApi.Instance.setup();
@@ -241,6 +243,7 @@ public class Initializer : MonoBehaviour
         if (mainApi != null)
         {
             mainApi.OnConnectionStatusChanged -= onConnectionStatusChanged;
+            mainApi.OnLogout -= Reload;
         }
     }
 

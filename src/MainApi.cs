@@ -88,7 +88,7 @@ public class MainApi : MonoBehaviour {
             if (ret == null) {
                 Config.SetPref("ApiInfoUrl", baseUrl);
                 var handler = (String)json["handler"];
-                if (String.Compare(Application.version, (String)json["minVersion"], StringComparison.Ordinal) < 0) {
+                if (new Version(Application.version) < new Version((String)json["minVersion"])) {
                     onResult(null, new InitializeData() {
                         status = InitializeData.Status.OldClientVersion,
                         url = url,
@@ -250,9 +250,8 @@ public class MainApi : MonoBehaviour {
         client.AddListener(type: ClientEventType.ForceLogout, action: (ClientEventArgs args) => {
             Debug.Log(message: "Forced Logout");
             connectionStatusChanged(ClientEventType.ForceLogout);
-            DravoliaAuthentication.Logout();
             Destroy(gameObject);
-            if(OnLogout != null) OnLogout();
+            Logout(null);
         });
 
         client.AddListener(type: ClientEventType.DirectMessage, action: (ClientEventArgs args) => {

@@ -109,9 +109,9 @@ namespace StandInServer
                     var msg = ClientSerilizer.deserilizerAll(frame.body, typeof(BaseMsg)) as BaseMsg;
                     if (msg is StartMsg start)
                     {
+                        // A refused login's socket stays open until the client, told to log out, closes it: a close
+                        // right after the ForceLogoutMsg can overtake it.
                         session = await startSession(conn, start, frame.msgId);
-                        if (session == null)
-                            break;
                         continue;
                     }
                     if (session == null)

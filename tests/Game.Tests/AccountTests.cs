@@ -18,13 +18,6 @@ public class AccountTests : ServerTest
 
     public AccountTests()
     {
-        // The start scene's overlay with its loading page, kept through every scene.
-        var overlay = new GameObject("OverlayCanvas");
-        overlay.SetActive(false);
-        UnityEngine.Object.DontDestroyOnLoad(overlay);
-        OverlayCanvas.instance = overlay.AddComponent<OverlayCanvas>();
-        OverlayCanvas.instance.loadingPage = new GameObject("loadingPage");
-        OverlayCanvas.instance.loadingPage.transform.SetParent(overlay.transform);
         SceneManager.sceneLoaded += addStartRecovery;
     }
 

@@ -35,10 +35,10 @@ public abstract class ServerTest : IDisposable
         if (scene.name == "initScene") Program.buildInitScene();
     }
 
-    /// <summary>Loads initScene and runs frames until the condition holds.</summary>
+    /// <summary>Builds the start scene, whose overlay loads initScene, and runs frames until the condition holds.</summary>
     protected static void start(Func<bool> until)
     {
-        SceneManager.LoadScene("initScene");
+        Program.buildStartScene();
         EngineLoop.RunFrame();
         Assert.True(EngineLoop.RunUntil(until, 30));
     }

@@ -24,6 +24,17 @@ public class StartTests : ServerTest
     }
 
     [Fact]
+    public void ASavedLoginTheServerRefusesStartsAgainAsANewPlayer()
+    {
+        signIn();
+        var refused = DravoliaAuthentication.cachedUserId;
+        server.accounts.Logout(refused, DravoliaAuthentication.cachedLoginToken);
+        signIn();
+        Assert.NotEqual(refused, DravoliaAuthentication.cachedUserId);
+        Assert.Equal(DravoliaAuthentication.cachedUserId, UserDataManager.getMyUserData().id);
+    }
+
+    [Fact]
     public void OldClientIsToldToUpdate()
     {
         server.game.settings.minVersion = "9.9.9";

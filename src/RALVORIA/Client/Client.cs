@@ -442,8 +442,8 @@ namespace RALVORIA.Client {
 
 		
 		/// <summary>
-		/// Pending RPCs are failed with the timeout error, and each completion removes itself from
-		/// rpcCallbacks during the loop over it.
+		/// Pending RPCs are failed with the timeout error; the loop runs over a copy, since each
+		/// completion removes itself from rpcCallbacks.
 		/// </summary>
 		private void resetSession(ConnectionSettingsMsg msg) {
 			if(!String.IsNullOrEmpty(this.sessionId)) {
@@ -452,7 +452,7 @@ namespace RALVORIA.Client {
 					token = 0;
 					reconnectionServer = null;
 					sendQ.Clear();
-					foreach(var pair in rpcCallbacks) {
+					foreach(var pair in new List<RPCCall>(rpcCallbacks)) {
 						invokeRpcTimeout(pair);
 					}
 					callEvent(ClientEventType.SessionReset, new ClientEventArgs());

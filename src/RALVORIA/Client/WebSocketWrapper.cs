@@ -164,8 +164,8 @@ namespace RALVORIA.Client
                     var _msg =           msg.Serialize();
                     UnityEngine.Debug.Log("SendingString [" + msg + "] " + _msg);
 
-                    // A true result means the send was started while open, not that it was
-                    // delivered. The callback's outcome is ignored.
+                    // A true result means the message was handed to the socket while it was open,
+                    // not that it was delivered.
                     socket.Send(_msg);
                     
                     return true;

@@ -245,7 +245,8 @@ namespace UnityEngine
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 
-    // Copies a GameObject with its components and children, as Object.Instantiate does: fields are copied, and
+    // Copies a GameObject with its components and children, as Object.Instantiate does: fields are copied (a
+    // UnityEvent as a new one, without the listeners code added; a [Serializable] plain object member-wise), and
     // references into the copied hierarchy point at the copies.
     static class Cloner
     {
@@ -261,7 +262,7 @@ namespace UnityEngine
             try { copy = CopyTree(go, parent, map); }
             finally { EngineLoop.wakingTree = false; }
             foreach (var pair in map.ToList())
-                if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
+                if (pair.Value is Component c && !(c is Transform)) Remap(c, map, typeof(Component));
             EngineLoop.WakeTree(copy);
             return map[original];
         }
@@ -293,21 +294,28 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsInitOnly && f.DeclaringType != typeof(MonoBehaviour) && f.Name != "_parent") yield return f;
         }
-        static void CopyFields(object src, object dst, Type stop)
+        static object CopyFields(object src, object dst, Type stop)
         {
             // A dictionary is not serialized: the copy keeps the one its own initializer made.
             foreach (var f in Fields(src.GetType(), stop)) if (!(f.GetValue(src) is IDictionary)) f.SetValue(dst, CopyValue(f.GetValue(src)));
+            return dst;
         }
         static object CopyValue(object v) =>
-            v is Array a && !(v is Object) ? a.Clone()
+            v is Events.UnityEventBase ? Activator.CreateInstance(v.GetType(), true)
+            : v is Array a && !(v is Object) ? a.Clone()
             : v != null && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(v.GetType(), v)
+            : Serialized(v) ? CopyFields(v, Activator.CreateInstance(v.GetType(), true), null)
             : v;
-        static void Remap(Component c, Dictionary<Object, Object> map)
+        // A [Serializable] class of the game's or the engine's (not .NET's, as string), which Unity serializes in place.
+        static bool Serialized(object v) => v != null && !(v is Object) && v.GetType().IsClass
+            && v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v.GetType().Namespace ?? "").StartsWith("System");
+        static void Remap(object c, Dictionary<Object, Object> map, Type stop)
         {
-            foreach (var f in Fields(c.GetType(), typeof(Component)))
+            foreach (var f in Fields(c.GetType(), stop))
             {
                 var v = f.GetValue(c);
                 if (v is Object o && map.TryGetValue(o, out var n)) f.SetValue(c, n);
+                else if (Serialized(v)) Remap(v, map, null);
                 else if (v is IList list && !(v is Array arr && arr.IsReadOnly))
                     for (int i = 0; i < list.Count; i++)
                         if (list[i] is Object lo && map.TryGetValue(lo, out var ln)) list[i] = ln;

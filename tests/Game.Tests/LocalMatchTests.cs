@@ -37,13 +37,6 @@ public class LocalMatchTests : ServerTest
         public long getOfsset() => 0;
     }
 
-    static T part<T>(GameObject parent) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.SetParent(parent.transform);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     static T[] parts<T>(GameObject parent, int n) where T : Component => Enumerable.Range(0, n).Select(_ => part<T>(parent)).ToArray();
 
     // What GameScene holds for these jobs: the controller, the board (dice and the snake and ladder prefabs) and the

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Norvenex.Entity;
 using Norvenex.NewsModule.Messages;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>News, inbox, claims and gift codes through EmailNewsApi against the stand-in server.</summary>
@@ -71,5 +74,52 @@ public class NewsTests : ServerTest
         Assert.Equal(UseGitCardResponse.ErrorType.NotStarted, call<UseGitCardResponse>(cb => api.useGiftShortCode("S50", cb)).result.errorType);
         server.game.news.giftCodes.Find(c => c.code == "SOON").start = DateTime.UtcNow;
         Assert.True(call<UseGitCardResponse>(cb => api.useGiftShortCode("S50", cb)).result.res);
+    }
+
+    /// <summary>
+    /// The news tab as the menu fills it: NewsHandler lists each news item as a copy of one item prefab; a press on
+    /// one item's gift button sends that item's code alone.
+    /// </summary>
+    [Fact]
+    public void ANewsItemsButtonSendsItsOwnGiftCodeOnly()
+    {
+        var at = DateTime.UtcNow.AddMinutes(-5);
+        server.game.news.news.Add(new News { id = 3, title = "Another gift", body = "", publishDate = at, lastUpdate = at,
+            buttons = { new News.Button { behaviour = News.Behaviour.openGiftCard, text = "Get", data = "HELLO" } } });
+        signIn();
+        var sent = new List<string>();
+        var use = server.game.rpcHandlers[typeof(UseGitCardRequest)];
+        server.game.rpcHandlers[typeof(UseGitCardRequest)] = (s, r) => { sent.Add(((UseGitCardRequest)r).giftCode); return use(s, r); };
+        var api = EmailNewsApi.Instance;
+        api.loadAll();
+        call<GetNewsResponse>(cb => api.getAllNews(cb));
+        Assert.True(EngineLoop.RunUntil(() => api.getNewsList().Count == 3, 20));
+
+        var screen = new GameObject("NewsScreen");
+        screen.SetActive(false);
+        var prefabs = new GameObject("prefabs");
+        prefabs.SetActive(false);
+        var handler = part<NewsHandler>(screen);
+        handler.newscontainer = part<Transform>(screen);
+        var ui = handler.newsmanagerUI = part<NewsManagerUI>(prefabs);
+        (ui.EmptyItem, ui.EmptyTxt, ui.currencyItem) = (new GameObject("empty"), part<Text>(prefabs), new GameObject("gems"));
+        var prefab = handler.newsItemPrefab = part<NewsItem>(prefabs);
+        (prefab.timeTxt, prefab.DateTxt, prefab.Title, prefab.description) = (part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject));
+        (prefab.IconBox, prefab.CollectedObj) = (part<Image>(prefab.gameObject), new GameObject("collected"));
+        prefab.CollectedObj.transform.SetParent(prefab.transform);
+        prefab.buttonContainer = part<Transform>(prefab.gameObject).gameObject;
+        prefab.button = part<Button>(prefab.buttonContainer);
+        prefab.buttonTxt = part<Text>(prefab.button.gameObject);
+        screen.SetActive(true);
+        EngineLoop.RunFrame();
+
+        var items = handler.newscontainer.GetComponentsInChildren<NewsItem>();
+        Assert.Equal(3, items.Length);
+        var pressed = items.Single(x => x.Title.text == "A gift");
+        pressed.button.onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => pressed.CollectedObj.activeSelf, 20));
+        // The server answers one player's requests in order: by this answer, any code sent with the press is in.
+        call<GetNewsResponse>(cb => api.getAllNews(cb));
+        Assert.Equal(new[] { "WELCOME" }, sent);
     }
 }

@@ -46,6 +46,14 @@ public abstract class ServerTest : IDisposable
     /// <summary>Starts the game as a player (a new one, or the one the prefs hold) and waits for MenuScene.</summary>
     protected static void signIn() => start(() => SceneManager.GetActiveScene().name == "MenuScene" && Initializer.instance == null);
 
+    /// <summary>A component on a new child object of the parent.</summary>
+    protected static T part<T>(GameObject parent) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.transform.SetParent(parent.transform);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
     /// <summary>Makes a call that answers through a callback, and runs frames until it answers.</summary>
     protected static (RPCError error, T result) call<T>(Action<Action<RPCError, T>> send)
     {

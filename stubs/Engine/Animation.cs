@@ -25,7 +25,7 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        public Keyframe[] keys;
+        public Keyframe[] keys = new Keyframe[0];
         // Before the first key and after the last the curve holds their values; between two keys it is the
         // cubic Hermite spline of their values and tangents (stepped when a tangent is infinite).
         public float Evaluate(float time)

@@ -398,9 +398,10 @@ namespace StandInServer
                 msg.userId = s.userId;
                 r.send(msg, s.player);
             });
-            // The kick gets a new section so that the players take the state.
+            // The kick gets a new section so that the players take the state; the player who left is out of the room.
             room<GameLeaveRequest>(server, (r, role, s, msg) =>
             {
+                s.player.room = null;
                 r.logic.kickPlayer(role);
                 r.logic.section_id++;
                 r.send(new GameConfigResult { data = r.logic.getState(true) });

@@ -168,13 +168,4 @@ public class FriendsTests : ServerTest
         Assert.Equal(FriendItem.FriendStatus.ReadyToRefuse, rows[2].friendItemData.friendStatus);
         Assert.NotEqual(FriendItem.FriendStatus.ReadyToRefuse, rows[3].friendItemData.friendStatus);
     }
-
-    /// <summary>A component on an inactive object, so no Awake or Start of its own runs.</summary>
-    static T ui<T>(Transform parent = null) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        go.transform.SetParent(parent);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
 }

@@ -28,14 +28,20 @@ public class OnlineMatchTests : ServerTest
 
     readonly Ends ends = new Ends();
 
-    // Signs in and gives the menu its terminal, as MenuManager.Start does.
     void menu()
     {
         server.game.settings.botWait = 500;
         signIn();
+        menuStart();
+    }
+
+    // The menu's start as MenuManager.Start makes it: a new terminal, then ImReadyToMatch.
+    void menuStart()
+    {
         terminal = new GameTerminalFinal();
         AbstractGameTerminal.terminal = terminal;
         MatchFindingApi.Instance.game_terminal = terminal;
+        Assert.Null(call<MatchRequestResponse>(cb => MatchFindingApi.Instance.sendImReady(cb)).error);
     }
 
     static MatchRequestResponse askForTable()
@@ -142,7 +148,7 @@ public class OnlineMatchTests : ServerTest
     }
 
     [Fact]
-    public void ARollAndAMoveOutOfTurnAreRefused()
+    public void ARollAndAMoveOutOfTurnAreRefusedAndAPlayerWhoLeftStaysOut()
     {
         var received = new List<RoomMsg>();
         menu();
@@ -160,6 +166,15 @@ public class OnlineMatchTests : ServerTest
         var master = server.game.GetPlayer(DravoliaAuthentication.cachedUserId).room.logic;
         Assert.Equal(GameLogic.State.WToRoll, master.state);
         Assert.Equal(0, master.section_id);
+
+        // Left through the game scene's leave button; back on the menu the room is not pushed again.
+        GameController.Instance = ui<GameController>();
+        GameController.Instance.gameLogic = logic;
+        ui<GameSceneManager>().LeavingTheRoom();
+        menuStart();
+        EngineLoop.RunFor(0.5);
+        Assert.Null(terminal.start_msg);
+        Assert.Null(server.game.GetPlayer(DravoliaAuthentication.cachedUserId).room);
         other.Dispose();
     }
 

@@ -63,4 +63,13 @@ public abstract class ServerTest : IDisposable
         Assert.True(EngineLoop.RunUntil(() => done, 20), "no answer");
         return answer;
     }
+
+    /// <summary>A component on an inactive object, so no Awake or Start of its own runs.</summary>
+    protected static T ui<T>(Transform parent = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(parent);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
 }

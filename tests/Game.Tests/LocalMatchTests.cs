@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Norvenex.Entity;
 using Norvenex.GameLogic;
+using Norvenex.MetaMessage;
 using RALVORIA.PrivelixGameCenter;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -163,5 +164,11 @@ public class LocalMatchTests : ServerTest
         var me = server.game.GetPlayer(DravoliaAuthentication.cachedUserId);
         Assert.True(EngineLoop.RunUntil(() => UserDataManager.getMyUserData().tutorialState == 1 && me.profile.tutorialState == 1, 10));
         signIn();
+        var prize = CatalogManager.GetCatalog().tutorialPrize;
+        Assert.Equal(500 + prize, UserDataManager.getMyUserData().gem);
+
+        // A second pass of the tutorial pays nothing.
+        call<TutorialPassdMessageResult>(cb => RalbeZa.RalbeZa.Instance.setTutorialStep(cb));
+        Assert.Equal(500 + prize, me.profile.gem);
     }
 }

@@ -31,7 +31,9 @@ namespace StandInServer
         static void RegisterShop(GameServer server)
         {
             var catalog = server.data.catalog;
+            BuyableItem avatar(int id) => server.data.buyableItems.Find(x => x.id == id && x.btype == BuyableItem.Type.Avatar);
 
+            // A bought avatar is worn, as the answer's targetId tells the client.
             rpc<BuyItemRequest>(server, (s, req) =>
             {
                 var p = s.player.profile;
@@ -44,6 +46,7 @@ namespace StandInServer
                     return new BuyItemResponse { res = false, msg = msg, targetId = req.targetId, currentGem = p.gem };
                 p.gem -= item.price;
                 p.ownedItems.Add(item.itemId);
+                p.avatarId = avatar(item.itemId)?.pid ?? p.avatarId;
                 pushProfile(s);
                 return new BuyItemResponse { res = true, targetId = item.itemId, currentGem = p.gem };
             });
@@ -51,7 +54,7 @@ namespace StandInServer
             rpc<UseItemRequest>(server, (s, req) =>
             {
                 var p = s.player.profile;
-                var item = server.data.buyableItems.Find(x => x.id == req.targetId && x.btype == BuyableItem.Type.Avatar);
+                var item = avatar(req.targetId);
                 if (item == null || !p.HasItem(item.id))
                     return new UseItemResponse { res = false, msg = "You do not own this avatar", targetId = req.targetId };
                 p.avatarId = item.pid;

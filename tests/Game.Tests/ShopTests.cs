@@ -1,7 +1,12 @@
+using System.Linq;
+using EnhancedScrollerDemos.SuperSimpleDemo;
+using EnhancedUI.EnhancedScroller;
 using Newtonsoft.Json.Linq;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using StandInServer;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Norvenex.Entity.Catalog;
 
@@ -11,6 +16,34 @@ public class ShopTests : ServerTest
     static MyClientUserData me => UserDataManager.getMyUserData();
     static RalbeZa.RalbeZa api => RalbeZa.RalbeZa.Instance;
     Player player => server.game.GetPlayer(me.id);
+
+    /// <summary>
+    /// What MenuScene holds for these jobs: the loading page, the dialogs, and the MenuManager (not started: its Start
+    /// builds the whole menu) with the profile's avatar and the shop's avatar list, a scroller of two avatars a cell.
+    /// </summary>
+    static ScrollerHandler menuScene()
+    {
+        OverlayCanvas.instance = ui<OverlayCanvas>();
+        OverlayCanvas.instance.loadingPage = new GameObject("loadingPage");
+        new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = Program.dialogPrefab();
+        var menu = new GameObject("MenuManager").AddComponent<MenuManager>();
+        menu.enabled = false;
+        menu.menuProfile = ui<MenuProfile>();
+        (menu.menuProfile.avatar, menu.menuProfile.avatarProfile) = (ui<Image>(), ui<Image>());
+        menu.shopManager = ui<ShopManager>();
+        var cell = ui<CellView>();
+        cell.AvatarShopItems = Enumerable.Range(0, 2).Select(_ =>
+        {
+            var item = ui<AvatarShopItem>(cell.transform);
+            item.Status = Enumerable.Range(0, 4).Select(_ => ui<Transform>(item.transform).gameObject).ToArray();
+            (item.backFrame, item.priceText, item.avatarImage) = (ui<Transform>(item.transform).gameObject, ui<Text>(item.transform), ui<Image>(item.transform));
+            return item;
+        }).ToArray();
+        var avatars = menu.shopManager.scrollerAvatars = ui<ScrollerHandler>();
+        (avatars.scroller, avatars.scrollRect, avatars.cellViewPrefab) = (avatars.gameObject.AddComponent<EnhancedScroller>(), avatars.gameObject.AddComponent<ScrollRect>(), cell);
+        avatars.gameObject.SetActive(true);
+        return avatars;
+    }
 
     [Fact]
     public void PackFromTheStoreEndsUnpaidAndGrantsNothing()
@@ -57,11 +90,17 @@ public class ShopTests : ServerTest
     {
         signIn();
         player.profile.level = 2;
-        Assert.True(call<BuyItemResponse>(cb => api.buyItem(3, cb)).result.res);
-        Assert.True(call<UseItemResponse>(cb => api.useItem(3, cb)).result.res);
+        menuScene().GetComponentsInChildren<AvatarShopItem>().Single(x => x.id == 3).BuyItem();
+        var bought = BuyableItem.Manager.get(3).pid;
+        Assert.True(EngineLoop.RunUntil(() => me.avatarId == bought, 10));
         Assert.Equal(300, me.gem);
         Assert.Contains(3, me.ownedItems);
-        Assert.Equal(BuyableItem.Manager.get(3).pid, me.avatarId);
+
+        // The next login brings the profile the server keeps: the bought avatar is worn.
+        signIn();
+        Assert.Equal(bought, me.avatarId);
+        Assert.True(call<UseItemResponse>(cb => api.useItem(1, cb)).result.res);
+        Assert.Equal(BuyableItem.Manager.get(1).pid, me.avatarId);
     }
 
     [Fact]

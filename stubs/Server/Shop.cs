@@ -94,7 +94,8 @@ namespace StandInServer
                 return new FreeGemPackUseResponse { res = true, option = req.option, gem = prize };
             });
 
-            // A referral code is another player's id; both players get the prize, once per player who enters a code.
+            // A referral code is another player's id; both players get the prize (the owner's profile pushed), once per
+            // player who enters a code.
             rpc<SetReferalCode>(server, (s, req) =>
             {
                 var p = s.player.profile;
@@ -106,6 +107,9 @@ namespace StandInServer
                 p.usedFreeGemPack.Add(FreeGemPackage.Referal);
                 p.gem += prize;
                 pushProfile(s);
+                var owner = server.GetPlayer(req.referalCode).profile;
+                owner.gem += prize;
+                server.Push(req.referalCode, new MyUserProfileResult { data = owner });
                 return new SetReferalResponse { res = true, referalCode = req.referalCode, gem = prize };
             });
 

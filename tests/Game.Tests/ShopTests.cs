@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
 using EnhancedScrollerDemos.SuperSimpleDemo;
 using EnhancedUI.EnhancedScroller;
 using Newtonsoft.Json.Linq;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
+using RALVORIA.Client;
+using RALVORIAStandalone.Core.ClientMessage;
 using StandInServer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -151,13 +154,29 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
-    public void ReferralCodeCountsOnce()
+    public void ReferralCodePaysBothPlayersOnce()
     {
         signIn();
-        var friend = server.accounts.SignUp("friend-device", "norvenex").userId;
+        var friend = server.accounts.SignUp("friend-device", "norvenex");
+        var pushes = new List<BaseMsg>();
+        var owner = new Client(friend.userId, friend.loginToken);
+        owner.AddListener(Client.ClientEventType.DirectMessage, e => pushes.Add(((Client.DirectMessageEventArgs)e).body));
+        owner.Connect(server.Url.Replace("http://", "ws://"));
+        Assert.True(EngineLoop.RunUntil(() => owner.SessionState == Client.ClientEventType.SessionStarted));
+        menuScene();
+        // The free-gem menu's referral entry, used twice.
+        var freeGems = ui<FreeGemMenu>();
+        freeGems.referralCode = ui<InputField>();
+        freeGems.referralCode.text = friend.userId;
         var prize = CatalogManager.GetCatalog().GetFreePackagePrize(FreeGemPackage.Referal);
-        Assert.Equal(prize, call<SetReferalResponse>(cb => api.UseReferralCode(friend, cb)).result.gem);
-        Assert.False(call<SetReferalResponse>(cb => api.UseReferralCode(friend, cb)).result.res);
+        for (int i = 0; i < 2; i++)
+        {
+            freeGems.RedeemReferralCode();
+            Assert.True(EngineLoop.RunUntil(() => !OverlayCanvas.instance.loadingPage.activeSelf, 10));
+        }
         Assert.Equal(500 + prize, me.gem);
+        Assert.True(EngineLoop.RunUntil(() => pushes.OfType<MyUserProfileResult>().Any(x => x.data.gem == 500 + prize), 10));
+        Assert.Equal(500 + prize, server.game.GetPlayer(friend.userId).profile.gem);
+        owner.Dispose();
     }
 }

@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Norvenex.ClientServerCommonMetaLogic;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using static Norvenex.Entity.Catalog;
@@ -128,9 +129,8 @@ namespace StandInServer
                     else
                     {
                         s.player.creditedTokens.Add(req.Token);
-                        s.player.profile.gem += product.realGem;
+                        res.addedCoin = new MetaLogic(catalog, s.player.profile).IAPAction(req.sku, req.Token);
                         res.verified = true;
-                        res.addedCoin = product.realGem;
                         pushProfile(s);
                     }
                 }

@@ -21,13 +21,11 @@ public class ShopTests : ServerTest
     Player player => server.game.GetPlayer(me.id);
 
     /// <summary>
-    /// What MenuScene holds for these jobs: the loading page, the dialogs, and the MenuManager (not started: its Start
-    /// builds the whole menu) with the profile's avatar and the shop's avatar list, a scroller of two avatars a cell.
+    /// What MenuScene holds for these jobs: the dialogs and the MenuManager (not started: its Start builds the whole
+    /// menu) with the profile's avatar and the shop's avatar list, a scroller of two avatars a cell.
     /// </summary>
     static ScrollerHandler menuScene()
     {
-        OverlayCanvas.instance = ui<OverlayCanvas>();
-        OverlayCanvas.instance.loadingPage = new GameObject("loadingPage");
         new GameObject("DialogContainer").AddComponent<DialogContainer>().dialogPrefab = Program.dialogPrefab();
         var menu = new GameObject("MenuManager").AddComponent<MenuManager>();
         menu.enabled = false;

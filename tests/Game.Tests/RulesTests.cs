@@ -100,6 +100,17 @@ public class RulesTests
     }
 
     [Fact]
+    public void AKickedPlayerIsNotAmongItsTeamsWinners()
+    {
+        var g = master(new[] { 0, 1, 0, 1 });
+        g.kickPlayer(2);
+        g.kickPlayer(1);
+        g.kickPlayer(3);
+        var end = Assert.Single(views.seen.OfType<GameLogic.EndGameData>());
+        Assert.Equal(new[] { 0 }, end.winnerRols);
+    }
+
+    [Fact]
     public void SingleDieTurnCollectsEveryTokenOnItsCellAndTellsTheNextPlayer()
     {
         var g = master(new[] { -1, -1 });

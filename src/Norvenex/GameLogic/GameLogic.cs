@@ -423,7 +423,7 @@ namespace Norvenex.GameLogic
 				{
 					if (players[i] != null)
 					{
-						if (players[i].teamId == winnerTeam)
+						if (players[i].teamId == winnerTeam && players[i].is_alive)
 						{
 							endGameData.winnerRols.Add(i);
 						}

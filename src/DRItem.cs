@@ -138,7 +138,7 @@ public class DRItem : MonoBehaviour
                                             MenuManager.Instance.mainCurrencyItem.transform.position,
                                             addedGem,
                                             () => {UserDataManager.getMyUserData().animationActive = true;
-                                                    UserDataManager.getMyUserData().triggerCoinChange(null);}));
+                                                    UserDataManager.getMyUserData().triggerCoinChange();}));
             });
         }));
     }

@@ -214,7 +214,7 @@ public class FreeGemMenu : MonoBehaviour
                          MenuManager.Instance.StartCoroutine(MenuManager.Instance.SpinGem(Vector3.zero, moveToPosition, res.addedGem, () =>
                          {
                              UserDataManager.getMyUserData().animationActive = true;
-                             UserDataManager.getMyUserData().triggerCoinChange(null);
+                             UserDataManager.getMyUserData().triggerCoinChange();
                              Dialog.OpenDefault(Localize.Get("You got {0} gems", res.addedGem));
                          }));
                          try

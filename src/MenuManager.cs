@@ -1041,7 +1041,7 @@ public class MenuManager : MonoBehaviour
                 StartCoroutine(SpinGem(Vector3.zero, mainCurrencyItem.transform.position, celebrationManager.prize, () =>
                 {
                     UserDataManager.getMyUserData().animationActive = true;
-                    UserDataManager.getMyUserData().triggerCoinChange(null);
+                    UserDataManager.getMyUserData().triggerCoinChange();
                 }));
                 PlayerPrefs.SetInt(proKey, 1);
             }

@@ -199,7 +199,7 @@ public class  PwfApi
                     // raise no notifications.
                     if (u.activityState != item.type) {
                         u.activityState = item.type;
-                        u.triggerChange(null);
+                        u.triggerChange();
                     }
                 }
             }

@@ -126,7 +126,7 @@ public class QuestItem : MonoBehaviour
                 // event and the reward dialog wait for that animation to finish.
                 MenuManager.Instance.StartCoroutine(MenuManager.Instance.SpinGem(claimBtn.transform.position, targetpos, res.addedGem, () =>
                 {
-                    UserDataManager.getMyUserData().triggerCoinChange(null);
+                    UserDataManager.getMyUserData().triggerCoinChange();
                     Dialog.OpenDefault(Localize.Get("You got {0} gems", res.addedGem));
                 }));
 

@@ -16,7 +16,7 @@ namespace Norvenex.ClientServerCommonMetaLogic
         public long IAPAction(string sku, string token = null) {
             var prod = catalog.products.Find((x)=>x.id == sku);
             ud.gem += prod.realGem;
-            ud.triggerCoinChange(null);
+            ud.triggerCoinChange();
             return prod.realGem;
         }
     }

@@ -42,7 +42,7 @@ namespace Norvenex.Entity
         /// <summary>
         /// Swallows handler exceptions; silent while animationActive is false.
         /// </summary>
-        public void triggerCoinChange(EventArgs args)
+        public void triggerCoinChange(EventArgs args = null)
         {
             try
             {

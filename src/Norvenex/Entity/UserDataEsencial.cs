@@ -29,7 +29,7 @@ namespace Norvenex.Entity
         /// Any exception, including a handler that isn't set, is swallowed, so listener faults
         /// never reach the caller.
         /// </summary>
-        public void triggerChange(EventArgs args)
+        public void triggerChange(EventArgs args = null)
         {
             try
             {

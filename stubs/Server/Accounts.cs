@@ -14,10 +14,6 @@ namespace StandInServer
         public string userId;
         public string password;
         public string loginToken;
-        public string uuid;
-        public string game;
-        public DateTime createdAt;
-        public DateTime updatedAt;
         public string email, pendingEmail, emailCode;
         public DateTime emailCodeExpiration;
         public string telegramUsername;
@@ -51,7 +47,7 @@ namespace StandInServer
 
         static string random(int bytes) => Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
 
-        public Account SignUp(string uuid, string game)
+        public Account SignUp()
         {
             lock (byId)
             {
@@ -60,10 +56,6 @@ namespace StandInServer
                     userId = random(8),
                     password = random(6),
                     loginToken = random(16),
-                    uuid = uuid,
-                    game = game,
-                    createdAt = DateTime.UtcNow,
-                    updatedAt = DateTime.UtcNow,
                 };
                 byId[a.userId] = a;
                 return a;
@@ -99,7 +91,6 @@ namespace StandInServer
                 if (temp)
                     a.tempPass = null;
                 a.loginToken = random(16);
-                a.updatedAt = DateTime.UtcNow;
                 return a.loginToken;
             }
         }
@@ -120,26 +111,19 @@ namespace StandInServer
             }
         }
 
-        /// <summary>The DravoliaProfile fields; the device id only goes to the owner (token given and right).</summary>
-        public object GetProfile(string userId, string loginToken)
+        public bool Exists(string userId)
+        {
+            lock (byId)
+                return userId != null && byId.ContainsKey(userId);
+        }
+
+        /// <summary>The DravoliaProfile fields the client reads.</summary>
+        public object GetProfile(string userId)
         {
             lock (byId)
             {
                 var a = find(userId);
-                var own = loginToken != null && loginToken == a.loginToken;
-                return new
-                {
-                    a.createdAt,
-                    a.updatedAt,
-                    a.userId,
-                    a.email,
-                    a.pendingEmail,
-                    uuid = own ? a.uuid : null,
-                    a.telegramUsername,
-                    a.telegramLinked,
-                    guest = a.email == null && !a.telegramLinked,
-                    games = new Dictionary<string, object> { [a.game ?? ""] = new { verified = false } },
-                };
+                return new { a.email, a.pendingEmail, a.telegramLinked };
             }
         }
 
@@ -155,7 +139,7 @@ namespace StandInServer
                 a.emailCode = random(3);
                 a.emailCodeExpiration = DateTime.UtcNow.AddHours(1);
                 send(a, a.emailCode);
-                return new { resendLimitExpiresInMS = 0, tokenExpiresInMS = 3600000 };
+                return new { };
             }
         }
 
@@ -216,7 +200,7 @@ namespace StandInServer
                             options.Add(("Email", a.email == email));
                         if (a.telegramLinked)
                             options.Add(("Telegram", a.telegramUsername == telegramUsername));
-                        return new { a.userId, options = options.Select(o => new { o.method, o.matched }), matched = options.Where(o => o.matched).Select(o => o.method) };
+                        return new { a.userId, options = options.Select(o => new { o.method, o.matched }) };
                     })
                     .ToList();
         }

@@ -26,16 +26,12 @@ namespace StandInServer
         static readonly TimeSpan pwfLifetime = TimeSpan.FromMinutes(2);
         static readonly object friendsLock = new object();
 
-        static UserDataEsencial essential(Player p) => new UserDataEsencial
+        static UserDataEsencial essential(Player p)
         {
-            id = p.userId,
-            displayName = p.profile.displayName,
-            avatarId = p.profile.avatarId,
-            win = p.profile.win,
-            lose = p.profile.lose,
-            xp = p.profile.xp,
-            level = p.profile.level,
-        };
+            var e = new UserDataEsencial { xp = p.profile.xp, level = p.profile.level };
+            UserDataEsencial.clone(e, p.profile);
+            return e;
+        }
 
         // A lobby is sent as a copy: it may change under the lock while its frame is being written.
         static PwfState copy(PwfState lobby) => JsonConvert.DeserializeObject<PwfState>(JsonConvert.SerializeObject(lobby));

@@ -1,7 +1,6 @@
 // The stand-in server's answers, one handler per request type, each computed from the request and the player's
 // state. Later messages add their handlers in Register.
 using System;
-using System.Collections.Generic;
 using Norvenex.MetaMessage;
 using RALVORIAStandalone.Core.ClientMessage;
 
@@ -34,7 +33,6 @@ namespace StandInServer
                     catalog = catalogCurrent ? null : data.catalog,
                     buyableItems = itemsCurrent ? null : data.buyableItems,
                     globalDataVersion = data.globalDataVersion,
-                    notices = new List<Norvenex.Entity.Notice>(),
                     profile = profile,
                 };
             });

@@ -138,7 +138,6 @@ namespace StandInServer
                     d.quests.Clear();
                     for (int i = 0; i < questCount; i++)
                         d.quests.Add(UserQuestData.GenerateNumberdRandom(++d.questIdGen));
-                    d.lastCreate = DateTime.UtcNow;
                 }
                 return new QuestsResponse { data = d.quests };
             });

@@ -1,26 +1,18 @@
 // Stand-in for the game server's shop and free gems (items, store purchases, rewarded videos, social packages,
-// referral codes), priced from the catalog, and for the payment service's /v1/payment/* calls of
-// ZarinpalIAPHandler. A payment stays Pending (never paid) unless a test sets it Valid.
+// referral codes), priced from the catalog.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using BazaarPlugin;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Norvenex.ClientServerCommonMetaLogic;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using static Norvenex.Entity.Catalog;
-using static RALVORIA.PrivelixGameCenter.DravoliaPayment;
 
 namespace StandInServer
 {
     public partial class Player
     {
-        /// <summary>The player's web payments, in the payment service.</summary>
-        public readonly List<Payment> payments = new List<Payment>();
         /// <summary>Store tokens whose gems were already given.</summary>
         public readonly HashSet<string> creditedTokens = new HashSet<string>();
     }
@@ -102,7 +94,7 @@ namespace StandInServer
                 var p = s.player.profile;
                 var prize = catalog.GetFreePackagePrize(FreeGemPackage.Referal);
                 var msg = p.IsFreePackageUsed(FreeGemPackage.Referal) ? "You already used a referral code"
-                    : req.referalCode == s.userId || !exists(server, req.referalCode) ? "Unknown referral code" : null;
+                    : req.referalCode == s.userId || !server.accounts.Exists(req.referalCode) ? "Unknown referral code" : null;
                 if (msg != null)
                     return new SetReferalResponse { res = false, msg = msg, referalCode = req.referalCode };
                 p.usedFreeGemPack.Add(FreeGemPackage.Referal);
@@ -118,7 +110,7 @@ namespace StandInServer
             {
                 var product = catalog.products.Find(x => x.id == req.sku);
                 var res = new IAPVerifyResponse { sku = req.sku, Token = req.Token };
-                lock (s.player.payments)
+                lock (s.player.creditedTokens)
                 {
                     if (product == null)
                         res.message = "Unknown product";
@@ -138,85 +130,16 @@ namespace StandInServer
             });
         }
 
-        static bool exists(GameServer server, string userId)
-        {
-            try
-            {
-                server.accounts.GetProfile(userId, null);
-                return true;
-            }
-            catch (AccountError)
-            {
-                return false;
-            }
-        }
-
         /// <summary>
-        /// Paid as the store that sold it records it: a Bazaar purchase of this sku with this player's payload, or a
-        /// paid web payment of this player. Other stores' tokens cannot be checked and are refused.
+        /// Paid as the store that sold it records it: a Bazaar purchase of this sku with this player's payload. Other
+        /// stores' tokens cannot be checked and are refused.
         /// </summary>
         static bool paid(Player p, IAPVerifyRequest req)
         {
             if (req.market == "bazaar")
                 return BazaarIAB.owned.Exists(x => x.PurchaseToken == req.Token && x.ProductId == req.sku
                     && (string)JObject.Parse(x.DeveloperPayload)["userId"] == p.userId);
-            if (req.market == "igcwebmarket")
-                return p.payments.Exists(x => x.paymentId == req.Token && x.sku == req.sku && x.state == PaymentStatus.Valid);
             return false;
-        }
-
-        public static void MapPayments(WebApplication app, StandIn s)
-        {
-            payment(app, s, "get-pending-payments", (p, req) =>
-                p.payments.FindAll(x => x.app == (string)req["app"] && (x.state == PaymentStatus.Pending || x.state == PaymentStatus.Valid)));
-            payment(app, s, "request", (p, req) =>
-            {
-                var sku = (string)req["sku"];
-                if (!s.game.data.catalog.products.Exists(x => x.id == sku))
-                    throw new AccountError(404, "product-not-found", "Product not found");
-                var id = Guid.NewGuid().ToString("N");
-                var pay = new Payment { paymentId = id, paymentUrl = "https://gateway.example/pay/" + id, app = (string)req["appPackage"], sku = sku, token = Guid.NewGuid().ToString("N"), state = PaymentStatus.Pending };
-                p.payments.Add(pay);
-                return pay;
-            });
-            payment(app, s, "verify", (p, req) => findPayment(p, req));
-            payment(app, s, "consume", (p, req) =>
-            {
-                var pay = findPayment(p, req);
-                if (pay.state != PaymentStatus.Valid)
-                    throw new AccountError(400, "not-paid", "Payment is not paid");
-                pay.state = PaymentStatus.Consumed;
-                return "OK";
-            });
-        }
-
-        static Payment findPayment(Player p, JObject req) =>
-            p.payments.Find(x => x.paymentId == (string)req["paymentId"]) ?? throw new AccountError(404, "payment-not-found", "Payment not found");
-
-        /// <summary>POST /v1/payment/{name} of the player whose userId and loginToken it carries; an AccountError answers
-        /// with its status and {code, detail, message}.</summary>
-        static void payment(WebApplication app, StandIn s, string name, Func<Player, JObject, object> handler)
-        {
-            app.MapPost("/v1/payment/" + name, async ctx =>
-            {
-                var req = JObject.Parse(await new StreamReader(ctx.Request.Body).ReadToEndAsync());
-                object body;
-                try
-                {
-                    if (!s.accounts.CheckToken((string)req["userId"], (string)req["loginToken"]))
-                        throw new AccountError(401, "invalid-token", "Invalid login token");
-                    var p = s.game.GetPlayer((string)req["userId"]);
-                    lock (p.payments)
-                        body = handler(p, req);
-                }
-                catch (AccountError e)
-                {
-                    ctx.Response.StatusCode = e.status;
-                    body = new { code = e.status, e.detail, message = e.Message };
-                }
-                ctx.Response.ContentType = "application/json";
-                await ctx.Response.WriteAsync(JsonConvert.SerializeObject(body));
-            });
         }
     }
 }

@@ -46,18 +46,17 @@ namespace StandInServer
 
             account(app, "sign-up", (req) =>
             {
-                var a = s.accounts.SignUp((string)req["uuid"], (string)req["game"]);
+                var a = s.accounts.SignUp();
                 Console.WriteLine("[server] signed up " + a.userId);
                 return new { a.userId, a.password, a.loginToken, newUser = true };
             });
             account(app, "get-login-token", (req) => new { loginToken = s.accounts.GetLoginToken((string)req["userId"], (string)req["password"]) });
-            account(app, "get-profile", (req) => s.accounts.GetProfile((string)req["userId"], (string)req["loginToken"]));
+            account(app, "get-profile", (req) => s.accounts.GetProfile((string)req["userId"]));
             account(app, "logout", (req) =>
             {
                 s.accounts.Logout((string)req["userId"], (string)req["loginToken"]);
                 return "OK";
             });
-            Handlers.MapPayments(app, s);
             account(app, "link-email", (req) => s.accounts.LinkEmail((string)req["userId"], (string)req["loginToken"], (string)req["email"]));
             account(app, "verify-email", (req) => s.accounts.VerifyEmail((string)req["userId"], (string)req["token"]));
             account(app, "link-telegram", (req) => new { url = s.Url + "/v1/auth/telegram?token=" + s.accounts.TelegramPage((string)req["userId"], (string)req["loginToken"]) });

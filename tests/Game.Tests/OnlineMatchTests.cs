@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameData;
@@ -92,7 +91,7 @@ public class OnlineMatchTests : ServerTest
     /// <summary>Another player on its own connection, seated at the same table first.</summary>
     Client otherPlayer(List<RoomMsg> received)
     {
-        var account = server.accounts.SignUp(Guid.NewGuid().ToString(), "test");
+        var account = server.accounts.SignUp();
         var client = new Client(account.userId, account.loginToken);
         client.AddListener(Client.ClientEventType.RoomMessage, e => received.Add(((Client.RoomMessageEventArgs)e).message));
         client.Connect(server.Url.Replace("http://", "ws://"));

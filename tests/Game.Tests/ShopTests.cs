@@ -155,7 +155,7 @@ public class ShopTests : ServerTest
     public void ReferralCodePaysBothPlayersOnce()
     {
         signIn();
-        var friend = server.accounts.SignUp("friend-device", "norvenex");
+        var friend = server.accounts.SignUp();
         var pushes = new List<BaseMsg>();
         var owner = new Client(friend.userId, friend.loginToken);
         owner.AddListener(Client.ClientEventType.DirectMessage, e => pushes.Add(((Client.DirectMessageEventArgs)e).body));

@@ -55,8 +55,7 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        internal static void RaiseLog(string c, string s, LogType t) { logMessageReceived?.Invoke(c, s, t); logMessageReceivedThreaded?.Invoke(c, s, t); }
+        internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
 
         static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
         public static string version => Setting("UNITY_APP_VERSION", "1.0.0");
@@ -106,8 +105,7 @@ namespace UnityEngine
                     data = new Dictionary<string, object>();
                     if (File.Exists(loadedFrom))
                         foreach (var p in Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(loadedFrom)).Properties())
-                            data[p.Name] = p.Value.Type == Newtonsoft.Json.Linq.JTokenType.Integer ? (object)(int)p.Value
-                                : p.Value.Type == Newtonsoft.Json.Linq.JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
+                            data[p.Name] = p.Value.Type == Newtonsoft.Json.Linq.JTokenType.Integer ? (object)(int)p.Value : (string)p.Value;
                 }
                 return data;
             }
@@ -136,8 +134,8 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>The Resources folder: the one copied beside the program, else RESOURCES_DIR.</summary>
-        public static string Folder => Environment.GetEnvironmentVariable("RESOURCES_DIR") ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+        /// <summary>The Resources folder: the one copied beside the program.</summary>
+        public static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)

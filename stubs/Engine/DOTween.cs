@@ -12,8 +12,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack }
-    public enum AxisConstraint { X = 2, Y = 4, Z = 8 }
+    public enum Ease { Linear, OutQuad, InBack, OutBack }
 
     public abstract class Tween
     {
@@ -49,8 +48,6 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
                 case Ease.InBack: return t * t * ((s + 1) * t - s);
                 case Ease.OutBack: t -= 1; return t * t * ((s + 1) * t + s) + 1;
                 default: return t * (2 - t);
@@ -103,18 +100,13 @@ namespace DG.Tweening
         internal static Color WithAlpha(Color c, float a) { c.a = a; return c; }
 
         public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) =>
-            Make(null, getter, setter, _ => endValue, duration, (a, b, e) => (int)Math.Round(Lerp(a, b, e)), (_, v) => (int)v);
+            Make(null, getter, setter, _ => endValue, duration, (a, b, e) => (int)Math.Round(Lerp(a, b, e)));
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration) =>
-            Make(null, () => startValue, setter, _ => endValue, duration, Lerp, (_, v) => v);
+            Make(null, () => startValue, setter, _ => endValue, duration, Lerp);
         public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration) =>
-            Make(null, getter, setter, c => WithAlpha(c, endValue), duration, Lerp, WithAlpha);
-        public static Tweener ToAxis(DOGetter<Vector3> getter, DOSetter<Vector3> setter, float endValue, float duration, AxisConstraint axisConstraint = AxisConstraint.X) =>
-            Make(null, getter, setter, v => WithAxis(v, axisConstraint, endValue), duration, Vector3.LerpUnclamped, (v, f) => WithAxis(v, axisConstraint, f));
-        static Vector3 WithAxis(Vector3 v, AxisConstraint axis, float f)
-        {
-            if (axis == AxisConstraint.Y) v.y = f; else if (axis == AxisConstraint.Z) v.z = f; else v.x = f;
-            return v;
-        }
+            Make(null, getter, setter, c => WithAlpha(c, endValue), duration, Lerp);
+        public static Tweener ToAxis(DOGetter<Vector3> getter, DOSetter<Vector3> setter, float endValue, float duration) =>
+            Make(null, getter, setter, v => { v.x = endValue; return v; }, duration, Vector3.LerpUnclamped);
 
         /// <summary>Pauses every playing tween of the target; returns how many.</summary>
         internal static int Pause(object target)

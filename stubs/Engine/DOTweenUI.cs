@@ -9,7 +9,7 @@ namespace DG.Tweening
         public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
             DOTween.Make(target, () => target.color, x => target.color = x, c => DOTween.WithAlpha(c, endValue), duration, DOTween.Lerp, DOTween.WithAlpha);
         public static Tweener DOColor(this Graphic target, Color endValue, float duration) =>
-            DOTween.Make(target, () => target.color, x => target.color = x, _ => endValue, duration, DOTween.Lerp, DOTween.WithAlpha);
+            DOTween.Make(target, () => target.color, x => target.color = x, _ => endValue, duration, DOTween.Lerp);
     }
 
     public static partial class TweenSettingsExtensions

@@ -130,13 +130,6 @@ namespace UnityEngine
             foreach (var go in GameObject.all.ToArray()) go.DestroyNow();
             toDestroy.Clear();
         }
-
-        /// <summary>The app leaves or comes back to the foreground: OnApplicationFocus and OnApplicationPause to every behaviour.</summary>
-        public static void SetPaused(bool paused)
-        {
-            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationFocus", !paused);
-            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationPause", paused);
-        }
     }
 
     public class YieldInstruction { }
@@ -165,8 +158,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
+        internal void Complete() => isDone = true;
     }
 
     public sealed class Coroutine : YieldInstruction

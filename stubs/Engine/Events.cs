@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: the UnityAction delegates and UnityEvent with listeners added by code
+// Stand-in for UnityEngine.Events: the UnityAction delegate and UnityEvent with listeners added by code
 // (there are no inspector-made listeners). Invoke calls the listeners present when it starts, in order.
 using System;
 using System.Collections.Generic;
@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -19,11 +18,5 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
     }
 }

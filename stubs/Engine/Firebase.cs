@@ -1,7 +1,6 @@
 // Stand-in for the Firebase Unity SDK (Firebase, Firebase.Analytics, Firebase.RemoteConfig with its static legacy
-// API, Firebase.Messaging): the members src/ calls. Analytics records what it is given; remote
-// config holds the defaults it is given, and its fetch fails as no Firebase server is reachable here; messaging
-// keeps the topics subscribed.
+// API, Firebase.Messaging): the members src/ calls. Analytics and messaging do nothing; remote
+// config holds the defaults it is given, and its fetch fails as no Firebase server is reachable here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,10 +21,8 @@ namespace Firebase.Analytics
 {
     public class Parameter
     {
-        public readonly string Name;
-        public readonly object Value;
-        public Parameter(string key, string value) { Name = key; Value = value; }
-        public Parameter(string key, long value) { Name = key; Value = value; }
+        public Parameter(string key, string value) { }
+        public Parameter(string key, long value) { }
     }
 
     public static class FirebaseAnalytics
@@ -35,16 +32,12 @@ namespace Firebase.Analytics
         public const string ParameterCurrency = "currency", ParameterItemId = "item_id", ParameterPrice = "price",
             ParameterValue = "value", ParameterVirtualCurrencyName = "virtual_currency_name";
 
-        /// <summary>Every event logged, in order, with its parameters.</summary>
-        public static readonly List<(string name, Parameter[] parameters)> LoggedEvents = new List<(string, Parameter[])>();
-        public static readonly Dictionary<string, string> UserProperties = new Dictionary<string, string>();
-        public static string UserId { get; private set; }
         static readonly string instanceId = Guid.NewGuid().ToString("N");
 
-        public static void LogEvent(string name) => LoggedEvents.Add((name, new Parameter[0]));
-        public static void LogEvent(string name, params Parameter[] parameters) => LoggedEvents.Add((name, parameters));
-        public static void SetUserId(string userId) => UserId = userId;
-        public static void SetUserProperty(string name, string property) => UserProperties[name] = property;
+        public static void LogEvent(string name) { }
+        public static void LogEvent(string name, params Parameter[] parameters) { }
+        public static void SetUserId(string userId) { }
+        public static void SetUserProperty(string name, string property) { }
         public static Task<string> GetAnalyticsInstanceIdAsync() => Task.FromResult(instanceId);
     }
 }
@@ -96,9 +89,7 @@ namespace Firebase.Messaging
 {
     public static class FirebaseMessaging
     {
-        /// <summary>The topics this client is subscribed to.</summary>
-        public static readonly HashSet<string> Topics = new HashSet<string>();
-        public static Task SubscribeAsync(string topic) { lock (Topics) Topics.Add(topic); return Task.CompletedTask; }
-        public static Task UnsubscribeAsync(string topic) { lock (Topics) Topics.Remove(topic); return Task.CompletedTask; }
+        public static Task SubscribeAsync(string topic) => Task.CompletedTask;
+        public static Task UnsubscribeAsync(string topic) => Task.CompletedTask;
     }
 }

@@ -67,7 +67,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroy;
         bool _activeSelf = true;
-        public string tag = "Untagged";
         public int layer;
         public Transform transform { get; }
 
@@ -269,7 +268,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
-            var dst = new GameObject(src.name + (parent == null && map.Count == 0 ? "(Clone)" : "")) { tag = src.tag, layer = src.layer };
+            var dst = new GameObject(src.name + (parent == null && map.Count == 0 ? "(Clone)" : "")) { layer = src.layer };
             dst.SetActiveSilently(src.activeSelf);
             map[src] = dst; map[src.transform] = dst.transform;
             CopyFields(src.transform, dst.transform, typeof(Component));

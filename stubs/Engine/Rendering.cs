@@ -1,13 +1,9 @@
 // Stand-in for Unity's rendering components: Material, Mesh, MeshFilter, the renderers, Canvas, Camera,
 // ParticleSystem, Collider2D and Gizmos. Nothing is drawn: they hold what the scripts set.
-using System.Linq;
-
 namespace UnityEngine
 {
     public class Material : Object
     {
-        public Material() { }
-        public Material(Material source) { name = source.name; color = source.color; }
         public Color color = Color.white;
         public void SetFloat(string name, float value) { }
     }
@@ -17,21 +13,10 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] m_Materials = new Material[0];
-        bool instanced;
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
-        // As Unity's: reading materials gives this renderer its own copies, so changing them leaves the shared ones.
-        public Material[] materials
-        {
-            get
-            {
-                if (!instanced) { m_Materials = m_Materials.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; }
-                return m_Materials.ToArray();
-            }
-            set { m_Materials = value.ToArray(); instanced = false; }
-        }
+        public Material[] materials = new Material[0];
     }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
     public class MeshRenderer : Renderer { }

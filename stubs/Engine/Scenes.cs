@@ -12,23 +12,20 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     public static class SceneManager
     {
         static Scene active = new Scene { name = "initScene" };
-        static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        static readonly List<(string name, AsyncOperation op)> pending = new List<(string, AsyncOperation)>();
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() => active;
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, new AsyncOperation()));
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
+        public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var op = new AsyncOperation();
-            pending.Add((sceneName, mode, op));
+            pending.Add((sceneName, op));
             return op;
         }
 
@@ -36,15 +33,11 @@ namespace UnityEngine.SceneManagement
         {
             while (pending.Count > 0)
             {
-                var (name, mode, op) = pending[0];
+                var (name, op) = pending[0];
                 pending.RemoveAt(0);
-                var old = active;
-                if (mode == LoadSceneMode.Single)
-                {
-                    foreach (var go in GameObject.all.Where(g => g.transform.parent == null && !g.dontDestroy).ToArray()) go.DestroyNow();
-                    active = new Scene { name = name, buildIndex = old.buildIndex + 1 };
-                }
-                sceneLoaded?.Invoke(active, mode);
+                foreach (var go in GameObject.all.Where(g => g.transform.parent == null && !g.dontDestroy).ToArray()) go.DestroyNow();
+                active = new Scene { name = name };
+                sceneLoaded?.Invoke(active, LoadSceneMode.Single);
                 op.Complete();
             }
         }

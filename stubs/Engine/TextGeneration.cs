@@ -1,4 +1,4 @@
-// Stand-in for Unity's text layout: Font, TextAnchor, HorizontalWrapMode, TextGenerationSettings,
+// Stand-in for Unity's text layout: Font, TextAnchor, TextGenerationSettings,
 // UILineInfo and TextGenerator. Fonts are not shipped, so every character is measured as half the font size
 // wide (rich-text tags as nothing), and lines wrap at the last space that fits, or mid-word if none does.
 using System.Collections.Generic;
@@ -8,13 +8,11 @@ namespace UnityEngine
 {
     public class Font : Object { }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap }
 
     public struct TextGenerationSettings
     {
         public int fontSize;
         public bool richText;
-        public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
     }
 
@@ -40,7 +38,7 @@ namespace UnityEngine
             {
                 if (str[i] == '\n') { NewLine(start = i + 1); x = 0; lastSpace = -1; continue; }
                 float w = zeroWidth[i] ? 0 : settings.fontSize * 0.5f;
-                if (settings.horizontalOverflow == HorizontalWrapMode.Wrap && w > 0 && str[i] != ' ' && x + w > width && i > start)
+                if (w > 0 && str[i] != ' ' && x + w > width && i > start)
                 {
                     if (lastSpace >= start) { NewLine(start = lastSpace + 1); x -= xAfterSpace; }
                     else { NewLine(start = i); x = 0; }

@@ -11,7 +11,7 @@ namespace EnhancedUI
     {
         readonly List<T> data = new List<T>();
         public int Count => data.Count;
-        public T this[int i] { get => data[i]; set => data[i] = value; }
+        public T this[int i] => data[i];
         public void Add(T item) => data.Add(item);
         public void Clear() => data.Clear();
     }

@@ -73,8 +73,7 @@ public class AccountTests : ServerTest
         var profile = (MenuProfile)build(typeof(MenuProfile));
 
         // A word the filter refuses, taken from its own list and never shown.
-        var words = (List<string>)Type.GetType("WordChecker, Game").GetProperty("badWords1").GetValue(null);
-        profile.displayNameProfile.text = words.First(w => Regex.IsMatch(w, "^[a-z]{4,20}$"));
+        profile.displayNameProfile.text = WordChecker.badWords1.First(w => Regex.IsMatch(w, "^[a-z]{4,20}$"));
         profile.ChangeDisplayName();
         profile.displayNameProfile.text = "Navid_1372";
         profile.ChangeDisplayName();

@@ -1,18 +1,14 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Norvenex.Entity;
 using Norvenex.GameMessage;
-using StandInServer;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Persian labels, the word filter, the offline chat and the install ping.</summary>
+/// <summary>Persian labels, the word filter and the offline chat.</summary>
 public class ChatTextTests
 {
     [Fact]
@@ -32,34 +28,24 @@ public class ChatTextTests
         UnityEngine.Object.DestroyImmediate(label.gameObject);
     }
 
-    static List<string> filterList(string name)
-    {
-        var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
-        var checker = Type.GetType("WordChecker, Game");
-        return (List<string>)(checker.GetProperty(name, flags)?.GetValue(null) ?? checker.GetField(name, flags).GetValue(null));
-    }
-
-    static object checkWord(string word) =>
-        Type.GetType("WordChecker, Game").GetMethod("CheckWord").Invoke(null, new object[] { word });
-
-    static string censorText(string text) =>
-        (string)Type.GetType("WordChecker, Game").GetMethod("CensorText").Invoke(null, new object[] { text });
+    static List<string> badWordsPersian() =>
+        (List<string>)typeof(WordChecker).GetField("badWordsPersian", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
     [Fact]
     public void TheWordFilterCatchesItsOwnWordsInCapitalsToo()
     {
         // A hidden word is taken from the filter's own list and never shown in a message.
-        var word = filterList("badWords1").First(w => Regex.IsMatch(w, "^[a-z]{4,20}$"));
-        var persian = filterList("badWordsPersian").First(w => Regex.IsMatch(w, "^[\u0600-\u06FF]+$") && !Regex.IsMatch(w, @"(.)\1"));
+        var word = WordChecker.badWords1.First(w => Regex.IsMatch(w, "^[a-z]{4,20}$"));
+        var persian = badWordsPersian().First(w => Regex.IsMatch(w, "^[\u0600-\u06FF]+$") && !Regex.IsMatch(w, @"(.)\1"));
 
         foreach (var w in new[] { word, word.ToUpper(), char.ToUpper(word[0]) + word.Substring(1) })
         {
-            Assert.True(checkWord(w).ToString() == "BadWord");
-            Assert.True(censorText("gg " + w + " gg") == "gg **** gg");
+            Assert.True(WordChecker.CheckWord(w) == WordChecker.WordState.BadWord);
+            Assert.True(WordChecker.CensorText("gg " + w + " gg") == "gg **** gg");
         }
-        Assert.True(censorText("سلام " + persian) == "سلام ****");
-        Assert.Equal("Usable", checkWord("DiceKing_7").ToString());
-        Assert.Equal("InvalidFormat", checkWord("ab").ToString());
+        Assert.True(WordChecker.CensorText("سلام " + persian) == "سلام ****");
+        Assert.Equal(WordChecker.WordState.Usable, WordChecker.CheckWord("DiceKing_7"));
+        Assert.Equal(WordChecker.WordState.InvalidFormat, WordChecker.CheckWord("ab"));
     }
 
     [Fact]
@@ -91,27 +77,5 @@ public class ChatTextTests
 
         foreach (var go in new[] { controller.gameObject, bot.gameObject })
             UnityEngine.Object.DestroyImmediate(go);
-    }
-
-    [Fact]
-    public void TheInstallPingIsSentOnce()
-    {
-        Environment.SetEnvironmentVariable("UNITY_PREFS_DIR", Path.Combine(Path.GetTempPath(), "ping-" + Guid.NewGuid().ToString("N")));
-        var server = StandIn.Start(new Settings { port = 0 }).Result;
-        try
-        {
-            UrlMap.Map = "http://gameservice.example=" + server.Url;
-            new GameObject("DownloadSubmit").AddComponent<DownloadSubmit>();
-            Assert.True(EngineLoop.RunUntil(() => PlayerPrefs.HasKey("DownloadSubmit_FirstRun")));
-            Assert.Equal(SystemInfo.deviceUniqueIdentifier, Assert.Single(server.installs)[0]);
-
-            new GameObject("DownloadSubmit").AddComponent<DownloadSubmit>();
-            EngineLoop.RunFor(0.5);
-            Assert.Single(server.installs);
-        }
-        finally
-        {
-            server.Stop().Wait();
-        }
     }
 }

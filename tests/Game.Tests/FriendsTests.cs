@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json.Linq;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using Norvenex.PWF.Messages;
@@ -39,9 +36,8 @@ public class FriendsTests : ServerTest
 
     Other connectOther()
     {
-        var signUp = new StringContent("{\"uuid\":\"other-device\",\"game\":\"dice\"}", Encoding.UTF8, "application/json");
-        var account = JObject.Parse(new HttpClient().PostAsync(server.Url + "/v1/auth/sign-up", signUp).Result.Content.ReadAsStringAsync().Result);
-        other = new Other { id = (string)account["userId"], client = new Client((string)account["userId"], (string)account["loginToken"]) };
+        var account = server.accounts.SignUp();
+        other = new Other { id = account.userId, client = new Client(account.userId, account.loginToken) };
         other.client.AddListener(Client.ClientEventType.DirectMessage, e => other.pushes.Add(((Client.DirectMessageEventArgs)e).body));
         other.client.Connect(Config.wsUrl);
         Assert.True(EngineLoop.RunUntil(() => other.client.SessionState == Client.ClientEventType.SessionStarted));

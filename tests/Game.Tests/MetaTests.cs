@@ -109,14 +109,15 @@ public class MetaTests : ServerTest
     {
         signIn();
         var drManager = new GameObject("DRManager").AddComponent<DRManager>();
-        drManager.timeTxt = make<Text>();
-        drManager.timerMenuTxt = make<Text>();
+        var root = drManager.gameObject;
+        drManager.timeTxt = part<Text>(root);
+        drManager.timerMenuTxt = part<Text>(root);
         drManager.info = new GameObject();
         drManager.drItems = Enumerable.Range(0, 7).Select(i =>
         {
-            var item = make<DRItem>();
+            var item = part<DRItem>(root);
             item.dayId = i;
-            (item.gemPrizeNum, item.dayTittle, item.dayTxt, item.border) = (make<Text>(), make<Text>(), make<Text>(), new GameObject());
+            (item.gemPrizeNum, item.dayTittle, item.dayTxt, item.border) = (part<Text>(root), part<Text>(root), part<Text>(root), new GameObject());
             item.statusObjs = new[] { new GameObject(), new GameObject(), new GameObject() };
             item.chests = new[] { new GameObject(), new GameObject(), new GameObject() };
             return item;
@@ -164,6 +165,4 @@ public class MetaTests : ServerTest
         Assert.Equal(new[] { 3, 2, 1, 0, 1, 1, 0, 1 }, quests.Select(q => q.colloctedNumber));
         Assert.Equal(new[] { false, true, false, false, true, true, false, false }, quests.Select(q => q.state == Quest.State.Done));
     }
-
-    static T make<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 }

@@ -19,13 +19,7 @@ public class OnlineMatchTests : ServerTest
 {
     GameTerminalFinal terminal;
 
-    class Ends : GameViewHandlerSimple
-    {
-        public GameLogic.EndGameData data;
-        public override void onEndGame(GameLogic.EndGameData d) => data = d;
-    }
-
-    readonly Ends ends = new Ends();
+    readonly Views views = new Views();
 
     void menu()
     {
@@ -65,7 +59,7 @@ public class OnlineMatchTests : ServerTest
                 logic.myPlayer = p;
         }
         logic.room_start_time = m.start_time;
-        logic.handler = ends;
+        logic.handler = views;
         logic.fetcher = terminal;
         logic.timeProvider = terminal.time_provider = new ServerTimeProvider();
         logic.loadFromState(m.game_state);
@@ -121,8 +115,9 @@ public class OnlineMatchTests : ServerTest
         // The bots' moves come later than this turn time, so they are kicked on their third timeout.
         Assert.Equal(GameLogic.State.EndGame, logic.state);
         Assert.NotEqual(0, logic.myPlayer.pieces[0].currentCell.index);
-        Assert.Equal(me.id, ends.data.winerUserId);
-        Assert.Equal(90, ends.data.prizes[logic.myPlayer.role]);
+        var end = views.seen.OfType<GameLogic.EndGameData>().Last();
+        Assert.Equal(me.id, end.winerUserId);
+        Assert.Equal(90, end.prizes[logic.myPlayer.role]);
         Assert.Equal(1, me.win);
         Assert.Equal(500 - 50 + 90, me.gem);
     }

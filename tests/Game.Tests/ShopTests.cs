@@ -118,24 +118,15 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
-    public void TooFewGemsBuyNothing()
+    public void AnOwnedItemIsNotSoldTwiceAndTooFewGemsBuyNothing()
     {
         signIn();
         player.profile.level = 3;
         Assert.True(call<BuyItemResponse>(cb => api.buyItem(3, cb)).result.res);
+        Assert.False(call<BuyItemResponse>(cb => api.buyItem(3, cb)).result.res);
         Assert.False(call<BuyItemResponse>(cb => api.buyItem(4, cb)).result.res);
         Assert.Equal(300, player.profile.gem);
         Assert.DoesNotContain(4, player.profile.ownedItems);
-    }
-
-    [Fact]
-    public void OwnedItemIsNotSoldTwice()
-    {
-        signIn();
-        player.profile.level = 2;
-        Assert.True(call<BuyItemResponse>(cb => api.buyItem(3, cb)).result.res);
-        Assert.False(call<BuyItemResponse>(cb => api.buyItem(3, cb)).result.res);
-        Assert.Equal(300, player.profile.gem);
     }
 
     [Fact]

@@ -1,10 +1,11 @@
 using System.Linq;
 using Norvenex.Entity;
 using RALVORIA.PrivelixGameCenter;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The game's start (Initializer in initScene) against the stand-in server, in-process.</summary>
+/// <summary>The game's start (Initializer in initScene, and its install ping) against the stand-in server, in-process.</summary>
 public class StartTests : ServerTest
 {
     [Fact]
@@ -16,11 +17,16 @@ public class StartTests : ServerTest
         Assert.Equal(500, me.gem);
         Assert.StartsWith("guest", me.displayName);
         Assert.NotNull(CatalogManager.GetCatalog());
+        // initScene's DownloadSubmit pings the install on the first run only.
+        Assert.True(EngineLoop.RunUntil(() => PlayerPrefs.HasKey("DownloadSubmit_FirstRun")));
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, Assert.Single(server.installs)[0]);
 
         var first = Initializer.instance;
         start(() => !ReferenceEquals(Initializer.instance, first) && SceneManager.GetActiveScene().name == "MenuScene");
         Assert.Equal(me.id, DravoliaAuthentication.cachedUserId);
         Assert.Equal(me.id, UserDataManager.getMyUserData().id);
+        EngineLoop.RunFor(0.5);
+        Assert.Single(server.installs);
     }
 
     [Fact]

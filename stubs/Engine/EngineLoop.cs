@@ -1,6 +1,7 @@
 // Stand-in for the Unity player's frame loop: Awake/OnEnable/Start/Update/LateUpdate/OnDisable/OnDestroy,
 // coroutines and their yield instructions, Destroy at the end of the frame. EngineLoop.RunFrame and
-// RunUntil are the one public call with which the host and the tests run frames.
+// RunUntil are the one public call with which the host and the tests run frames; SetPaused sends OnApplicationFocus
+// and OnApplicationPause when the app leaves and comes back.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -129,6 +130,13 @@ namespace UnityEngine
             foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationQuit");
             foreach (var go in GameObject.all.ToArray()) go.DestroyNow();
             toDestroy.Clear();
+        }
+
+        /// <summary>The app leaves or comes back to the foreground: OnApplicationFocus and OnApplicationPause to every behaviour.</summary>
+        public static void SetPaused(bool paused)
+        {
+            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationFocus", !paused);
+            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationPause", paused);
         }
     }
 

@@ -97,6 +97,34 @@ public class AccountTests : ServerTest
     }
 
     [Fact]
+    public void TelegramIsLinkedWhenThePlayerComesBackFromItsPage()
+    {
+        signIn();
+        string page = null;
+        Application.LogCallback opened = (text, _, _) => { if (text.StartsWith("OpenURL ")) page = text.Substring(8); };
+        Application.logMessageReceived += opened;
+        var recovery = (RecoveryManager)build(typeof(RecoveryManager));
+        try
+        {
+            recovery.ConfirmTelegramToLink();
+            Assert.True(EngineLoop.RunUntil(() => page != null, 20));
+        }
+        finally { Application.logMessageReceived -= opened; }
+
+        // The browser signs in to Telegram on the page; the game hears of it only when the player comes back.
+        using (var browser = new System.Net.Http.HttpClient())
+            browser.GetStringAsync(page + "&username=navid_tg").Wait();
+        EngineLoop.RunFor(0.5);
+        Assert.Null(lastDialog());
+        EngineLoop.SetPaused(true);
+        EngineLoop.SetPaused(false);
+        Assert.True(EngineLoop.RunUntil(() => lastDialog() != null, 20));
+        Assert.Equal(Localize.Get("This Acount is Linked To Telegram Now!"), lastDialog().elements.OfType<DialogText>().Single().text);
+        Assert.Equal(1, PlayerPrefs.GetInt(RecoveryManager.LinkedAcount));
+        Assert.True((bool)Newtonsoft.Json.Linq.JObject.FromObject(server.accounts.GetProfile(DravoliaAuthentication.cachedUserId))["telegramLinked"]);
+    }
+
+    [Fact]
     public void AccountIsRecoveredByEmailOnAnotherDevice()
     {
         signIn();

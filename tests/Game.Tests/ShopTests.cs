@@ -143,6 +143,42 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void ASocialPageVisitedPaysTheCatalogsPrizeOnceWhenThePlayerComesBack()
+    {
+        signIn();
+        menuScene();
+        // The free-gem menu's four free packages: each a prize text in its own frame, a "used" mark and a button.
+        var freeGems = ui<FreeGemMenu>();
+        freeGems.videoButtons = new GameObject[0];
+        var prizes = Enumerable.Range(0, 4).Select(_ => ui<PersianText>(ui<Transform>(freeGems.transform))).ToArray();
+        (freeGems.instagramPrize, freeGems.twitterPrize, freeGems.telegramPrize, freeGems.referPrize) = (prizes[0], prizes[1], prizes[2], prizes[3]);
+        freeGems.usedGO = Enumerable.Range(0, 4).Select(_ => ui<Transform>(freeGems.transform).gameObject).ToArray();
+        freeGems.socialBtn = Enumerable.Range(0, 4).Select(_ => ui<Image>(freeGems.transform).gameObject.AddComponent<Button>()).ToArray();
+        freeGems.gameObject.SetActive(true);
+        var telegram = (int)FreeGemPackage.Telegram;
+        var prize = CatalogManager.GetCatalog().GetFreePackagePrize(FreeGemPackage.Telegram);
+        Assert.Equal(prize.ToString(), prizes[telegram].text);
+
+        // The page opens, the player leaves for it and comes back; pressed again after it is used, it pays nothing.
+        for (int i = 0; i < 2; i++)
+        {
+            freeGems.OpenSocialPage(telegram);
+            Assert.True(EngineLoop.RunUntil(() => !OverlayCanvas.instance.loadingPage.activeSelf, 10));
+            Assert.Equal(500 + i * prize, me.gem);
+            EngineLoop.SetPaused(true);
+            EngineLoop.SetPaused(false);
+            Assert.True(EngineLoop.RunUntil(() => !OverlayCanvas.instance.loadingPage.activeSelf, 10));
+            Assert.Equal(500 + prize, me.gem);
+            Assert.Equal(500 + prize, player.profile.gem);
+            Assert.True(me.IsFreePackageUsed(FreeGemPackage.Telegram));
+            Assert.True(freeGems.usedGO[telegram].activeSelf);
+            Assert.False(freeGems.socialBtn[telegram].interactable);
+        }
+        Assert.False(me.IsFreePackageUsed(FreeGemPackage.Instagram));
+        Assert.True(freeGems.socialBtn[(int)FreeGemPackage.Instagram].interactable);
+    }
+
+    [Fact]
     public void ReferralCodePaysBothPlayersOnce()
     {
         signIn();

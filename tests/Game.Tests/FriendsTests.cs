@@ -52,6 +52,11 @@ public class FriendsTests : ServerTest
         signIn();
         var b = connectOther();
         var me = UserDataManager.getMyUserData();
+        // A listener that takes itself off on its first push leaves the client running.
+        var once = 0;
+        Action<Client.ClientEventArgs> onceListener = null;
+        onceListener = e => { once++; b.client.RemoveListener(Client.ClientEventType.DirectMessage, onceListener); };
+        b.client.AddListener(Client.ClientEventType.DirectMessage, onceListener);
 
         Assert.True(call<BooleanRPCResult>(cb => PwfApi.Instance.sendAddFreindRequest(b.id, true, cb)).result.res);
         var friends = FriendsManager.getFreinds(me);
@@ -59,6 +64,7 @@ public class FriendsTests : ServerTest
         // A friend both ways: the other player is told and has me in its list.
         Assert.True(EngineLoop.RunUntil(() => b.pushes.OfType<AddFriendsListResult>().Any(x => x.user_id == me.id)));
         Assert.Contains(me.id, otherCall<GetFriendsListResult>(new GetFriendsListRequst()).users);
+        Assert.Equal(1, once);
 
         var profile = RalbeZa.RalbeZa.Instance.getUserProfile2(b.id, TimeSpan.Zero);
         Assert.True(EngineLoop.RunUntil(() => profile.displayName != ""));

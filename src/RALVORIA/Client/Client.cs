@@ -281,7 +281,7 @@ namespace RALVORIA.Client {
 
 		private void callEvent(ClientEventType type, ClientEventArgs args) {
 			if(listeners.ContainsKey(type)) {
-				foreach(var action in listeners[type]) {
+				foreach(var action in listeners[type].ToArray()) {
 					try {
 						action.Invoke(args);
 					} catch(Exception e) {

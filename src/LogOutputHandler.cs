@@ -183,6 +183,7 @@ public class LogOutputHandler : MonoBehaviour
       // re-queued if the request fails.
       yield return request.SendWebRequest();
     }
+    blocks.Remove(block);
   }
 
   public void log(LogType type, object thiz, StackData stackTrace, string logtext, object args)
@@ -213,7 +214,7 @@ public class LogOutputHandler : MonoBehaviour
       stackTrace = new StackData(stackTrace),
       logtext = logtext,
       thiz = new ClassPtr(thiz),
-      argsType = args.GetType().FullName,
+      argsType = args?.GetType().FullName,
       args = args
     });
     if (type == LogType.Error)

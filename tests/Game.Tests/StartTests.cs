@@ -1,11 +1,13 @@
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using Norvenex.Entity;
 using RALVORIA.PrivelixGameCenter;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The game's start (Initializer in initScene, and its install ping) against the stand-in server, in-process.</summary>
+/// <summary>The game's start (Initializer in initScene, and its install ping) and the log upload against the stand-in server, in-process.</summary>
 public class StartTests : ServerTest
 {
     [Fact]
@@ -48,5 +50,18 @@ public class StartTests : ServerTest
         Assert.Equal("initScene", SceneManager.GetActiveScene().name);
         Assert.False(DravoliaAuthentication.IsLoggedIn);
         Assert.Contains(Initializer.instance.tmpDialogue.elements.OfType<DialogButton>(), b => b.text == "Offline Game");
+    }
+
+    [Fact]
+    public void ALogRowWithoutArgsIsSentAndItsBatchNotKept()
+    {
+        var logs = LogOutputHandler.Instance;
+        logs.url = server.Url + "/log";
+        var blocks = (IList)typeof(LogOutputHandler).GetField("blocks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logs);
+
+        LogOutputHandler.Log(LogType.Error, this, "at a\nat b", "upload failed", null);
+        Assert.Single(blocks);
+        Assert.True(EngineLoop.RunUntil(() => blocks.Count == 0, 10));
+        Object.DestroyImmediate(logs.gameObject);
     }
 }

@@ -80,8 +80,8 @@ public class Localize
     {
         init();
         var properties = new LanguageProperties();
-        // Only Persian is treated as right-to-left; Arabic is reported as left-to-right.
-        properties.rtl = language == Language.Persian;
+        // Persian and Arabic are right-to-left.
+        properties.rtl = language == Language.Persian || language == Language.Arabic;
         return properties;
     }
 

@@ -341,6 +341,10 @@ class WordChecker
         {
             return false;
         }
+        catch (System.ArgumentException)
+        {
+            return false;
+        }
     }
 
     private static string censorWord(string word, bool isPersian = false)
@@ -356,12 +360,13 @@ class WordChecker
         var filteredDualRepLowerWord = filterDualRep(lowerWord);
         var filteredDualRepo0fusWord = filterDualRep(o0fusWord);
 
-        // Persian words are checked only against the single-rep form.
+        // Persian words are checked against the single-rep form and, for entries with a doubled
+        // letter, the dual-rep form.
         if (isPersian)
         {
             foreach (var b in badWordsPersian)
             {
-                if (filteredLowerWord.Contains(b))
+                if (filteredLowerWord.Contains(b) || filteredDualRepLowerWord.Contains(b))
                 {
                     censored = "****";
                     break;

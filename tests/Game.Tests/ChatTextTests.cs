@@ -28,6 +28,28 @@ public class ChatTextTests
         UnityEngine.Object.DestroyImmediate(label.gameObject);
     }
 
+    [Fact]
+    public void ALabelTakesTheRightToLeftLayoutInArabic()
+    {
+        var label = new GameObject("label").AddComponent<Text>();
+        var fixer = label.gameObject.AddComponent<LocalizationLayoutFixer>();
+        fixer.Target = label;
+        fixer.fixMode = LocalizationLayoutFixer.FixMode.fixAlignment;
+        fixer.rtlAlignemnt = TextAnchor.MiddleRight;
+        var language = Localize.CurrentLanguage;
+        try
+        {
+            Localize.CurrentLanguage = Localize.Language.Arabic;
+            fixer.fix();
+            Assert.Equal(TextAnchor.MiddleRight, label.alignment);
+        }
+        finally
+        {
+            Localize.CurrentLanguage = language;
+            UnityEngine.Object.DestroyImmediate(label.gameObject);
+        }
+    }
+
     static List<string> badWordsPersian() =>
         (List<string>)typeof(WordChecker).GetField("badWordsPersian", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
@@ -37,6 +59,7 @@ public class ChatTextTests
         // A hidden word is taken from the filter's own list and never shown in a message.
         var word = WordChecker.badWords1.First(w => Regex.IsMatch(w, "^[a-z]{4,20}$"));
         var persian = badWordsPersian().First(w => Regex.IsMatch(w, "^[\u0600-\u06FF]+$") && !Regex.IsMatch(w, @"(.)\1"));
+        var doubled = badWordsPersian().First(w => Regex.IsMatch(w, "^[\u0600-\u06FF]+$") && Regex.IsMatch(w, @"(.)\1"));
 
         foreach (var w in new[] { word, word.ToUpper(), char.ToUpper(word[0]) + word.Substring(1) })
         {
@@ -44,6 +67,7 @@ public class ChatTextTests
             Assert.True(WordChecker.CensorText("gg " + w + " gg") == "gg **** gg");
         }
         Assert.True(WordChecker.CensorText("سلام " + persian) == "سلام ****");
+        Assert.True(WordChecker.CensorText("سلام " + doubled) == "سلام ****");
         Assert.Equal(WordChecker.WordState.Usable, WordChecker.CheckWord("DiceKing_7"));
         Assert.Equal(WordChecker.WordState.InvalidFormat, WordChecker.CheckWord("ab"));
     }

@@ -212,7 +212,7 @@ public class AnalyticsHandler : MonoBehaviour
                 new Parameter(key: "segment", value: UserDataManager.getMyUserData().segmentId),
             });
         });
-        GameAnalyticsWrap("no_internet:"+user);
+        GameAnalyticsWrap("no_internet:"+user.segmentId);
         Debug.Log(">>>>>>>login_success");
     }
     
@@ -471,7 +471,7 @@ public class AnalyticsHandler : MonoBehaviour
             });
         });
         GameAnalyticsWrap("edit_username:"+ 
-           UserDataManager.getMyUserData().win + UserDataManager.getMyUserData().lose + ":"+ 
+           playCount() + ":"+ 
            UserDataManager.getMyUserData().win + ":"+ UserDataManager.getMyUserData().gem);
     }
 

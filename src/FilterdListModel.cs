@@ -10,18 +10,24 @@ public class FilterdListModel<T> : ListModel<T>
 {
     private Func<T, bool> filter = null;
     private ListModel<T> source;
+    private ListModel<T>.RemoveItem sourceRemove;
+    private ListModel<T>.AddItem sourceAdd;
 
     public void setSourceData(ListModel<T> _source)
     {
+        if (source != null)
+        {
+            source.onRemove -= sourceRemove;
+            source.onAdd -= sourceAdd;
+        }
         source = _source;
         if (source != null)
         {
-            // Handlers are attached on every call and never removed, so setting a source twice
-            // doubles them.
-            source.onRemove += (ListModel<T> sender, T item) =>{
+            // The handlers are taken off the previous source above, so each source has them once.
+            source.onRemove += sourceRemove = (ListModel<T> sender, T item) =>{
                 remove(item);
             };
-            source.onAdd += (ListModel<T> sender, T item) => {
+            source.onAdd += sourceAdd = (ListModel<T> sender, T item) => {
                 if (filter != null && filter(item))  { add(item); } };
 
         }

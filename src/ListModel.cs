@@ -26,8 +26,7 @@ public class ListModel<T>
     {
         Debug.Log("dataModel.setData ");
 
-        // The list is kept by reference, not copied; null is accepted but the count event below
-        // then throws on data.Count.
+        // The list is kept by reference, not copied; null is accepted and counts as empty.
         data = _data;
         if (data != null)
         {
@@ -35,7 +34,7 @@ public class ListModel<T>
 
         }
         if (onCountChange != null)
-            this.onCountChange(this, data.Count);
+            this.onCountChange(this, Count);
 
         if (onRefresh != null)
             this.onRefresh(this);

@@ -151,9 +151,11 @@ public class LogOutputHandler : MonoBehaviour
     {
       yield break;
     }
+    List<Row> rest = new List<Row>();
     if (data.Count > 40)
     {
-      data.GetRange(0, 40);
+      rest = data.GetRange(40, data.Count - 40);
+      data = data.GetRange(0, 40);
     }
     userId = DravoliaAuthentication.cachedUserId;
     DataBlock block = new DataBlock();
@@ -161,11 +163,11 @@ public class LogOutputHandler : MonoBehaviour
     block.header.loggerId = Id;
     block.header.runId = runId;
     block.header.userId = userId;
-    // The block takes the current list, and a fresh list replaces it, so rows logged during the
-    // request go to the next batch.
+    // The block takes the first 40 rows; the rest, and rows logged during the request, go to the
+    // next batch.
     block.data = data;
     blocks.Add(block);
-    data = new List<Row>();
+    data = rest;
 
 
     using (UnityWebRequest request = new UnityWebRequest(url, "POST"))

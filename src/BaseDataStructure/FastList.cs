@@ -106,7 +106,7 @@ namespace BaseDataStructure
 
             public void Reset()
             {
-                cur = this._people.keys.First;
+                cur = null;
             }
 
             #region IDisposable Support

@@ -121,7 +121,8 @@ namespace RALVORIA.Common
 
         public static string HashSHA256(this string str) {
             // Hashes the UTF-8 bytes and returns a 44-character Base64 string (32 bytes).
-            return Convert.ToBase64String(SHA256.Create().ComputeHash(str.GetUTF8Bytes()));
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(str.GetUTF8Bytes()));
         }
 
         public static string ToJson(this object obj) {

@@ -23,6 +23,17 @@ public class RulesTests
         public int[] getRandomRange() => new[] { 1, 2, 3, 4, 5, 6 };
     }
 
+    /// <summary>Keeps the bots' tasks and gives the bot of a role back, as a room does.</summary>
+    class Room : AbstractTaskScheduler, LogicProvider
+    {
+        public GameLogic logic;
+        public Dictionary<int, BotInterface> bots = new Dictionary<int, BotInterface>();
+        public List<AbstractTask> tasks = new List<AbstractTask>();
+        public void schedule(AbstractTask task) => tasks.Add(task);
+        public GameLogic getLogic() => logic;
+        public BotInterface getBot(int roleId) => bots[roleId];
+    }
+
     readonly Clock clock = new Clock();
     readonly ScriptedDice dice = new ScriptedDice();
     readonly Views views = new Views();
@@ -125,6 +136,33 @@ public class RulesTests
         Assert.Equal(2, views.seen.OfType<Norvenex.GameLogic.TokenItem.Event>().Count(e => e.type == Norvenex.GameLogic.TokenItem.Event.Type.Collect));
         var afterTurn = views.seen.SkipWhile(e => !(e is GameLogic.ChangeTurnEvent)).ToList();
         Assert.Contains(afterTurn.OfType<GameLogic.ChangeDiceEvent>(), e => e.playerIndex == 1 && e.numberOfdie == 1);
+    }
+
+    [Fact]
+    public void ABotsTaskDumpsAsItsOwnClassAndRestoresToItsBot()
+    {
+        var g = master(new[] { -1, -1 });
+        var room = new Room { logic = g };
+        var bot = new SimpleBot { gameLogic = g, myRole = 1 };
+        var connector = new BotConnector { bot = bot, gameLogic = g, myRole = 1, taskScheduler = room };
+        bot.inpuHandler = connector;
+        room.bots[1] = bot;
+        var handlers = new GameViewHandlerMultipeler();
+        handlers.Add(views);
+        handlers.Add(connector);
+        g.handler = handlers;
+        turn(g, 1, 2);
+
+        AbstractTask roll = room.tasks[0];
+        var data = roll.onDump();
+        Assert.Equal(typeof(SimpleBot.RoleTask).FullName, data["className"]);
+        data["room"] = room;
+        AbstractTask restored = new SimpleBot.RoleTask(null);
+        restored.onRestor(data);
+        dice.next.Enqueue(3);
+        dice.next.Enqueue(4);
+        restored.run();
+        Assert.Equal(GameLogic.State.WToMove, g.state);
     }
 }
 

@@ -30,11 +30,10 @@ namespace Norvenex.GameLogic
 
         public virtual Dictionary<string, object> onDump()
         {
-            // This reads the static field directly, so it throws if getInstance has not run first.
-            typedSerializer.TypeNameHandling = TypeNameHandling.Auto;
+            getInstance().TypeNameHandling = TypeNameHandling.Auto;
             return new Dictionary<string, object>
             {
-                ["className"] = typeof(AbstractTask).Name
+                ["className"] = GetType().FullName
             };
         }
 

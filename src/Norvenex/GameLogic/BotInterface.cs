@@ -23,7 +23,7 @@ namespace Norvenex.GameLogic
                 return res;
             }
 
-            public virtual void onRestor(Dictionary<string, object> data)
+            public override void onRestor(Dictionary<string, object> data)
             {
                 // Restoring expects data to hold the LogicProvider under "room" and the saved role
                 // under "roleId"; a missing key throws.

@@ -27,16 +27,16 @@ namespace Norvenex.GameLogic
         }
 
         /// <summary>
-        /// Collection is counted and animated only while a view handler is attached, but the token
-        /// is always removed from the board.
+        /// Collection is always counted and the token removed from the board; it is animated only
+        /// while a view handler is attached.
         /// </summary>
         internal void onPieceEnter(GameLogic.Piece p)
         {
+            // The increment comes before the event is built so that collecterTokens reports
+            // the new total.
+            p.player.tokens++;
             if (core.handler != null)
             {
-                // The increment comes before the event is built so that collecterTokens reports
-                // the new total.
-                p.player.tokens++;
                 core.handler.addSingleAnimation(new Event
                 {
                     token = this,

@@ -149,7 +149,7 @@ public class BoardManager : MonoBehaviour
     {
         var item = Instantiate(snakePrefab, transform.position, transform.rotation, teleporterContainer);
         item.InitSnake(CellIndexToPosition((int)snakeTestPos.x, 0), CellIndexToPosition((int)snakeTestPos.y, 0), 0, 0, 0, 0);
-        laddersDic[0] = item;
+        snakesDic[0] = item;
     }
     [ContextMenu("highlight")]
     public void TestHighlight()
@@ -561,15 +561,15 @@ public class BoardManager : MonoBehaviour
     }
     /// <summary>
     /// Every wTime seconds one randomly chosen snake plays its idle animation; the loop runs for
-    /// the component's lifetime.
+    /// the component's lifetime, or until the board has no snakes.
     /// </summary>
     IEnumerator RunIdleSnakeRandomely(float wTime)
     {
-        if (snakesDic.Count <= 0) yield return null;
+        if (snakesDic.Count <= 0) yield break;
         while (true)
         {
             yield return new WaitForSeconds(wTime);
-            if (snakesDic == null) yield return null;
+            if (snakesDic == null || snakesDic.Count <= 0) yield break;
             var keys = snakesDic.Keys.ToArray();
             var indexToRun = UnityEngine.Random.Range(0, snakesDic.Count);
             snakesDic[keys[indexToRun]].snake.RunIdle();

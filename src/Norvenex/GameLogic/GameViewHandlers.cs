@@ -68,6 +68,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -80,6 +81,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -92,6 +94,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -104,6 +107,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -116,6 +120,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -129,6 +134,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -141,6 +147,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -153,6 +160,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -170,6 +178,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
 
@@ -183,6 +192,7 @@ namespace Norvenex.GameLogic
                 }
                 catch (System.Exception exp)
                 {
+                    UnityEngine.Debug.LogException(exp);
                 }
         }
     }

@@ -57,7 +57,8 @@ public class QuestManager : MonoBehaviour
     {
         // The countdown uses the first quest's finishTime, so the list is expected to share one
         // reset time or have it first.
-        SetTimer(questDatas.get(0).finishTime);
+        if (questDatas.Count > 0)
+            SetTimer(questDatas.get(0).finishTime);
 
         // Old items are destroyed before new ones are added, so a refresh rebuilds the whole list.
         foreach (Transform child in questsContainer)

@@ -62,6 +62,27 @@ public class MetaTests : ServerTest
     }
 
     [Fact]
+    public void QuestPanelFollowsEachRefreshOfTheList()
+    {
+        signIn();
+        call<QuestsResponse>(cb => EmailNewsApi.Instance.getQuests(cb));
+        new GameObject("MenuManager").AddComponent<MenuManager>().enabled = false;
+        var panel = ui<QuestManager>();
+        (panel.timeTxt, panel.questsContainer, panel.backPanel) = (part<Text>(panel.gameObject), ui<Transform>(panel.transform), part<Image>(panel.gameObject));
+        var row = panel.questItemPrefab = ui<QuestItem>();
+        row.states = new[] { part<Transform>(row.gameObject).gameObject, part<Transform>(row.gameObject).gameObject, part<Transform>(row.gameObject).gameObject };
+        (row.stateIcons, row.rewardTxt) = (new Sprite[2], new[] { part<Text>(row.gameObject) });
+        (row.sIconImage, row.titleTxt, row.doneNumsTxt, row.barImage, row.barTopImage) = (part<Image>(row.gameObject), part<Text>(row.gameObject), part<Text>(row.gameObject), part<Image>(row.gameObject), part<Image>(row.gameObject));
+        row.claimBtn = part<Button>(row.gameObject);
+        panel.OpenPanel();
+        Assert.True(EngineLoop.RunUntil(() => panel.questsContainer.childCount == 3, 5));
+
+        // A later refresh that holds no quest empties the panel.
+        EmailNewsApi.Instance.getQuestList().setData(new System.Collections.Generic.List<Quest>());
+        Assert.True(EngineLoop.RunUntil(() => panel.questsContainer.childCount == 0, 5));
+    }
+
+    [Fact]
     public void LeagueAndLeaderboardsListThePlayerAtItsRank()
     {
         signIn();

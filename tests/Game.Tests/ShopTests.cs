@@ -130,6 +130,16 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void CatalogListsSkipAnItemTheLocalTableLacks()
+    {
+        server.game.data.catalog.buyableItems.Add(new BuyableItemR { itemId = 99, price = 10 });
+        signIn();
+        var catalog = CatalogManager.GetCatalog();
+        Assert.Equal(new[] { 1, 2, 3, 4 }, catalog.getAvatarList().Select(x => x.itemId));
+        Assert.Equal(new[] { 1, 2, 3 }, catalog.GetChatPackIds().Select(x => x.id));
+    }
+
+    [Fact]
     public void VideosStopAtTheCatalogsLimit()
     {
         signIn();

@@ -116,8 +116,8 @@ namespace Norvenex.Entity
         }
         public List<BuyableItemR> getAvatarList()
         {
-            // Reads item on every entry, so each itemId must resolve.
-            return buyableItems.FindAll(x => x.item.btype == BuyableItem.Type.Avatar);
+            // Entries whose itemId is not in the local table are skipped.
+            return buyableItems.FindAll(x => x.item != null && x.item.btype == BuyableItem.Type.Avatar);
         }
         public BuyableItemR GetChatPackById(int id)
         {
@@ -138,7 +138,7 @@ namespace Norvenex.Entity
             foreach (var f in buyableItems)
             {
                 var a = BuyableItem.Manager.get(f.itemId);
-                if(a.btype == BuyableItem.Type.ChatPackage)
+                if(a != null && a.btype == BuyableItem.Type.ChatPackage)
                 {
                     ret.Add(
                         new BuyableItemOld() { type = a.btype, id = a.pid, price = f.price }

@@ -38,6 +38,9 @@ public class TapsellVideoAdHandler : BaseVideoAdHandler
             onResult(true);
             return;
         }
+        // The error callbacks and the timeout below may both answer; only the first answer is passed on.
+        Action<bool> answer = onResult;
+        onResult = hasAd => { answer?.Invoke(hasAd); answer = null; };
         Tapsell.requestAd(zoneId, false, delegate (TapsellAd ad)
         {
             _ad = ad;

@@ -65,8 +65,7 @@ public static class VideoAdWrapper
             return;
         }
         var handler = handlers[index];
-        // A handler may answer a request more than once (Tapsell answers an error and then its
-        // timeout); only the first answer counts.
+        // Only the first answer of a handler to a request counts.
         bool answered = false;
         handler.RequestAd(requestTimeout, hasAd =>
         {

@@ -153,6 +153,18 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void TapsellAnswersARequestWithNoAdOnce()
+    {
+        var tapsell = BaseVideoAdHandler.Create<TapsellVideoAdHandler>("Tapsell");
+        tapsell.Init();
+        var answers = new List<bool>();
+        tapsell.RequestAd(0.2f, answers.Add);
+        var end = EngineLoop.RealSeconds + 0.5;
+        EngineLoop.RunUntil(() => EngineLoop.RealSeconds > end, 2);
+        Assert.Equal(new[] { false }, answers);
+    }
+
+    [Fact]
     public void ASocialPageVisitedPaysTheCatalogsPrizeOnceWhenThePlayerComesBack()
     {
         signIn();

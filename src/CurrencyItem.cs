@@ -16,10 +16,11 @@ public class CurrencyItem : MonoBehaviour
 
     private void Start()
     {
-        // Reads the user data before the null check on the next line.
-        currencyTxt.text = UserDataManager.getMyUserData().gem.ToString();
         if (UserDataManager.getMyUserData() != null)
+        {
+            currencyTxt.text = UserDataManager.getMyUserData().gem.ToString();
             UserDataManager.getMyUserData().coinChangeHandler += ChangeTxt;
+        }
     }
 
     public void ChangeTxt(MyClientUserData sender, EventArgs args)

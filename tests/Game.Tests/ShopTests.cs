@@ -130,6 +130,23 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void GemCounterStartedBeforeThePlayerIsKnownStartsWithoutError()
+    {
+        var errors = new List<string>();
+        Application.LogCallback logged = (text, _, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += logged;
+        try
+        {
+            var counter = ui<CurrencyItem>();
+            counter.currencyTxt = part<Text>(counter.gameObject);
+            counter.gameObject.SetActive(true);
+            EngineLoop.RunFrame();
+        }
+        finally { Application.logMessageReceived -= logged; }
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void CatalogListsSkipAnItemTheLocalTableLacks()
     {
         server.game.data.catalog.buyableItems.Add(new BuyableItemR { itemId = 99, price = 10 });

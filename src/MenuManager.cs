@@ -674,6 +674,9 @@ public class MenuManager : MonoBehaviour
     {
         _instance = null;
         EmailNewsApi.Instance.getCailmList().onAdd -= onAddClaim;
+        EmailNewsApi.Instance.getEmailsList().onActiveChange -= onEmailActiveChange;
+        EmailNewsApi.Instance.getCailmList().onActiveChange -= onClaimActiveChange;
+        EmailNewsApi.Instance.getNewsList().onActiveChange -= onNewsActiveChange;
     }
 
     #endregion

@@ -48,7 +48,7 @@ namespace Norvenex.Entity
             {
                 if (animationActive)
                 {
-                    coinChangeHandler?.Invoke(this, null);
+                    coinChangeHandler?.Invoke(this, args);
                 }
             }
             catch { }

@@ -25,10 +25,7 @@ namespace Norvenex.Entity
             }
             public enum Color
             {
-                /// <summary>
-                /// Recomanded and Warning both equal 2, so they can't be told apart after reading.
-                /// </summary>
-                Normal,Recomanded=2,Warning=2,Danger=3
+                Normal,Recomanded=1,Warning=2,Danger=3
             }
             public Color color;
             public Behaviour behaviour;

@@ -126,6 +126,25 @@ public class MetaTests : ServerTest
     }
 
     [Fact]
+    public void EventCardKeepsTheBoardLinkOfAFinishedEvent()
+    {
+        server.game.data.events.RemoveAll(e => e.id != "3");
+        signIn();
+        api.eventGames = call<EventRoomResult>(cb => api.getEventList(cb)).result.events;
+        var card = ui<EventsManager>();
+        GameObject go() => part<Transform>(card.gameObject).gameObject;
+        var d = card.eventData = new EventsManager.EventData { grayoutEffects = new GrayoutEffect[0] };
+        (card.frames, card.buttons, card.lbTittle, d.frame, d.tittleBtn) = (new Sprite[2], new Sprite[2], part<Text>(card.gameObject), part<Image>(card.gameObject), part<Image>(card.gameObject));
+        (d.title, d.descriptionTime, d.endTime, d.entryFee, d.prize) = (part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject));
+        (d.prizeFrame, d.timerFrame, d.snakeOn, d.noEvent, d.snakeOff, d.updateNotif, d.lockIcon) = (go(), go(), go(), go(), go(), go(), go());
+        (d.eventButton, d.leaderboardButton, d.LockBtn) = (part<Button>(card.gameObject), part<Button>(card.gameObject), part<Button>(card.gameObject));
+        card.gameObject.SetActive(true);
+        Assert.True(d.noEvent.activeSelf);
+        Assert.True(d.leaderboardButton.gameObject.activeSelf);
+        Assert.Equal("3", d.evGame.id);
+    }
+
+    [Fact]
     public void DailyRewardTilesFollowTheProfile()
     {
         signIn();

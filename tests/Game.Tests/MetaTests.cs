@@ -113,6 +113,36 @@ public class MetaTests : ServerTest
     }
 
     [Fact]
+    public void EventBoardShowsThePlayersOwnRowJustBelowTheBest()
+    {
+        signIn();
+        for (int i = 0; i < 10; i++)
+            Handlers.onMatchEnd(server.game.GetPlayer("rival" + i), "1", new ExtraParm(), 1, true);
+        api.eventGames = call<EventRoomResult>(cb => api.getEventList(cb)).result.events;
+        var board = ui<LeaderBoardEvent>();
+        var tab = part<LeaderBoardTab>(board.gameObject);
+        (tab.offTab, tab.onTab, board.lbTAbs) = (new GameObject(), new GameObject(), new[] { tab });
+        board.eventsManager = ui<EventsManager>();
+        board.eventsManager.eventData = new EventsManager.EventData { evGame = api.eventGames[0] };
+        (board.info, board.timerContainer, board.infoTime, board.tittle) = (new GameObject(), new GameObject(), part<Text>(board.gameObject), part<Text>(board.gameObject));
+        (board.bestPlayerContainer, board.nearContainer, board.scrollviewRTransform) = (ui<Transform>(), new GameObject(), part<RectTransform>(board.gameObject));
+        board.nearPlayerContainer = ui<Transform>(board.nearContainer.transform);
+        var row = board.leaderboardItemPrefab = ui<LeaderboardItem>();
+        Text text() => part<Text>(row.gameObject);
+        Image image() => part<Image>(row.gameObject);
+        row.lbData = new LeaderboardItem.LeaderBoardData
+        {
+            username = text(), score = text(), rank = text(), prizeTxt = text(), winTxt = text(), avatar = image(), rankImage = image(), avatarBorder = image(), prizeIm = image(), tokenIcon = image(),
+            border = part<Transform>(row.gameObject).gameObject, prizeContainer = part<Transform>(row.gameObject).gameObject, rankSprite = new Sprite[4], avatarBorderSpr = new Sprite[5], PrizeSprs = new Sprite[4],
+        };
+        board.gameObject.SetActive(true);
+        Assert.True(EngineLoop.RunUntil(() => board.nearPlayerContainer.childCount > 0, 5));
+        Assert.Equal(10, board.bestPlayerContainer.childCount);
+        Assert.True(board.nearContainer.activeSelf);
+        Assert.Contains(board.nearPlayerContainer.GetComponentsInChildren<LeaderboardItem>(true), r => r.lbData.rank.text == "11" && r.lbData.border.activeSelf);
+    }
+
+    [Fact]
     public void EventsAreListedRunningComingAndFinished()
     {
         signIn();

@@ -62,6 +62,27 @@ public class MetaTests : ServerTest
     }
 
     [Fact]
+    public void QuestPanelFollowsEachRefreshOfTheList()
+    {
+        signIn();
+        call<QuestsResponse>(cb => EmailNewsApi.Instance.getQuests(cb));
+        new GameObject("MenuManager").AddComponent<MenuManager>().enabled = false;
+        var panel = ui<QuestManager>();
+        (panel.timeTxt, panel.questsContainer, panel.backPanel) = (part<Text>(panel.gameObject), ui<Transform>(panel.transform), part<Image>(panel.gameObject));
+        var row = panel.questItemPrefab = ui<QuestItem>();
+        row.states = new[] { part<Transform>(row.gameObject).gameObject, part<Transform>(row.gameObject).gameObject, part<Transform>(row.gameObject).gameObject };
+        (row.stateIcons, row.rewardTxt) = (new Sprite[2], new[] { part<Text>(row.gameObject) });
+        (row.sIconImage, row.titleTxt, row.doneNumsTxt, row.barImage, row.barTopImage) = (part<Image>(row.gameObject), part<Text>(row.gameObject), part<Text>(row.gameObject), part<Image>(row.gameObject), part<Image>(row.gameObject));
+        row.claimBtn = part<Button>(row.gameObject);
+        panel.OpenPanel();
+        Assert.True(EngineLoop.RunUntil(() => panel.questsContainer.childCount == 3, 5));
+
+        // A later refresh that holds no quest empties the panel.
+        EmailNewsApi.Instance.getQuestList().setData(new System.Collections.Generic.List<Quest>());
+        Assert.True(EngineLoop.RunUntil(() => panel.questsContainer.childCount == 0, 5));
+    }
+
+    [Fact]
     public void LeagueAndLeaderboardsListThePlayerAtItsRank()
     {
         signIn();
@@ -92,6 +113,36 @@ public class MetaTests : ServerTest
     }
 
     [Fact]
+    public void EventBoardShowsThePlayersOwnRowJustBelowTheBest()
+    {
+        signIn();
+        for (int i = 0; i < 10; i++)
+            Handlers.onMatchEnd(server.game.GetPlayer("rival" + i), "1", new ExtraParm(), 1, true);
+        api.eventGames = call<EventRoomResult>(cb => api.getEventList(cb)).result.events;
+        var board = ui<LeaderBoardEvent>();
+        var tab = part<LeaderBoardTab>(board.gameObject);
+        (tab.offTab, tab.onTab, board.lbTAbs) = (new GameObject(), new GameObject(), new[] { tab });
+        board.eventsManager = ui<EventsManager>();
+        board.eventsManager.eventData = new EventsManager.EventData { evGame = api.eventGames[0] };
+        (board.info, board.timerContainer, board.infoTime, board.tittle) = (new GameObject(), new GameObject(), part<Text>(board.gameObject), part<Text>(board.gameObject));
+        (board.bestPlayerContainer, board.nearContainer, board.scrollviewRTransform) = (ui<Transform>(), new GameObject(), part<RectTransform>(board.gameObject));
+        board.nearPlayerContainer = ui<Transform>(board.nearContainer.transform);
+        var row = board.leaderboardItemPrefab = ui<LeaderboardItem>();
+        Text text() => part<Text>(row.gameObject);
+        Image image() => part<Image>(row.gameObject);
+        row.lbData = new LeaderboardItem.LeaderBoardData
+        {
+            username = text(), score = text(), rank = text(), prizeTxt = text(), winTxt = text(), avatar = image(), rankImage = image(), avatarBorder = image(), prizeIm = image(), tokenIcon = image(),
+            border = part<Transform>(row.gameObject).gameObject, prizeContainer = part<Transform>(row.gameObject).gameObject, rankSprite = new Sprite[4], avatarBorderSpr = new Sprite[5], PrizeSprs = new Sprite[4],
+        };
+        board.gameObject.SetActive(true);
+        Assert.True(EngineLoop.RunUntil(() => board.nearPlayerContainer.childCount > 0, 5));
+        Assert.Equal(10, board.bestPlayerContainer.childCount);
+        Assert.True(board.nearContainer.activeSelf);
+        Assert.Contains(board.nearPlayerContainer.GetComponentsInChildren<LeaderboardItem>(true), r => r.lbData.rank.text == "11" && r.lbData.border.activeSelf);
+    }
+
+    [Fact]
     public void EventsAreListedRunningComingAndFinished()
     {
         signIn();
@@ -102,6 +153,25 @@ public class MetaTests : ServerTest
         Assert.True(events[1].showDate < now && now < events[1].startDate);
         Assert.True(events[2].finishDate < now && now < events[2].expiryDate);
         Assert.Equal(100, events[0].roomData.match.enterFee);
+    }
+
+    [Fact]
+    public void EventCardKeepsTheBoardLinkOfAFinishedEvent()
+    {
+        server.game.data.events.RemoveAll(e => e.id != "3");
+        signIn();
+        api.eventGames = call<EventRoomResult>(cb => api.getEventList(cb)).result.events;
+        var card = ui<EventsManager>();
+        GameObject go() => part<Transform>(card.gameObject).gameObject;
+        var d = card.eventData = new EventsManager.EventData { grayoutEffects = new GrayoutEffect[0] };
+        (card.frames, card.buttons, card.lbTittle, d.frame, d.tittleBtn) = (new Sprite[2], new Sprite[2], part<Text>(card.gameObject), part<Image>(card.gameObject), part<Image>(card.gameObject));
+        (d.title, d.descriptionTime, d.endTime, d.entryFee, d.prize) = (part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject), part<Text>(card.gameObject));
+        (d.prizeFrame, d.timerFrame, d.snakeOn, d.noEvent, d.snakeOff, d.updateNotif, d.lockIcon) = (go(), go(), go(), go(), go(), go(), go());
+        (d.eventButton, d.leaderboardButton, d.LockBtn) = (part<Button>(card.gameObject), part<Button>(card.gameObject), part<Button>(card.gameObject));
+        card.gameObject.SetActive(true);
+        Assert.True(d.noEvent.activeSelf);
+        Assert.True(d.leaderboardButton.gameObject.activeSelf);
+        Assert.Equal("3", d.evGame.id);
     }
 
     [Fact]

@@ -130,6 +130,33 @@ public class ShopTests : ServerTest
     }
 
     [Fact]
+    public void GemCounterStartedBeforeThePlayerIsKnownStartsWithoutError()
+    {
+        var errors = new List<string>();
+        Application.LogCallback logged = (text, _, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += logged;
+        try
+        {
+            var counter = ui<CurrencyItem>();
+            counter.currencyTxt = part<Text>(counter.gameObject);
+            counter.gameObject.SetActive(true);
+            EngineLoop.RunFrame();
+        }
+        finally { Application.logMessageReceived -= logged; }
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void CatalogListsSkipAnItemTheLocalTableLacks()
+    {
+        server.game.data.catalog.buyableItems.Add(new BuyableItemR { itemId = 99, price = 10 });
+        signIn();
+        var catalog = CatalogManager.GetCatalog();
+        Assert.Equal(new[] { 1, 2, 3, 4 }, catalog.getAvatarList().Select(x => x.itemId));
+        Assert.Equal(new[] { 1, 2, 3 }, catalog.GetChatPackIds().Select(x => x.id));
+    }
+
+    [Fact]
     public void VideosStopAtTheCatalogsLimit()
     {
         signIn();
@@ -140,6 +167,18 @@ public class ShopTests : ServerTest
         Assert.False(last.res);
         Assert.Equal(0, last.addedGem);
         Assert.Equal(500 + catalog.availbeAddVideoCount * catalog.prizeOfAddVideo, player.profile.gem);
+    }
+
+    [Fact]
+    public void TapsellAnswersARequestWithNoAdOnce()
+    {
+        var tapsell = BaseVideoAdHandler.Create<TapsellVideoAdHandler>("Tapsell");
+        tapsell.Init();
+        var answers = new List<bool>();
+        tapsell.RequestAd(0.2f, answers.Add);
+        var end = EngineLoop.RealSeconds + 0.5;
+        EngineLoop.RunUntil(() => EngineLoop.RealSeconds > end, 2);
+        Assert.Equal(new[] { false }, answers);
     }
 
     [Fact]

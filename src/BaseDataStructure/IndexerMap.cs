@@ -7,8 +7,11 @@ namespace BaseDataStructure
     /// </summary>
     public class IndexerMap<TValue, TSortObject> : SortedSet<IndexerMap<TValue, TSortObject>.Entry>
     {
+        public IndexerMap() : base(new BlahComparer())
+        {
+        }
 
-        private Dictionary<TValue, Entry> map;
+        private Dictionary<TValue, Entry> map = new Dictionary<TValue, Entry>();
 
         /// <summary>
         /// The old entry is removed before the new one is added because its position in the set

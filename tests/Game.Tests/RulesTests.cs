@@ -126,6 +126,20 @@ public class RulesTests
         var afterTurn = views.seen.SkipWhile(e => !(e is GameLogic.ChangeTurnEvent)).ToList();
         Assert.Contains(afterTurn.OfType<GameLogic.ChangeDiceEvent>(), e => e.playerIndex == 1 && e.numberOfdie == 1);
     }
+
+    [Fact]
+    public void IndexerMapKeepsOneEntryPerPlayerInScoreOrder()
+    {
+        var ranks = new BaseDataStructure.IndexerMap<string, int>();
+        ranks.addOrUpdate("sara", 30);
+        ranks.addOrUpdate("ali", 10);
+        ranks.addOrUpdate("reza", 30);
+        ranks.addOrUpdate("ali", 40);
+        ranks.remove("reza");
+        Assert.Equal(new[] { "sara", "ali" }, ranks.Select(e => e.v));
+        Assert.True(ranks.TryGet("ali", out var ali) && ali.index == 40);
+        Assert.False(ranks.TryGet("reza", out _));
+    }
 }
 
 /// <summary>A view that keeps what the logic tells it.</summary>

@@ -33,6 +33,18 @@ public class TransitionHelper : MonoBehaviour
             }
 
             alreadyOut = true;
+            // Like the move back, action runs once, after the last transform's move ends.
+            int outCount = 0;
+            System.Action a = () =>
+            {
+                if (++outCount == transforms.Length)
+                {
+                    if (action != null)
+                    {
+                        action();
+                    }
+                }
+            };
             // Elements after the first run at once; only the first one's end holds back this
             // group's own move.
             if (preTransit.Length > 0)
@@ -46,14 +58,7 @@ public class TransitionHelper : MonoBehaviour
                 {
                     foreach (var t in transforms)
                     {
-                        // action runs once for each transform, not once for all.
-                        t.SetMovement(0, false, () =>
-                        {
-                            if (action != null)
-                            {
-                                action();
-                            }
-                        });
+                        t.SetMovement(0, false, a);
                     }
                 });
             }
@@ -61,19 +66,18 @@ public class TransitionHelper : MonoBehaviour
             {
                 foreach (var t in transforms)
                 {
-                    t.SetMovement(0, false, () =>
-                    {
-                        if (action != null)
-                        {
-                            action();
-                        }
-                    });
+                    t.SetMovement(0, false, a);
                 }
             }
         }
         else
         {
             alreadyOut = false;
+            // The elements stay out, but a later out call must move them and wait for them again.
+            foreach (var p in preTransit)
+            {
+                p.alreadyOut = false;
+            }
             // Counts finished moves and runs action only after the last one; with no transforms it
             // never runs.
             int endCount = 0;

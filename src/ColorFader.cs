@@ -26,6 +26,7 @@ public class ColorFader : MonoBehaviour {
 	public void FadeOut(float duration) {
 		if (fading)
 			return;
+		fading = true;
 		StartCoroutine(Utils.DoOverTime(duration, (float dt) => {
 			Color c = defaultColor;
 			c.a = Mathf.Lerp(defaultColor.a, 0, dt);

@@ -51,8 +51,10 @@ public class OverlayCanvas : MonoBehaviour
     public Transform infoBox;
     public Text infoTxt;
     private Coroutine toastCoroutine;
+    private Coroutine toastLittleCoroutine;
 
     private bool canDiscard;
+    private int messageBoxCount;
 
     /// <summary>
     /// A newer overlay replaces an older one, and the old object is destroyed.
@@ -158,17 +160,17 @@ public class OverlayCanvas : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one toast coroutine runs at a time; a new toast cancels the pending hide of the old
-    /// one.
+    /// One toast coroutine of each kind runs at a time; a new toast cancels the pending hide of
+    /// the old one of its kind.
     /// </summary>
     public void ToastLittleMsg(string msg, float Wtime)
     {
-        if (toastCoroutine != null)
+        if (toastLittleCoroutine != null)
         {
-            StopCoroutine(toastCoroutine);
+            StopCoroutine(toastLittleCoroutine);
         }
 
-        toastCoroutine = StartCoroutine(ToastMsgIEnum(msg, Wtime, true));
+        toastLittleCoroutine = StartCoroutine(ToastMsgIEnum(msg, Wtime, true));
     }
 
     public void ToastMsg(string msg, float Wtime)
@@ -226,6 +228,7 @@ public class OverlayCanvas : MonoBehaviour
 
         // Clicks are ignored until the open transition ends.
         instance.canDiscard = false;
+        int shown = ++instance.messageBoxCount;
 
         // Adds a listener on every call without removing one; discardMessageBox only acts while
         // canDiscard is true.
@@ -238,8 +241,8 @@ public class OverlayCanvas : MonoBehaviour
             if (timeOut > 0f)
             {
                 // The auto close calls the same discard path, so a click before the timeout makes
-                // it do nothing.
-                instance.StartCoroutine(Utils.DoDelayed(timeOut, () => { instance.discardMessageBox(); }));
+                // it do nothing; a message box shown since then is not closed by it.
+                instance.StartCoroutine(Utils.DoDelayed(timeOut, () => { if (shown == instance.messageBoxCount) instance.discardMessageBox(); }));
             }
         });
     }
@@ -294,6 +297,14 @@ public class OverlayCanvas : MonoBehaviour
         if (mainApi != null)
         {
             mainApi.OnConnectionStatusChanged += setState;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (mainApi != null)
+        {
+            mainApi.OnConnectionStatusChanged -= setState;
         }
     }
 

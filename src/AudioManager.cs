@@ -66,6 +66,11 @@ public class AudioManager : MonoBehaviour {
 	private List<string> playlistsPlaying = new List<string>();
 
 	private void Awake() {
+		// A reloaded scene brings another manager; the one already kept goes on playing.
+		if (instance != null && instance != this) {
+			Destroy(gameObject);
+			return;
+		}
 		DontDestroyOnLoad(gameObject);
 		instance = this;
 	}
@@ -185,6 +190,8 @@ public class AudioManager : MonoBehaviour {
 						yield return null;
 					}
 				}
+				if (!playlists.Contains(name))
+					break;
 			}
 			yield return null;
 		}

@@ -1,8 +1,11 @@
+using System;
 using System.Linq;
 using Norvenex.Entity;
 using RALVORIA.PrivelixGameCenter;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The game's start (Initializer in initScene, and its install ping) against the stand-in server, in-process.</summary>
@@ -48,5 +51,119 @@ public class StartTests : ServerTest
         Assert.Equal("initScene", SceneManager.GetActiveScene().name);
         Assert.False(DravoliaAuthentication.IsLoggedIn);
         Assert.Contains(Initializer.instance.tmpDialogue.elements.OfType<DialogButton>(), b => b.text == "Offline Game");
+    }
+
+    /// <summary>A TransformManager on a new child of the parent, whose steps 0 and 1 each take the given seconds.</summary>
+    static TransformManager mover(GameObject parent, float seconds = 0.1f)
+    {
+        var go = new GameObject("Mover");
+        go.transform.SetParent(parent.transform);
+        go.AddComponent<Itween>();
+        var tm = go.AddComponent<TransformManager>();
+        tm.path = new[] { part<Transform>(parent), part<Transform>(parent) };
+        tm.movementSpeed = new[] { seconds, seconds };
+        var curve = new AnimationCurve { keys = new[] { new Keyframe(), new Keyframe { time = 1, value = 1 } } };
+        tm.movementCurve = new[] { curve, curve };
+        return tm;
+    }
+
+    [Fact]
+    public void TheOverlaysMessageBoxAndToastsCloseOnTheirOwnTime()
+    {
+        signIn();
+        var overlay = OverlayCanvas.instance;
+        var box = overlay.messageDialogue = part<ReferenceHelper>(overlay.gameObject);
+        box.texts = new[] { part<Text>(box.gameObject) };
+        box.images = new[] { part<Image>(box.gameObject) };
+        box.buttons = new[] { part<Button>(box.gameObject) };
+        overlay.messageDialogueTransitor = part<TransitionHelper>(box.gameObject);
+        overlay.messageDialogueTransitor.preTransit = new TransitionHelper[0];
+        overlay.messageDialogueTransitor.transforms = new[] { mover(box.gameObject) };
+        // Closed by a click before its timeout, the first box's timeout leaves the next box open.
+        OverlayCanvas.showMessageBox("first", 1f);
+        EngineLoop.RunFor(0.3);
+        box.buttons[0].onClick.Invoke();
+        EngineLoop.RunFor(0.3);
+        Assert.False(box.gameObject.activeSelf);
+        OverlayCanvas.showMessageBox("second", 0f);
+        EngineLoop.RunFor(1);
+        Assert.True(box.gameObject.activeSelf);
+
+        overlay.toastTM = mover(overlay.gameObject);
+        overlay.toastLittleTM = mover(overlay.gameObject);
+        overlay.ToastLittleMsg("little", 0.3f);
+        overlay.ToastMsg("normal", 0.3f);
+        EngineLoop.RunFor(1);
+        Assert.False(overlay.toastLittleTM.gameObject.activeSelf);
+        Assert.False(overlay.toastTM.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AGroupMovesOutOnceEachTimeAndAFadeKeepsItsColour()
+    {
+        var root = new GameObject("Group");
+        var pre = part<TransitionHelper>(root);
+        pre.preTransit = new TransitionHelper[0];
+        pre.transforms = new[] { mover(root), mover(root, 0.3f) };
+        var group = part<TransitionHelper>(root);
+        group.preTransit = new[] { pre };
+        group.transforms = new[] { mover(root), mover(root) };
+        int outs = 0;
+        group.transit(false, () => outs++);
+        EngineLoop.RunFor(1);
+        Assert.Equal(1, outs);
+        group.transit(true);
+        EngineLoop.RunFor(0.5);
+        group.transit(false, () => outs++);
+        EngineLoop.RunFor(1);
+        Assert.Equal(2, outs);
+
+        var fader = part<ColorFader>(root);
+        fader.target = part<SpriteRenderer>(root);
+        fader.FadeOut(0.4f);
+        EngineLoop.RunFor(0.2);
+        fader.FadeIn(0.2f);
+        EngineLoop.RunFor(0.6);
+        Assert.False(fader.target.enabled);
+        Assert.Equal(1f, fader.target.color.a);
+    }
+
+    [Fact]
+    public void AReplacedOverlayNoLongerHearsTheConnection()
+    {
+        signIn();
+        var old = OverlayCanvas.instance;
+        var api = MainApi.Instance;
+        Program.buildStartScene();
+        EngineLoop.RunFrame();
+        api.ForceClose();
+        Assert.Equal(OverlayCanvas.ConnectionState.Disconnected, OverlayCanvas.instance.lastState);
+        Assert.Equal(OverlayCanvas.ConnectionState.Connected, old.lastState);
+    }
+
+    [Fact]
+    public void MusicStillStopsAfterInitSceneIsLoadedAgain()
+    {
+        int made = 0;
+        Action<Scene, LoadSceneMode> addAudio = (scene, mode) =>
+        {
+            if (scene.name != "initScene") return;
+            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
+            audio.normalSnapshot = audio.muteSnapshot = new AudioMixerSnapshot();
+            audio.menuMusic = part<AudioSource>(audio.gameObject);
+            audio.menuMusic.clip = new AudioClip { length = 60 };
+            made++;
+        };
+        SceneManager.sceneLoaded += addAudio;
+        signIn();
+        var music = AudioManager.Instance.menuMusic;
+        AudioManager.PlayMenuMusic();
+        Initializer.Reload();
+        Assert.True(EngineLoop.RunUntil(() => made == 2 && music.volume == 1 && SceneManager.GetActiveScene().name == "MenuScene" && Initializer.instance == null, 30));
+        AudioManager.StopMenuMusic();
+        EngineLoop.RunFor(1.5);
+        SceneManager.sceneLoaded -= addAudio;
+        Assert.False(music.isPlaying);
+        UnityEngine.Object.Destroy(AudioManager.Instance.gameObject);
     }
 }

@@ -17,8 +17,7 @@ public class RotatorEffect : MonoBehaviour
 
     public void StopRotate()
     {
-        // All-zero quaternion, not the identity.
-        transform.rotation = new Quaternion(0, 0, 0, 0);
+        transform.rotation = Quaternion.identity;
         if (tmp != null)
         {
             StopCoroutine(tmp);

@@ -59,7 +59,7 @@ public static class Utils {
         float startT = Time.time;
         float t = 0;
         Vector3 start = item.position;
-        if(smooth && curve != null) {
+        if(smooth && curve == null) {
             while (t < duration) {
                 item.position = Vector3.Lerp(start, target, Mathf.Sqrt(t / duration));
                 yield return new WaitForEndOfFrame();

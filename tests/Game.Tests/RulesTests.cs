@@ -164,6 +164,20 @@ public class RulesTests
         restored.run();
         Assert.Equal(GameLogic.State.WToMove, g.state);
     }
+
+    [Fact]
+    public void IndexerMapKeepsOneEntryPerPlayerInScoreOrder()
+    {
+        var ranks = new BaseDataStructure.IndexerMap<string, int>();
+        ranks.addOrUpdate("sara", 30);
+        ranks.addOrUpdate("ali", 10);
+        ranks.addOrUpdate("reza", 30);
+        ranks.addOrUpdate("ali", 40);
+        ranks.remove("reza");
+        Assert.Equal(new[] { "sara", "ali" }, ranks.Select(e => e.v));
+        Assert.True(ranks.TryGet("ali", out var ali) && ali.index == 40);
+        Assert.False(ranks.TryGet("reza", out _));
+    }
 }
 
 /// <summary>A view that keeps what the logic tells it.</summary>

@@ -46,7 +46,10 @@ public class CoopManager : SearchMMManager
 
         oppCount = 0;
 
-        currentUserTeam = -1;
+        // The server lists the lobby by role, so a teammate may come before the current user; the
+        // current user's team is taken from the list first.
+        var me = state.users.Find(u => u.userId == RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId);
+        currentUserTeam = me == null ? -1 : me.team;
 
         // Every slot starts in the "finding" state until players join.
         for (int i = 0; i < coopHands.Length; i++)
@@ -119,11 +122,10 @@ public class CoopManager : SearchMMManager
 
             return;
         }
-        // Until the current user has joined, currentUserTeam is -1, so earlier teammates are
-        // handled as opponents.
         if (participant.team == currentUserTeam)
         {
             SetTeamPlayer(newPlayer, participant);
+            return;
         }
         else if (oldPalyer == null && participant.userId != null)
         {
@@ -155,6 +157,7 @@ public class CoopManager : SearchMMManager
             {
                 oppCount--;
                 DisableItem(oldPalyer);
+                playersInfo.Remove(participant.role);
 
             }
         }

@@ -138,9 +138,10 @@ public class SearchMMManager : MonoBehaviour
             }
             else
             {
-                // Hides the slot but keeps the role in playersInfo, so the same slot comes back if
-                // that role joins again.
+                // Frees the slot and the role, so a player who takes the slot meanwhile keeps it
+                // and this role gets a free slot if it joins again.
                 UnScaleAnimation(playerInfoMm);
+                playersInfo.Remove(participant.role);
             }
         }
     }

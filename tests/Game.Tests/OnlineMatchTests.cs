@@ -8,6 +8,7 @@ using RALVORIA.Client;
 using RALVORIA.PrivelixGameCenter;
 using RALVORIAStandalone.Core.ClientMessage;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -37,9 +38,9 @@ public class OnlineMatchTests : ServerTest
         Assert.Null(call<MatchRequestResponse>(cb => MatchFindingApi.Instance.sendImReady(cb)).error);
     }
 
-    static MatchRequestResponse askForTable()
+    static MatchRequestResponse askForTable(int table = 1)
     {
-        var (error, result) = call<MatchRequestResponse>(cb => MatchFindingApi.Instance.sendMatchRequest(1, null, cb));
+        var (error, result) = call<MatchRequestResponse>(cb => MatchFindingApi.Instance.sendMatchRequest(table, null, cb));
         Assert.Null(error);
         return result;
     }
@@ -83,15 +84,106 @@ public class OnlineMatchTests : ServerTest
     }
 
     /// <summary>Another player on its own connection, seated at the same table first.</summary>
-    Client otherPlayer(List<RoomMsg> received)
+    Client otherPlayer(List<RoomMsg> received, int table = 1)
     {
         var account = server.accounts.SignUp();
         var client = new Client(account.userId, account.loginToken);
         client.AddListener(Client.ClientEventType.RoomMessage, e => received.Add(((Client.RoomMessageEventArgs)e).message));
         client.Connect(server.Url.Replace("http://", "ws://"));
-        var (error, result) = call<MatchRequestResponse>(cb => client.SendRPC(new MatchRequest { matchId = 1 }, cb));
-        Assert.True(result.res);
+        seat(client, table);
         return client;
+    }
+
+    static void seat(Client client, int table = 1) => Assert.True(call<MatchRequestResponse>(cb => client.SendRPC(new MatchRequest { matchId = table }, cb)).result.res);
+
+    static void leave(Client client) => Assert.True(call<MatchCancelResult>(cb => client.SendRPC(new MatchCancel(), cb)).result.res);
+
+    /// <summary>A waiting panel's player card, inactive (a free slot) until a player fills it.</summary>
+    static PlayerInfoMM card(Transform container = null)
+    {
+        var c = ui<PlayerInfoMM>(container);
+        (c.borderImage, c.avatarBack, c.avatar, c.ringMyAvater, c.card, c.timerIndicator, c.coopContainer, c.coopIconIm) =
+            (ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>());
+        c.username = ui<Text>();
+        (c.borderColors, c.timerSprites, c.coopIcons) = (new Sprite[4], new Sprite[4], new Sprite[2]);
+        return c;
+    }
+
+    /// <summary>
+    /// The waiting panel as MenuScene holds it (the player's card and one container per opponent card), handed the
+    /// table's reply as TableItem hands it.
+    /// </summary>
+    T waitingPanel<T>(int opponents, int table) where T : SearchMMManager
+    {
+        var panel = new GameObject("MMWaiting").AddComponent<T>();
+        (panel.timer, panel.tableTittle, panel.colorText, panel.tableIcon) = (ui<Text>(), ui<Text>(), ui<Text>(), ui<Image>());
+        panel.spritesBagde = new Sprite[7];
+        panel.oppPlayerContainer = Enumerable.Range(0, opponents).Select(_ => part<Transform>(panel.gameObject)).ToArray();
+        panel.oppPlayers = panel.oppPlayerContainer.Select(t => card(t)).ToArray();
+        panel.currentPlayerInfo = card();
+        if (panel is CoopManager coop)
+        {
+            (coop.teamPlayerInfo, coop.prizeTxt, coop.teamColorTxt, coop.spriteBagde) = (card(), ui<Text>(), ui<Text>(), new Sprite[7]);
+            (coop.teamBadges, coop.badgeSprites) = (new[] { ui<Image>(), ui<Image>(), ui<Image>(), ui<Image>() }, new Sprite[2]);
+            coop.coopHands = new[] { new GameObject(), new GameObject() };
+            coop.findingTxt = new[] { new GameObject(), new GameObject() };
+        }
+        var reply = askForTable(table);
+        terminal.searchMMManager = panel;
+        if (panel is CoopManager)
+            panel.InitCoop(reply, reply.match);
+        else
+            panel.Init(reply, reply.match);
+        terminal.updateState(reply);
+        return panel;
+    }
+
+    static string[] shown(SearchMMManager panel) =>
+        panel.oppPlayers.Where(c => c.gameObject.activeSelf).Select(c => c.data.userData.id).OrderBy(id => id).ToArray();
+
+    [Fact]
+    public void TheWaitingPanelsShowEachPlayerOnceAndTheTeammateOnTheTeamCard()
+    {
+        server.game.settings.botWait = 60000;
+        signIn();
+        menuStart();
+        var ids = new Dictionary<Client, string>();
+        Client other(int table) { var c = otherPlayer(new List<RoomMsg>(), table); ids[c] = c.UserId; return c; }
+
+        // A player who left the lobby and comes back while another took the card they had keeps a card of their own.
+        var (a, b, c) = (other(1), other(1), other(1));
+        leave(a);
+        leave(b);
+        var panel = waitingPanel<SearchMMManager>(3, 1);
+        Assert.Equal(new[] { ids[c] }, shown(panel));
+        leave(c);
+        Assert.True(EngineLoop.RunUntil(() => shown(panel).Length == 0, 10));
+        var d = other(1);
+        Assert.True(EngineLoop.RunUntil(() => shown(panel).Length == 1, 10));
+        seat(c);
+        Assert.True(EngineLoop.RunUntil(() => shown(panel).Length == 2, 10));
+        Assert.Equal(new[] { ids[c], ids[d] }.OrderBy(id => id), shown(panel));
+        leave(c);
+        leave(d);
+        call<MatchCancelResult>(cb => MatchFindingApi.Instance.sendMatchCancel(cb));
+
+        // At the teams' table a teammate seated before the player is on the team card, and a teammate who leaves does
+        // not count as an opponent gone: the opponents' hand shows when the second opponent comes.
+        var (mate, opponent) = (other(3), other(3));
+        var coop = waitingPanel<CoopManager>(2, 3);
+        Assert.True(coop.teamPlayerInfo.gameObject.activeSelf);
+        Assert.Equal(ids[mate], coop.teamPlayerInfo.data.userData.id);
+        Assert.Equal(new[] { ids[opponent] }, shown(coop));
+        leave(mate);
+        Assert.True(EngineLoop.RunUntil(() => !coop.teamPlayerInfo.gameObject.activeSelf, 10));
+        var newMate = other(3);
+        Assert.True(EngineLoop.RunUntil(() => coop.teamPlayerInfo.gameObject.activeSelf, 10));
+        var second = other(3);
+        Assert.True(EngineLoop.RunUntil(() => shown(coop).Length == 2, 10));
+        Assert.Equal(ids[newMate], coop.teamPlayerInfo.data.userData.id);
+        Assert.True(coop.coopHands[1].activeSelf);
+        foreach (var client in ids.Keys)
+            client.Dispose();
     }
 
     [Fact]

@@ -259,7 +259,7 @@ public class GameTerminal : AbstractGameTerminal, GameFetcher
   {
     base.create_logic();
     gameLogic.fetcher = this;
-    gameLogic.timeProvider = this.time_provider = new ServerTimeProvider();
+    gameLogic.timeProvider = this.time_provider;
     GameViewHandlerMultipeler handlers = new GameViewHandlerMultipeler();
     handlers.Add(controler);
     gameLogic.handler = handlers;
@@ -283,7 +283,9 @@ public class GameTerminal : AbstractGameTerminal, GameFetcher
   {
     UnityEngine.Debug.Log("GameTerminal::createMatch ");
     // The current client time is sent with the request and comes back in
-    // TimeSyncResult.client_time for the offset estimate.
+    // TimeSyncResult.client_time for the offset estimate. Its reply may come before create_logic,
+    // so the provider it updates is made first.
+    this.time_provider = new ServerTimeProvider();
     MatchFindingApi.Instance.sendTimeSyncRequest(jp.roomId, (long)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMilliseconds);
     base.createMatch(jp);
     if (boardManager != null)

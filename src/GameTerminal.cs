@@ -35,11 +35,13 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         // The fetcher and time provider must be set after base.create_logic(), which is where
         // gameLogic is created.
         gameLogic.fetcher = (GameLogic.GameFetcher) this;
-        gameLogic.timeProvider = time_provider = new ServerTimeProvider();
+        // The provider is made by createMatch, so a time sync reply that came while the scene
+        // loaded is kept.
+        gameLogic.timeProvider = time_provider;
         GameLogic.GameViewHandlerMultipeler viewHandlerMultipeler = new GameLogic.GameViewHandlerMultipeler();
         viewHandlerMultipeler.Add(this.controler);
         // The controller is added to the multiplexer twice, both before and after it becomes the
-        // handler, so it may receive each event twice.
+        // handler; the multiplexer keeps a set, so it receives each event once.
         this.gameLogic.handler = (GameLogic.IGameViewHandler)viewHandlerMultipeler;
         viewHandlerMultipeler.Add(this.controler);
         viewHandlerMultipeler.Add((GameLogic.IGameViewHandler) new FinalErenGemhandler()
@@ -100,7 +102,8 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         }
         base.createMatch(jp);
         // The first sync request goes out before the scene loads, so a reply can arrive during
-        // loading.
+        // loading; it goes to this match's provider, which create_logic hands to the logic.
+        time_provider = new ServerTimeProvider();
         tryTimeSync();
         SceneManager.LoadScene("GameScene");
     }

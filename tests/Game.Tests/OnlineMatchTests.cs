@@ -62,7 +62,7 @@ public class OnlineMatchTests : ServerTest
         logic.room_start_time = m.start_time;
         logic.handler = views;
         logic.fetcher = terminal;
-        logic.timeProvider = terminal.time_provider = new ServerTimeProvider();
+        logic.timeProvider = terminal.time_provider;
         logic.loadFromState(m.game_state);
         return logic;
     }
@@ -184,6 +184,19 @@ public class OnlineMatchTests : ServerTest
         Assert.True(coop.coopHands[1].activeSelf);
         foreach (var client in ids.Keys)
             client.Dispose();
+    }
+
+    [Fact]
+    public void ATimeSyncReplyWhileGameSceneLoadsSyncsTheMatchClock()
+    {
+        menu();
+        askForTable();
+        Assert.True(EngineLoop.RunUntil(() => terminal.start_msg != null, 10));
+        // The reply comes before GameScene's controller has the logic built.
+        EngineLoop.RunFor(1);
+        var logic = enterRoom();
+        terminal.passTurn(logic.turn_id);
+        Assert.Equal(logic.turn_id, logic.passdTurn);
     }
 
     [Fact]

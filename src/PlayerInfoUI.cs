@@ -138,8 +138,9 @@ public class PlayerInfoUI : MonoBehaviour
             tokenCard.sprite = tokenCardColors[data.role];
 
         // Subscribes to name changes; nothing here unsubscribes, so the handler lives as long as
-        // userData does.
+        // userData does. The chat bubble's name is set now, for chat before any change comes.
         info.userData.changeHandler += changeName;
+        changeName(info.userData, EventArgs.Empty);
 
         avatar.sprite = ResourceManager.LoadAvatar(info.userData.avatarId);
 
@@ -329,8 +330,8 @@ public class PlayerInfoUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Grays or restores the card. isUnplayable is set to true either way, so after any call
-    /// SetInfoActive returns early after resetting the fill.
+    /// Grays or restores the card. While isUnplayable is set, SetInfoActive returns early after
+    /// resetting the fill.
     /// </summary>
     public void ForbidPlayer(bool yes)
     {
@@ -343,16 +344,16 @@ public class PlayerInfoUI : MonoBehaviour
         dimImageContainer.gameObject.SetActive(!yes);
         if (teamIndex != -1)
             dimBadgeContainer.gameObject.SetActive(!yes);
-        data.isUnplayable = true;
+        data.isUnplayable = yes;
     }
 
     /// <summary>
-    /// Turns the penalty count into a count of images from the end; for 3 images and 1 penalty it
-    /// passes 2.
+    /// Takes the warnings left and turns them into the count of penalty images to colour; for 3
+    /// images and 2 warnings left it passes 1.
     /// </summary>
-    public void UpdateWarnings(int penalties)
+    public void UpdateWarnings(int warningsLeft)
     {
-        int warningInd = xWarningImage.Length - penalties;
+        int warningInd = xWarningImage.Length - warningsLeft;
         StartCoroutine(warningAnimation(warningInd));
     }
 

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Persian labels, the word filter and the offline chat.</summary>
+/// <summary>Persian labels, the word filter, the offline chat and the in-game player card.</summary>
 public class ChatTextTests
 {
     [Fact]
@@ -76,6 +76,33 @@ public class ChatTextTests
         Assert.Equal("GG", bot.chatBubble.chatTxt.RawText);
 
         foreach (var go in new[] { controller.gameObject, bot.gameObject })
+            UnityEngine.Object.DestroyImmediate(go);
+    }
+
+    [Fact]
+    public void APlayerCardLiftedFromItsBanLightsUpOnItsTurnAgain()
+    {
+        var controller = new GameObject("GameController").AddComponent<GameController>();
+        controller.boardManager = controller.gameObject.AddComponent<BoardManager>();
+        controller.gameLogic = new Norvenex.GameLogic.GameLogic(new GameData.BoardMap { items = new List<GameData.MapItem>() }, 15000, 2);
+        controller.boardManager.playersToken[1] = 0;
+        var card = new GameObject("card").AddComponent<PlayerInfoUI>();
+        card.data = new PlayerInfo { role = 1, userData = new UserDataEsencial { id = "local_id_1" } };
+        Image image() => new GameObject("image").AddComponent<Image>();
+        (card.timerIndicator, card.forbiddenObj, card.dimImageContainer, card.card, card.borderImage, card.avatarBack) = (image(), image(), image(), image(), image(), image());
+        (card.clockContainer, card.warningContainer, card.oppDieContainer) = (new GameObject("clock"), new GameObject("warnings"), new GameObject("dice"));
+        card.clockAnimator = card.gameObject.AddComponent<Animator>();
+        card.xWarningImage = new Image[0];
+
+        card.ForbidPlayer(true);
+        card.SetInfoActive(true);
+        Assert.False(card.clockContainer.activeSelf);
+        card.ForbidPlayer(false);
+        card.SetInfoActive(true);
+        Assert.True(card.clockContainer.activeSelf);
+        Assert.False(card.dimImageContainer.gameObject.activeSelf);
+
+        foreach (var go in new[] { controller.gameObject, card.gameObject })
             UnityEngine.Object.DestroyImmediate(go);
     }
 }

@@ -31,6 +31,7 @@ public class ChatManager : MonoBehaviour
     private List<BuyableItemR> chatPacksItems;
     private const int teamChatpack = 3;
     private int price;
+    private Color? priceColor;
     
     public void Init()
     {
@@ -163,11 +164,17 @@ public class ChatManager : MonoBehaviour
 
         // Holds the price of the last locked pack; BuyItem reports this value to analytics.
         price = item.price;
+        // The label's own colour, kept before the first red, comes back for a pack the player can
+        // pay.
+        if (priceColor == null)
+            priceColor = pricePack.color;
         if (item.price > UserDataManager.getMyUserData().gem)
         {
-            // The red colour is never set back here, so it stays red for cheaper packs shown
-            // later.
             pricePack.color = Color.red;
+        }
+        else
+        {
+            pricePack.color = priceColor.Value;
         }
 
         // Clears the handler from any earlier pack, so one tap buys only the pack shown now.

@@ -253,8 +253,8 @@ public class GenericDie : MonoBehaviour
                 strangeNumTxt.color = blue2;
                 break;
             case 3:
-                meshRenderer.materials[0].color = yellow1;
-                strangeNumTxt.color = yellow1;
+                meshRenderer.materials[0].color = yellow;
+                strangeNumTxt.color = yellow2;
                 break;
 
         };

@@ -322,6 +322,8 @@ public void loadAll()
 
 public void saveAll()
 {
+    if (newsDataBlock == null)
+        newsDataBlock = new ListFetcherDataModel<int, DateTime, News>();
     // This assigns the list reference and does not copy it, so the saved block and newsList share
     // one list.
     newsDataBlock.data = Instance.newsList.data;

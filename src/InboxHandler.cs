@@ -27,6 +27,13 @@ public class InboxHandler : MonoBehaviour
         StartCoroutine(RefreshContainerLayout());
     }
 
+    void OnDestroy()
+    {
+        EmailNewsApi.Instance.getUserInboxItem().onAdd     -= AddItem;
+        EmailNewsApi.Instance.getUserInboxItem().onRefresh -= RefreshList;
+        EmailNewsApi.Instance.getUserInboxItem().onRemove -= removeItem;
+    }
+
     /// <summary>
     /// Toggling the container one frame later makes the layout rebuild after the first children are
     /// added.

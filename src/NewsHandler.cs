@@ -16,12 +16,16 @@ public class NewsHandler : MonoBehaviour
     void Start()
     {
         Debug.Log("news managerUi start ");
-        // These handlers are never removed, so the list keeps a reference to this component after
-        // it is destroyed.
+        // OnDestroy removes these handlers again.
         EmailNewsApi.Instance.getNewsList().onAdd += AddItem;
         EmailNewsApi.Instance.getNewsList().onRefresh += RefreshList;
 
         RefreshList(EmailNewsApi.Instance.getNewsList());
+    }
+    void OnDestroy()
+    {
+        EmailNewsApi.Instance.getNewsList().onAdd -= AddItem;
+        EmailNewsApi.Instance.getNewsList().onRefresh -= RefreshList;
     }
     void clearContainer(Transform t)
     {

@@ -103,13 +103,7 @@ public class NewsTests : ServerTest
         handler.newscontainer = part<Transform>(screen);
         var ui = handler.newsmanagerUI = part<NewsManagerUI>(prefabs);
         (ui.EmptyItem, ui.EmptyTxt, ui.currencyItem) = (new GameObject("empty"), part<Text>(prefabs), new GameObject("gems"));
-        var prefab = handler.newsItemPrefab = part<NewsItem>(prefabs);
-        (prefab.timeTxt, prefab.DateTxt, prefab.Title, prefab.description) = (part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject));
-        (prefab.IconBox, prefab.CollectedObj) = (part<Image>(prefab.gameObject), new GameObject("collected"));
-        prefab.CollectedObj.transform.SetParent(prefab.transform);
-        prefab.buttonContainer = part<Transform>(prefab.gameObject).gameObject;
-        prefab.button = part<Button>(prefab.buttonContainer);
-        prefab.buttonTxt = part<Text>(prefab.button.gameObject);
+        handler.newsItemPrefab = newsItemPrefab(prefabs);
         screen.SetActive(true);
         EngineLoop.RunFrame();
 
@@ -121,5 +115,112 @@ public class NewsTests : ServerTest
         // The server answers one player's requests in order: by this answer, any code sent with the press is in.
         call<GetNewsResponse>(cb => api.getAllNews(cb));
         Assert.Equal(new[] { "WELCOME" }, sent);
+    }
+
+    /// <summary>A news item prefab as the news tab's: texts, icon, collected mark, and the button in its container.</summary>
+    static NewsItem newsItemPrefab(GameObject prefabs)
+    {
+        var prefab = part<NewsItem>(prefabs);
+        (prefab.timeTxt, prefab.DateTxt, prefab.Title, prefab.description) = (part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject), part<Text>(prefab.gameObject));
+        (prefab.IconBox, prefab.CollectedObj) = (part<Image>(prefab.gameObject), new GameObject("collected"));
+        prefab.CollectedObj.transform.SetParent(prefab.transform);
+        prefab.buttonContainer = part<Transform>(prefab.gameObject).gameObject;
+        prefab.button = part<Button>(prefab.buttonContainer);
+        prefab.buttonTxt = part<Text>(prefab.button.gameObject);
+        return prefab;
+    }
+
+    /// <summary>The errors and exceptions logged while the action runs.</summary>
+    static List<string> errorsWhile(Action action)
+    {
+        var logged = new List<string>();
+        Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) logged.Add(text); };
+        Application.logMessageReceived += log;
+        try { action(); }
+        finally { Application.logMessageReceived -= log; }
+        return logged;
+    }
+
+    /// <summary>The menu's news panel, opened: its three tabs, the news tab's NewsHandler and the inbox tab's InboxHandler.</summary>
+    static NewsManagerUI newsPanel()
+    {
+        var prefabs = new GameObject("prefabs");
+        prefabs.SetActive(false);
+        var panel = ui<NewsManagerUI>();
+        panel.newsTabs = Enumerable.Range(0, 3).Select(i => { var t = part<NewsTab>(prefabs); (t.id, t.offTab, t.onTab) = (i, new GameObject(), new GameObject()); return t; }).ToArray();
+        (panel.About, panel.EmptyItem, panel.currencyItem, panel.EmptyTxt) = (new GameObject("about"), new GameObject("empty"), new GameObject("gems"), part<Text>(prefabs));
+        var news = panel.newsHandler = part<NewsHandler>(panel.gameObject);
+        (news.newscontainer, news.newsmanagerUI, news.newsItemPrefab) = (part<Transform>(news.gameObject), panel, newsItemPrefab(prefabs));
+        var inbox = panel.inboxHandler = part<InboxHandler>(panel.gameObject);
+        (inbox.Inboxcontainer, inbox.newsmanagerUI) = (part<Transform>(inbox.gameObject), panel);
+        var row = inbox.inboxItemPrefab = part<InboxItem>(prefabs);
+        (row.timeTxt, row.DateTxt, row.Title, row.description, row.buttonTxt) = (part<Text>(prefabs), part<Text>(prefabs), part<Text>(row.gameObject), part<Text>(prefabs), part<Text>(prefabs));
+        (row.IconBox, row.CollectedObj, row.buttonContainer) = (part<Image>(row.gameObject), part<Transform>(row.gameObject).gameObject, part<Transform>(row.gameObject).gameObject);
+        row.button = part<Button>(row.buttonContainer);
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrame();
+        return panel;
+    }
+
+    /// <summary>
+    /// A first run opens the news panel before any news came; then a news item's gift code the server does not know
+    /// and a claim the server refuses are neither recorded nor shown as collected.
+    /// </summary>
+    [Fact]
+    public void TheNewsPanelOpensOnAFirstRunAndTakesNoRefusedCodeOrClaim()
+    {
+        var at = DateTime.UtcNow.AddMinutes(-5);
+        server.game.news.news.Add(new News { id = 8, title = "No such code", body = "", publishDate = at, lastUpdate = at,
+            buttons = { new News.Button { behaviour = News.Behaviour.openGiftCard, text = "Get", data = "NOPE" } } });
+        signIn();
+        var api = EmailNewsApi.Instance;
+        api.loadAll();
+        api.loadAllEmail();
+        NewsManagerUI panel = null;
+        Assert.Empty(errorsWhile(() => panel = newsPanel()));
+
+        call<GetNewsResponse>(cb => api.getAllNews(cb));
+        var list = call<EmailListResponse>(cb => api.getEmails(cb)).result;
+        Assert.True(EngineLoop.RunUntil(() => api.getNewsList().get(8) != null && api.getCailmList().get(2)?.lastUpdate == list.claims[2], 20));
+        var code = panel.newsHandler.newscontainer.GetComponentsInChildren<NewsItem>().Single(x => x.Title.text == "No such code");
+        code.button.onClick.Invoke();
+        panel.SelectTab(1);
+        EngineLoop.RunFrame();
+        var claim = panel.inboxHandler.Inboxcontainer.GetComponentsInChildren<InboxItem>().Single(x => x.Title.text == "A present");
+        server.game.GetPlayer(UserDataManager.getMyUserData().id).collectedClaims.Add(2);
+        claim.button.onClick.Invoke();
+        // The server answers one player's requests in order: by this answer, both presses are answered.
+        call<GetNewsResponse>(cb => api.getAllNews(cb));
+        Assert.False(api.getCodeUsed("NOPE"));
+        Assert.False(code.CollectedObj.activeSelf);
+        Assert.False(claim.CollectedObj.activeSelf);
+        Assert.False(api.getCailmList().get(2).collected);
+    }
+
+    /// <summary>News and claims that come after the news panel is gone make no rows for it.</summary>
+    [Fact]
+    public void AGoneNewsPanelMakesNoRowsForLaterNews()
+    {
+        signIn();
+        var api = EmailNewsApi.Instance;
+        api.loadAll();
+        api.loadAllEmail();
+        var panel = newsPanel();
+        panel.SelectTab(1);
+        EngineLoop.RunFrame();
+        UnityEngine.Object.Destroy(panel.gameObject);
+        EngineLoop.RunFrame();
+
+        var at = DateTime.UtcNow.AddMinutes(-5);
+        server.game.news.news.Add(new News { id = 9, title = "Later", body = "", publishDate = at, lastUpdate = at });
+        server.game.news.claims.Add(new UserEmailData.ForClaim { id = 9, title = "Later", body = "", gem = 5, ctime = at, lastUpdate = at });
+        Assert.Empty(errorsWhile(() =>
+        {
+            call<GetNewsResponse>(cb => api.getAllNews(cb));
+            call<EmailListResponse>(cb => api.getEmails(cb));
+            Assert.True(EngineLoop.RunUntil(() => api.getNewsList().get(9) != null && api.getUserInboxItem().get(9) != null, 20));
+        }));
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<NewsItem>(), x => x.Title.text == "Later");
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<InboxItem>(), x => x.Title.text == "Later");
     }
 }

@@ -123,6 +123,7 @@ public class PWFManager : MonoBehaviour
         blockedModel.onRemove += onUnBlockUser;
         blockedModel.onAdd += onBlockUser;
         blockedModel.onRefresh += blockOnRefresh;
+        blockOnRefresh(blockedModel);
 
         // get invites 
         proccessList.onAdd += onAddProccess;
@@ -273,6 +274,9 @@ public class PWFManager : MonoBehaviour
         blockedModel.onRemove -= onUnBlockUser;
         blockedModel.onAdd -= onBlockUser;
         blockedModel.onRefresh -= blockOnRefresh;
+
+        filterdList.onAdd -= filteredOnAdd;
+        filterdList.onRefresh -= filteredOnRefresh;
     }
 
     /// <summary>

@@ -209,6 +209,7 @@ public class  PwfApi
         MainApi.Instance.addToDirectHandler(typeof(Norvenex.PWF.Messages.PwfClientAnswerResponse), route);
         MainApi.Instance.addToDirectHandler(typeof(Norvenex.PWF.Messages.PwfCloseServerEvent), route);
         MainApi.Instance.addToDirectHandler(typeof(AddFriendsListResult), route);
+        MainApi.Instance.addToDirectHandler(typeof(UserStateListResult), route);
        
     }
     void route(BaseMsg da) {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Norvenex.Entity;
 using Norvenex.MetaMessage;
 using Norvenex.PWF.Messages;
@@ -59,6 +60,10 @@ public class FriendsTests : ServerTest
         // A friend both ways: the other player is told and has me in its list.
         Assert.True(EngineLoop.RunUntil(() => b.pushes.OfType<AddFriendsListResult>().Any(x => x.user_id == me.id)));
         Assert.Contains(me.id, otherCall<GetFriendsListResult>(new GetFriendsListRequst()).users);
+        // The server tells of the friend's state.
+        var row = new UserStateListResult.Row { userId = b.id, type = UserDataEsencial.ActivityState.inGame };
+        server.game.Push(me.id, new UserStateListResult { data = new List<UserStateListResult.Row> { row } });
+        Assert.True(EngineLoop.RunUntil(() => UserDataManager.getUserData(b.id).activityState == row.type));
 
         var profile = RalbeZa.RalbeZa.Instance.getUserProfile2(b.id, TimeSpan.Zero);
         Assert.True(EngineLoop.RunUntil(() => profile.displayName != ""));
@@ -149,12 +154,7 @@ public class FriendsTests : ServerTest
         PWFManager.Instance = pwf;
         var rows = Enumerable.Range(1, 4).Select(i =>
         {
-            var row = ui<FriendItem>();
-            row.friendItemData = new FriendItem.FriendItemData
-            {
-                displayName = ui<Text>(), Frame = ui<Image>(), avatarBack = ui<Image>(), inviteBtn = ui<Button>(),
-                statusObjs = Enumerable.Range(0, 4).Select(_ => new GameObject()).ToArray(),
-            };
+            var row = friendRow();
             (row.userData, row.pWFManager) = (UserDataManager.getUserData("friend" + i), pwf);
             return row;
         }).ToList();
@@ -163,5 +163,81 @@ public class FriendsTests : ServerTest
         Assert.Equal(rows.Take(3).Select(x => x.userData), pwf.selectedFriends);
         Assert.Equal(FriendItem.FriendStatus.ReadyToRefuse, rows[2].friendItemData.friendStatus);
         Assert.NotEqual(FriendItem.FriendStatus.ReadyToRefuse, rows[3].friendItemData.friendStatus);
+    }
+
+    /// <summary>A friend row as the friends screen's, with its texts, images and its four status objects.</summary>
+    static FriendItem friendRow()
+    {
+        var row = ui<FriendItem>();
+        row.friendItemData = new FriendItem.FriendItemData
+        {
+            displayName = part<Text>(row.gameObject), Frame = ui<Image>(), avatarBack = ui<Image>(), inviteBtn = ui<Button>(),
+            avatar = ui<Image>(), onlineStatus = ui<Image>(), statusObjs = Enumerable.Range(0, 4).Select(_ => new GameObject()).ToArray(),
+        };
+        return row;
+    }
+
+    /// <summary>A friends list that failed once is asked for again on the next look; a look-up by name keeps the friends it starts.</summary>
+    [Fact]
+    public void AFailedFriendsListIsAskedAgainAndLookedUpByName()
+    {
+        signIn();
+        var b = connectOther();
+        var me = UserDataManager.getMyUserData();
+        Assert.True(call<BooleanRPCResult>(cb => PwfApi.Instance.sendAddFreindRequest(b.id, true, cb)).result.res);
+        var profile = RalbeZa.RalbeZa.Instance.getUserProfile2(b.id, TimeSpan.Zero);
+        Assert.True(EngineLoop.RunUntil(() => profile.displayName != ""));
+
+        // As after a start: the list is not asked for yet, and the first ask fails.
+        typeof(FriendsManager).GetField("friends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var list = server.game.rpcHandlers[typeof(GetFriendsListRequst)];
+        int asked = 0;
+        server.game.rpcHandlers[typeof(GetFriendsListRequst)] = (s, r) => ++asked == 1 ? throw new InvalidOperationException("down") : list(s, r);
+        var friends = FriendsManager.getFreinds(me);
+        // The client's calls are answered in turn: when the invitations come, the failed list has come.
+        call<GetInvitesListResult>(cb => PwfApi.Instance.getInvitesListRequst2((e, r, active) => cb(e, r)));
+        Assert.Equal(1, asked);
+        Assert.Same(friends, FriendsManager.getFreinds(me));
+        Assert.True(EngineLoop.RunUntil(() => friends.data.Contains(profile)));
+
+        Assert.Equal(new[] { profile }, FriendsManager.getFreindsByFilter(me, profile.displayName.Substring(0, 3).ToUpper()).data);
+        Assert.Empty(FriendsManager.getFreindsByFilter(me, "#" + profile.displayName).data);
+    }
+
+    /// <summary>
+    /// The friends screen opened with a friend who is also blocked: the block list shows the block loaded before, and
+    /// the friends tab, chosen while the search field holds the start of the friend's name, lists the friend found.
+    /// </summary>
+    [Fact]
+    public void TheFriendsScreenShowsLoadedBlocksAndSearchesFriends()
+    {
+        signIn();
+        var b = connectOther();
+        var me = UserDataManager.getMyUserData();
+        var profile = RalbeZa.RalbeZa.Instance.getUserProfile2(b.id, TimeSpan.Zero);
+        Assert.True(EngineLoop.RunUntil(() => profile.displayName != ""));
+        Assert.True(call<BooleanRPCResult>(cb => PwfApi.Instance.sendAddFreindRequest(b.id, true, cb)).result.res);
+        Assert.True(call<BooleanRPCResult>(cb => PwfApi.Instance.sendBlockRequest(b.id, true, cb)).result.res);
+        Assert.True(EngineLoop.RunUntil(() => FriendsManager.getFreinds(me).data.Contains(profile) && FriendsManager.getBlocks(me).data.Contains(profile)));
+
+        var pwf = ui<PWFManager>();
+        pwf.pwfTabs = Enumerable.Range(0, 2).Select(i => new PWFManager.PWFTab { tabId = i, offTab = new GameObject(), onTab = new GameObject(), boardContainer = new GameObject() }).ToArray();
+        (pwf.inviteBtn, pwf.btnGrayOut, pwf.editButton, pwf.inputField) = (ui<Button>(), ui<GrayoutEffect>(), ui<Button>(), ui<InputField>());
+        pwf.editButton.gameObject.AddComponent<Image>();
+        (pwf.tipTxt, pwf.infoMatch, pwf.entryInviteTxt, pwf.prizeTxt, pwf.inviteInfoTxt, pwf.returnTxt) = (ui<Text>(), ui<Text>(), ui<Text>(), ui<Text>(), ui<Text>(), ui<Text>());
+        (pwf.entryTxt, pwf.editIconOn, pwf.editIconOff) = (ui<Text>(ui<Transform>()), ui<Image>(), ui<Image>());
+        (pwf.bottomBlock, pwf.bottomInv) = (new GameObject(), new GameObject());
+        (pwf.friendListContainer, pwf.searchFriendsContainer, pwf.blockListContainer) = (ui<Transform>(), ui<Transform>(), ui<Transform>());
+        pwf.friendItemPrefab = friendRow();
+        var blocked = pwf.blockItemPrefab = ui<BlockUserItem>();
+        (blocked.avatar, blocked.displayName) = (ui<Image>(), part<Text>(blocked.gameObject));
+        pwf.gameObject.SetActive(true);
+        EngineLoop.RunFrame();
+        Assert.Contains(pwf.blockListContainer.GetComponentsInChildren<BlockUserItem>(true), x => x.displayName.text == profile.displayName);
+
+        pwf.inputField.text = profile.displayName.Substring(0, 3);
+        pwf.SelectTab(1);
+        pwf.SelectTab(0);
+        Assert.Contains(pwf.searchFriendsContainer.GetComponentsInChildren<FriendItem>(true), x => x.userData == profile);
     }
 }

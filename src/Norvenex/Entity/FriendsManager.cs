@@ -11,13 +11,17 @@ namespace Norvenex.Entity
         static ListModel<UserDataEsencial> friends;
         static ListModel<UserDataEsencial> blocks;
         static FilterdListModel<UserDataEsencial> filterd;
+        static bool friendsFailed, blocksFailed;
         public static ListModel<UserDataEsencial> getFreinds(this MyClientUserData t)
         {
-            if (friends == null)
+            if (friends == null || friendsFailed)
             {
-                friends = new ListModel<UserDataEsencial>();
+                if (friends == null)
+                    friends = new ListModel<UserDataEsencial>();
+                friendsFailed = false;
                 PwfApi.Instance.sendGetFrindsListRequst((RPCError er, GetFriendsListResult msg) =>
                  {
+                     friendsFailed = er != null;
                      if (er != null)
                          return;
                      UnityEngine.Debug.Log("freinds.setData");
@@ -39,11 +43,14 @@ namespace Norvenex.Entity
 
         public static ListModel<UserDataEsencial> getBlocks(this MyClientUserData t)
         {
-            if (blocks == null)
+            if (blocks == null || blocksFailed)
             {
-                blocks = new ListModel<UserDataEsencial>();
+                if (blocks == null)
+                    blocks = new ListModel<UserDataEsencial>();
+                blocksFailed = false;
                 PwfApi.Instance.sendGetBlocksListRequst((RPCError er, GetFriendsListResult msg) =>
                 {
+                    blocksFailed = er != null;
                     if (er != null)
                         return;
                     UnityEngine.Debug.Log("freinds.setData");
@@ -86,6 +93,8 @@ namespace Norvenex.Entity
         {
             var f = new FilterdListModel<UserDataEsencial>();
             f.setSourceData(friends);
+            if (!string.IsNullOrEmpty(filter))
+                f.setFilter(ud => ud.displayName.ToLower().StartsWith(filter.ToLower()));
             return f;
         }
     }

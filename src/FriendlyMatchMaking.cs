@@ -70,6 +70,7 @@ public class FriendlyMatchMaking : MonoBehaviour
 
         public void setUserData(UserDataEsencial _ud)
         {
+            Dispose();
             ud                  =  _ud;
             displayName.text    =  ud.displayName;
             // Requests a profile refresh with a ten-day span; the display name then changes

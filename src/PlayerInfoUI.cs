@@ -348,12 +348,12 @@ public class PlayerInfoUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes the warnings left and turns them into the count of penalty images to colour; for 3
-    /// images and 2 warnings left it passes 1.
+    /// Takes the warnings left (its caller passes remain_warnings) and turns them into the count
+    /// of penalty images to colour; for 3 images and 2 warnings left it passes 1.
     /// </summary>
-    public void UpdateWarnings(int warningsLeft)
+    public void UpdateWarnings(int penalties)
     {
-        int warningInd = xWarningImage.Length - warningsLeft;
+        int warningInd = xWarningImage.Length - penalties;
         StartCoroutine(warningAnimation(warningInd));
     }
 

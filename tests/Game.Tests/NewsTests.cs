@@ -76,6 +76,14 @@ public class NewsTests : ServerTest
         Assert.True(call<UseGitCardResponse>(cb => api.useGiftShortCode("S50", cb)).result.res);
     }
 
+    /// <summary>A news item on the server, published five minutes ago, whose button sends the gift code.</summary>
+    void addGiftNews(int id, string title, string code)
+    {
+        var at = DateTime.UtcNow.AddMinutes(-5);
+        server.game.news.news.Add(new News { id = id, title = title, body = "", publishDate = at, lastUpdate = at,
+            buttons = { new News.Button { behaviour = News.Behaviour.openGiftCard, text = "Get", data = code } } });
+    }
+
     /// <summary>
     /// The news tab as the menu fills it: NewsHandler lists each news item as a copy of one item prefab; a press on
     /// one item's gift button sends that item's code alone.
@@ -83,9 +91,7 @@ public class NewsTests : ServerTest
     [Fact]
     public void ANewsItemsButtonSendsItsOwnGiftCodeOnly()
     {
-        var at = DateTime.UtcNow.AddMinutes(-5);
-        server.game.news.news.Add(new News { id = 3, title = "Another gift", body = "", publishDate = at, lastUpdate = at,
-            buttons = { new News.Button { behaviour = News.Behaviour.openGiftCard, text = "Get", data = "HELLO" } } });
+        addGiftNews(3, "Another gift", "HELLO");
         signIn();
         var sent = new List<string>();
         var use = server.game.rpcHandlers[typeof(UseGitCardRequest)];
@@ -169,9 +175,7 @@ public class NewsTests : ServerTest
     [Fact]
     public void TheNewsPanelOpensOnAFirstRunAndTakesNoRefusedCodeOrClaim()
     {
-        var at = DateTime.UtcNow.AddMinutes(-5);
-        server.game.news.news.Add(new News { id = 8, title = "No such code", body = "", publishDate = at, lastUpdate = at,
-            buttons = { new News.Button { behaviour = News.Behaviour.openGiftCard, text = "Get", data = "NOPE" } } });
+        addGiftNews(8, "No such code", "NOPE");
         signIn();
         var api = EmailNewsApi.Instance;
         api.loadAll();

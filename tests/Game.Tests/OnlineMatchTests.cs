@@ -237,6 +237,7 @@ public class OnlineMatchTests : ServerTest
         Assert.Null(me.lobby);
 
         me.profile.gem = 500;
+        server.game.settings.botWait = 5000;
         Assert.True(askForTable().res);
         Assert.True(call<MatchCancelResult>(cb => MatchFindingApi.Instance.sendMatchCancel(cb)).result.res);
         EngineLoop.RunFor(1.5);

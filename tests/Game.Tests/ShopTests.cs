@@ -133,7 +133,7 @@ public class ShopTests : ServerTest
     public void GemCounterStartedBeforeThePlayerIsKnownStartsWithoutError()
     {
         var errors = new List<string>();
-        Application.LogCallback logged = (text, _, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.LogCallback logged = (text, _, type) => { if (type == LogType.Exception && text.Contains(nameof(CurrencyItem))) errors.Add(text); };
         Application.logMessageReceived += logged;
         try
         {

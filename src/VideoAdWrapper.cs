@@ -65,15 +65,8 @@ public static class VideoAdWrapper
             return;
         }
         var handler = handlers[index];
-        // Only the first answer of a handler to a request counts.
-        bool answered = false;
         handler.RequestAd(requestTimeout, hasAd =>
         {
-            if (answered)
-            {
-                return;
-            }
-            answered = true;
             if (!hasAd)
             {
                 PlayFrom(index + 1, onResult);

@@ -127,10 +127,10 @@ public class AvatarShopItem : EnhancedScrollerCellView
     {
         // Shakes the button under the first Status entry; any running tween is paused and rotation
         // reset so repeated shakes do not accumulate.
-        Transform tmp = Status[0].GetComponentInChildren<Button>().transform;
-        tmp.DOPause();
-        tmp.rotation = Quaternion.identity;
-        tmp.DOShakeRotation(0.5f, 10, 10, 90).OnComplete(() => { tmp.rotation = Quaternion.identity; });
+        Transform button = Status[0].GetComponentInChildren<Button>().transform;
+        button.DOPause();
+        button.rotation = Quaternion.identity;
+        button.DOShakeRotation(0.5f, 10, 10, 90).OnComplete(() => { button.rotation = Quaternion.identity; });
     }
 
 

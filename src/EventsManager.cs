@@ -132,11 +132,11 @@ public class EventsManager : MonoBehaviour
         SetDefault(isActive);
 
         // Both versions must parse as System.Version ("1.2.3" style), or the constructor throws.
-        System.Version v1 = new System.Version(Application.version);
-        var unity = new System.Version(eventGame.minVersion).CompareTo(v1);
+        System.Version appVersion = new System.Version(Application.version);
+        var versionOrder = new System.Version(eventGame.minVersion).CompareTo(appVersion);
         // If the event needs a newer app build, the card shows only the update notice and stops
         // here.
-        if (unity > 0)
+        if (versionOrder > 0)
         {
             SetDefault(false);
             eventData.updateNotif.gameObject.SetActive(true);

@@ -124,40 +124,40 @@ public class FreeGemMenu : MonoBehaviour
 
     private void RefreshFreePackages()
     {
-        var list = new [] { instagramPrize, twitterPrize, telegramPrize, referPrize };
-        for (int i = 0; i < list.Length; i++)
+        var prizeTexts = new [] { instagramPrize, twitterPrize, telegramPrize, referPrize };
+        for (int i = 0; i < prizeTexts.Length; i++)
         {
             FreeGemPackage package = (FreeGemPackage) i;
             int value = CatalogManager.GetCatalog().GetFreePackagePrize(package);
-            if (list[i] == null)
+            if (prizeTexts[i] == null)
                 continue;
             if (value < 0)
-                Destroy(list[i].transform.parent.transform.parent.transform.parent.parent.gameObject);
+                Destroy(prizeTexts[i].transform.parent.transform.parent.transform.parent.parent.gameObject);
             if (UserDataManager.getMyUserData().IsFreePackageUsed(package))
             {
-                list[i].transform.parent.gameObject.SetActive(false);
+                prizeTexts[i].transform.parent.gameObject.SetActive(false);
                 usedGO[i].SetActive(true);
                 socialBtn[i].interactable = false;
                 socialBtn[i].GetComponent<Image>().raycastTarget = false;
             } 
             else
             {
-                list[i].text = CatalogManager.GetCatalog().GetFreePackagePrize(package).ToString();
+                prizeTexts[i].text = CatalogManager.GetCatalog().GetFreePackagePrize(package).ToString();
             }
         }
     }
 
-    public void CheckVideoAdButton(GameObject[] go)
+    public void CheckVideoAdButton(GameObject[] buttons)
     {
         if(CatalogManager.GetCatalog().availbeAddVideoCount < 1)
-        foreach(var item in go)
-            item.SetActive(false);
+        foreach(var button in buttons)
+            button.SetActive(false);
         
         else 
         {
             VideoAdWrapper.Init();
         }
-        foreach (var element in go)
+        foreach (var element in buttons)
             element.SetActive(IsVideoAdAvailable());
     }
 
@@ -287,9 +287,9 @@ public class FreeGemMenu : MonoBehaviour
         MenuManager.Instance.LockBack = true;
         Dialog.OpenDefaultYesNo("هنگامی که دوست شما بازی مارکرفت را نصب کند و با کد معرف # ثبت‌نام نماید، شما و او هر کدام $ الماس دریافت می‌کنید. آیا می‌خواهید متن دعوت را با دوست خود به اشتراک بگذارید؟".Replace("#", UserDataManager.getMyUserData().id).Replace("$", CatalogManager.GetCatalog().GetFreePackagePrize(FreeGemPackage.Referal).ToString()), delegate ()
         {
-            string text = "سلام! بازی مارکرفت رو نصب کن، ماروپله آنلاین بازی کن و با کد معرف # الماس جایزه بگیر! ".Replace("#", UserDataManager.getMyUserData().id);
-            string text2 = "http://gamestudio.example/norvenex";
-            SharingHandler.Share(text + text2);
+            string invitation = "سلام! بازی مارکرفت رو نصب کن، ماروپله آنلاین بازی کن و با کد معرف # الماس جایزه بگیر! ".Replace("#", UserDataManager.getMyUserData().id);
+            string link = "http://gamestudio.example/norvenex";
+            SharingHandler.Share(invitation + link);
             MenuManager.Instance.LockBack = false;
         }, delegate ()
         {
@@ -301,11 +301,11 @@ public class FreeGemMenu : MonoBehaviour
     {
         
         string result = "";
-        string index = giftCode.text;
+        string typedCode = giftCode.text;
 
-        for(int i = 0; i < index.Length; i++) {
+        for(int i = 0; i < typedCode.Length; i++) {
             
-            char current = index[i];
+            char current = typedCode[i];
 
             if(current >= '۰' && current <= '۹') {
                 result += ((char)(current - '۰' + '0')).ToString();
@@ -376,11 +376,11 @@ public class FreeGemMenu : MonoBehaviour
     {
         OverlayCanvas.setLoading(true);
         string result = "";
-        string index = referralCode.text;
+        string typedCode = referralCode.text;
 
-        for(int i = 0; i < index.Length; i++) {
+        for(int i = 0; i < typedCode.Length; i++) {
             
-            char current = index[i];
+            char current = typedCode[i];
 
             if(current >= '۰' && current <= '۹') {
                 result += ((char)(current - '۰' + '0')).ToString();

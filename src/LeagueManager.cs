@@ -114,9 +114,9 @@ public class LeagueManager : MonoBehaviour
                 rankMain.text = d.rank.ToString();
                 // A second copy of the player's row is created for the pinned panel, without user
                 // data, so it is not subscribed to changeHandler.
-                LeaderboardItem lbItem2 = Instantiate(leaderboardItemPrefab, currentPlayerContainer);
-                lbItem2.Init(d, lboardData);
-                lbItems.Add(lbItem2);
+                LeaderboardItem pinnedItem = Instantiate(leaderboardItemPrefab, currentPlayerContainer);
+                pinnedItem.Init(d, lboardData);
+                lbItems.Add(pinnedItem);
             }
         }
 

@@ -341,15 +341,15 @@ public class MenuManager : MonoBehaviour
     {
         if (PlayerPrefs.GetInt(proKey, 0) == 0)
         {
-            var l = EmailNewsApi.Instance.getCailmList().data;
-            for (int i = 0; i < l.Count; i++)
+            var claims = EmailNewsApi.Instance.getCailmList().data;
+            for (int i = 0; i < claims.Count; i++)
             {
-                if (l[i].announcetype == ForClaim.AnnounceType.ProPlayer && l[i].collected == false)
+                if (claims[i].announcetype == ForClaim.AnnounceType.ProPlayer && claims[i].collected == false)
                 {
-                    StartCelebrationPro(l[i].gem);
+                    StartCelebrationPro(claims[i].gem);
                     // GetProPrize claims by this id, so it must be set before the player can press
                     // the celebration button.
-                    claimIdProCeleb = l[i].id;
+                    claimIdProCeleb = claims[i].id;
                     return true;
                 }
             }
@@ -511,11 +511,11 @@ public class MenuManager : MonoBehaviour
         bool startcounter = false;
         for (int i = 0; i < 5; i++)
         {
-            var t1 = UnityEngine.Random.Range(-.5f, .5f);
-            var tmp = Instantiate(gemClaim, gemContainer.transform);
+            var offsetX = UnityEngine.Random.Range(-.5f, .5f);
+            var gem = Instantiate(gemClaim, gemContainer.transform);
             AudioManager.PlayGemCollect(0);
-            tmp.transform.position = new Vector2(start.x + t1, start.y);
-            tmp.transform.DOMove(gemTarget.position, 1).OnStart(() =>
+            gem.transform.position = new Vector2(start.x + offsetX, start.y);
+            gem.transform.DOMove(gemTarget.position, 1).OnStart(() =>
             {
                 StartCoroutine(Utils.DoDelayed(.35f, () =>
                 {
@@ -524,7 +524,7 @@ public class MenuManager : MonoBehaviour
             }).SetEase(ease).OnComplete(() =>
             {
                 gemTarget.DOShakeScale(.2f, .5f);
-                Destroy(tmp.gameObject);
+                Destroy(gem.gameObject);
                 StartCoroutine(Utils.DoDelayed(.1f, () =>
                 {
                     AudioManager.PlayGemCollect(2);
@@ -553,10 +553,10 @@ public class MenuManager : MonoBehaviour
         ShowInfo("+" + addedStar.ToString(), addedStar, new Vector2(start.x, start.y + .5f), 2, 80, false);
         for (int i = 0; i < addedStar; i++)
         {
-            var t1 = UnityEngine.Random.Range(-.5f, .5f);
-            var tmp = Instantiate(starLeague, starContainer);
-            tmp.transform.position = new Vector2(start.x + t1, start.y);
-            tmp.transform.DOMove(leagueBtn.transform.position, 1).OnStart(() =>
+            var offsetX = UnityEngine.Random.Range(-.5f, .5f);
+            var star = Instantiate(starLeague, starContainer);
+            star.transform.position = new Vector2(start.x + offsetX, start.y);
+            star.transform.DOMove(leagueBtn.transform.position, 1).OnStart(() =>
             {
                 StartCoroutine(Utils.DoDelayed(.35f, () =>
                 {
@@ -565,7 +565,7 @@ public class MenuManager : MonoBehaviour
             }).SetEase(ease).OnComplete(() =>
             {
                 leagueBtn.transform.GetChild(0).DOShakeScale(.2f, .5f);
-                Destroy(tmp.gameObject);
+                Destroy(star.gameObject);
             });
             yield return new WaitForSeconds(1f);
         }
@@ -725,15 +725,15 @@ public class MenuManager : MonoBehaviour
 
         if (stack.Count > 0)
         {
-            var t = stack.Peek().GetComponent<TransformManager>();
-            t.SetMovement(0, true);
+            var oldTop = stack.Peek().GetComponent<TransformManager>();
+            oldTop.SetMovement(0, true);
         }
 
         stack.Push(menu);
         stack.Peek().SetActive(true);
 
-        var t2 = stack.Peek().GetComponent<TransformManager>();
-        t2.SetMovementFromTo(2, 1);
+        var newTop = stack.Peek().GetComponent<TransformManager>();
+        newTop.SetMovementFromTo(2, 1);
 
         // The new menu goes to the front, and the leaf is put after it so it stays drawn above
         // every panel.
@@ -884,8 +884,8 @@ public class MenuManager : MonoBehaviour
         drManager.timerMenuTxt.transform.parent.gameObject.SetActive(true);
         while (MainApi.CurrentUtc < target)
         {
-            TimeSpan t = target.Subtract(MainApi.CurrentUtc);
-            drManager.timerMenuTxt.text = t.ToString(@"hh\:mm\:ss");
+            TimeSpan span = target.Subtract(MainApi.CurrentUtc);
+            drManager.timerMenuTxt.text = span.ToString(@"hh\:mm\:ss");
             yield return new WaitForSeconds(1f);
         }
         drManager.timerMenuTxt.transform.parent.gameObject.SetActive(false);

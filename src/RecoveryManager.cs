@@ -198,18 +198,18 @@ public class RecoveryManager : MonoBehaviour
             // The panel opens only after a successful check; on error a dialog is shown instead.
             OpenRecoveryPanel();
 
-            foreach (var item in result)
+            foreach (var user in result)
             {
-                foreach (var item2 in item.options)
+                foreach (var option in user.options)
                 {
-                    if (item2.method == DravoliaAuthentication.RecoveryMethod.Email)
+                    if (option.method == DravoliaAuthentication.RecoveryMethod.Email)
                     {
                         EmailConnected.SetActive(true);
                         PlayerPrefs.SetInt(RecoveryManager.LinkedAcount, 1);
                         PlayerPrefs.Save();
                         menuProfile.CheckForLinkedAcount();
                     }
-                    if (item2.method == DravoliaAuthentication.RecoveryMethod.Telegram)
+                    if (option.method == DravoliaAuthentication.RecoveryMethod.Telegram)
                     {
                         TelegramConnected.SetActive(true);
                         PlayerPrefs.SetInt(RecoveryManager.LinkedAcount, 1);

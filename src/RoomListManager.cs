@@ -14,10 +14,10 @@ public class RoomListManager : MonoBehaviour
         List<RoomData> rooms = CatalogManager.GetCatalog().rooms;
 
 
-        foreach (RoomData itemAt in rooms)
+        foreach (RoomData room in rooms)
         {
-            var item = Instantiate(tableItemPerfab, tableItemContaner);
-            item.Init(itemAt);
+            var tableItem = Instantiate(tableItemPerfab, tableItemContaner);
+            tableItem.Init(room);
         }
 
         // Only a user with no wins and no losses gets the tutorial, pointed at the first table; an

@@ -191,12 +191,12 @@ public class SelectionManager : MonoBehaviour
                 // Sets each bot's display name before the match reads it.
                 UserDataManager.getUserData("local_bot_" + i).displayName = "bot_" + i;
 
-                var x = new MatchRequestResponse.JoinData { role = i + 1, userId = "local_bot_" + i };
-                users.Add(x);
+                var bot = new MatchRequestResponse.JoinData { role = i + 1, userId = "local_bot_" + i };
+                users.Add(bot);
             }
         }
 
-        var d = new MatchRequestResponse
+        var request = new MatchRequestResponse
         {
             users = users
         };
@@ -208,32 +208,32 @@ public class SelectionManager : MonoBehaviour
         }
         else
         {
-            GoToOfflineGame(d);
+            GoToOfflineGame(request);
         }
     }
 
-    void GoToOfflineGame(MatchRequestResponse x)
+    void GoToOfflineGame(MatchRequestResponse request)
     {
-        var m = new GameOflineTerminal();
-        AbstractGameTerminal.terminal = m;
-        MatchFindingApi.Instance.game_terminal = m;
+        var terminal = new GameOflineTerminal();
+        AbstractGameTerminal.terminal = terminal;
+        MatchFindingApi.Instance.game_terminal = terminal;
 
         var userDic = new Dictionary<int, string>();
         int roles = 0;
         // Roles are packed into consecutive keys, so bots in seats 1 and 3 become keys 1 and 2.
         for (var i = 0; i < 4; i++)
         {
-            var j = x.users.Find(y => y.role == i);
-            if (j != null)
+            var user = request.users.Find(y => y.role == i);
+            if (user != null)
             {
-                userDic[roles++] = j.userId;
+                userDic[roles++] = user.userId;
             }
         }
 
 
         // matchId -1 and roomId "0" build a local match; every player starts on cell 0, role 0
         // rolls first, and turns last 15000 ms.
-        var e = new MatchResult
+        var matchResult = new MatchResult
         {
             matchId = -1,
             roomId = "0",
@@ -262,7 +262,7 @@ public class SelectionManager : MonoBehaviour
 
         foreach (var keyValuePair in userDic)
         {
-            e.game_state.current_state.players.Add(new GameLogic.Player.State()
+            matchResult.game_state.current_state.players.Add(new GameLogic.Player.State()
             {
                 id = keyValuePair.Key,
                 role = keyValuePair.Key,
@@ -270,7 +270,7 @@ public class SelectionManager : MonoBehaviour
             });
         }
 
-        m.createMatch(e);
+        terminal.createMatch(matchResult);
     }
 
     void BackOffline()

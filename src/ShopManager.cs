@@ -69,9 +69,9 @@ public class ShopManager : MonoBehaviour
         // id must be a valid index into lbTAbs.
         currentTab = lbTAbs[id];
 
-        foreach (var lbTAb in lbTAbs)
+        foreach (var tab in lbTAbs)
         {
-            lbTAb.ChangeStatus(lbTAb.id == id);
+            tab.ChangeStatus(tab.id == id);
         }
 
         Init(id);
@@ -82,24 +82,24 @@ public class ShopManager : MonoBehaviour
     {
         // Clears the list and destroys old children before building products from the catalog.
         shopItems.Clear();
-        foreach (Transform shopItem in ShopItemsContainer)
+        foreach (Transform child in ShopItemsContainer)
         {
-            Destroy(shopItem.gameObject);
+            Destroy(child.gameObject);
         }
 
         var products = CatalogManager.GetCatalog().products;
 
         
-        var curtain = shopObjectPrefab;
+        var row = shopObjectPrefab;
         for (var i = 0; i < products.Count; i++)
         {
             // Each row holds two products; an odd count leaves the last row with one.
             if (i%2==0)
             {
-                curtain = Instantiate<RectTransform>(shopObjectPrefab, ShopItemsContainer);
-                curtain.sizeDelta = new Vector2(curtain.sizeDelta.x,heightShopItem);
+                row = Instantiate<RectTransform>(shopObjectPrefab, ShopItemsContainer);
+                row.sizeDelta = new Vector2(row.sizeDelta.x,heightShopItem);
             }
-            Instantiate(shopItem, curtain).Init(products[i]);
+            Instantiate(shopItem, row).Init(products[i]);
         }
     }
 
@@ -137,12 +137,12 @@ public class ShopManager : MonoBehaviour
     [ContextMenu("Test")]
     public void InitTest()
     {
-        IAPProduct a = new IAPProduct()
+        IAPProduct product = new IAPProduct()
         {
             realGem = 100, realPrice = 10000, packtype = IAPProduct.packageType.Big, id = "", price = 800,isSpecial = true
         };
-        var d = Instantiate<ShopItem>(shopItem, ShopItemsContainer);
-        d.Init(a);
-        shopItems.Add(d);
+        var item = Instantiate<ShopItem>(shopItem, ShopItemsContainer);
+        item.Init(product);
+        shopItems.Add(item);
     }
 }

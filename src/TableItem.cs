@@ -41,9 +41,9 @@ public class TableItem : MonoBehaviour
 
 	private string err;
 
-	public void Init(RoomData roomData0)
+	public void Init(RoomData room)
 	{
-		roomData = roomData0.match;
+		roomData = room.match;
 		TableTitle.text = roomData.title;
 		EntryTxt.text = "ورودی " + roomData.enterFee;
 		PrizeTxt.text = "جایزه " + roomData.prize;
@@ -58,12 +58,12 @@ public class TableItem : MonoBehaviour
 		{
 			OnlineNumbers.text = Localize.Get(roomData.mapTittle);
 		}
-		SpecialOffer.SetActive(roomData0.isSpecial);
-		if (!roomData0.availabe)
+		SpecialOffer.SetActive(room.isSpecial);
+		if (!room.availabe)
 		{
 			SetGray();
 		}
-		if (!roomData0.isAvailabe(UserDataManager.getMyUserData(), out err))
+		if (!room.isAvailabe(UserDataManager.getMyUserData(), out err))
 		{
 			SetGray();
 		}
@@ -156,38 +156,38 @@ public class TableItem : MonoBehaviour
 		var terminal = new GameTerminalFinal();
 		AbstractGameTerminal.terminal = terminal;
 		terminal.searchMMManager = MenuManager.Instance.MMWaiting.GetComponent<SearchMMManager>();
-		var xx = new MatchRequestResponse();
-		xx.users.Add(new MatchRequestResponse.JoinData
+		var response = new MatchRequestResponse();
+		response.users.Add(new MatchRequestResponse.JoinData
 		{
 			role = 3,
 			userId = RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId
 		});
 		yield return StartCoroutine(Utils.DoDelayed(1f, () =>
 		{
-			terminal.updateState(xx);
+			terminal.updateState(response);
 		}));
-		xx.users.Add(new MatchRequestResponse.JoinData
+		response.users.Add(new MatchRequestResponse.JoinData
 		{
 			role = 0,
 			userId = "a2aa"
 		});
 		yield return StartCoroutine(Utils.DoDelayed(1f, () =>
 		{
-			terminal.updateState(xx);
+			terminal.updateState(response);
 		}));
-		xx.users.Add(new MatchRequestResponse.JoinData
+		response.users.Add(new MatchRequestResponse.JoinData
 		{
 			role = 1,
 			userId = "a2aa"
 		});
 		yield return StartCoroutine(Utils.DoDelayed(1f, () =>
 		{
-			terminal.updateState(xx);
+			terminal.updateState(response);
 		}));
-		xx.endStimate = MainApi.CurrentUtc.AddSeconds(10);
+		response.endStimate = MainApi.CurrentUtc.AddSeconds(10);
 		yield return StartCoroutine(Utils.DoDelayed(1f, () =>
 		{
-			terminal.updateState(xx);
+			terminal.updateState(response);
 		}));
 	}
 

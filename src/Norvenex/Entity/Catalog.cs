@@ -122,9 +122,9 @@ namespace Norvenex.Entity
         public BuyableItemR GetChatPackById(int id)
         {
             if (buyableItems == null) return null;
-            foreach (var f in buyableItems)
+            foreach (var entry in buyableItems)
             {
-                if (f.itemId == id) return f;
+                if (entry.itemId == id) return entry;
             }
             return null;
         }
@@ -135,13 +135,13 @@ namespace Norvenex.Entity
         {
             var ret = new List<BuyableItemOld>();
             if (buyableItems == null) return ret;
-            foreach (var f in buyableItems)
+            foreach (var entry in buyableItems)
             {
-                var a = BuyableItem.Manager.get(f.itemId);
-                if(a != null && a.btype == BuyableItem.Type.ChatPackage)
+                var item = BuyableItem.Manager.get(entry.itemId);
+                if(item != null && item.btype == BuyableItem.Type.ChatPackage)
                 {
                     ret.Add(
-                        new BuyableItemOld() { type = a.btype, id = a.pid, price = f.price }
+                        new BuyableItemOld() { type = item.btype, id = item.pid, price = entry.price }
                         );
                 }
 

@@ -82,7 +82,7 @@ public class AvatarShopItem : EnhancedScrollerCellView
 
             AnalyticsHandler.SpentGems(price, AnalyticsHandler.SpentGemsChannel.avatar);
             AnalyticsHandler.BuyAvatar(id);
-            EqiupAvatar(result.targetId);
+            EquipAvatar(result.targetId);
             AnalyticsHandler.SetResource(GAResourceFlowType.Sink, price, "Avatar", id.ToString());
         });
     }
@@ -103,11 +103,11 @@ public class AvatarShopItem : EnhancedScrollerCellView
                 Dialog.OpenDefault(result.msg, null, null);
                 return;
             }
-            EqiupAvatar(result.targetId);
+            EquipAvatar(result.targetId);
         });
     }
 
-    void EqiupAvatar(int targetId)
+    void EquipAvatar(int targetId)
     {
         int pid = BuyableItem.Manager.get(targetId).pid;
         // All cells are reset before this one is marked Selected so only one avatar shows as

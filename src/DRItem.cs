@@ -69,14 +69,14 @@ public class DRItem : MonoBehaviour
         GetPrize();
     }
 
-    private bool isOpend;
+    private bool isOpened;
 
     /// <summary>
     /// Tap handler: the first tap opens, the next tap closes.
     /// </summary>
     public void IntractChest()
     {
-        if (isOpend)
+        if (isOpened)
         {
             CloseChest();
         }
@@ -102,7 +102,7 @@ public class DRItem : MonoBehaviour
         StartCoroutine(ribbonChest.StartAction(
             () => OnRaycast()));
         chestAnimator.SetTrigger("Open");
-        isOpend = true;
+        isOpened = true;
     }
     /// <summary>
     /// The chest goes back under chestHolder at its default scale only after the ribbon reaches
@@ -111,7 +111,7 @@ public class DRItem : MonoBehaviour
     private void CloseChest()
     {
         touchPlace.raycastTarget = false;
-        isOpend = false;
+        isOpened = false;
 
         StartCoroutine(chests[1].transform.MoveItem(afterClosePos.position, 0.5f));
         StartCoroutine(ribbonChest.transform.parent.MoveItem(afterClosePos.position, 0.5f, () =>

@@ -44,22 +44,22 @@ public class DRManager : MonoBehaviour
         timerCoroutine = StartCoroutine(timer(targetTime));
     }
     /// <summary>
-    /// Numbers the tiles within the current week. Example: nextDayReward 9 gives reminder 2; tiles
+    /// Numbers the tiles within the current week. Example: nextDayReward 9 gives remainder 2; tiles
     /// 0..2 get 8, 9, 10, then tiles 2..6 are overwritten with 10..14, so the week reads 8..14.
     /// </summary>
     private void SetDayTittles(int nextDayReward)
     {
-        int reminder = nextDayReward % 7;
+        int remainder = nextDayReward % 7;
 
-        int lastdayID = nextDayReward + 1 - reminder;
-        for (int i = 0; i <= reminder; i++)
+        int lastdayID = nextDayReward + 1 - remainder;
+        for (int i = 0; i <= remainder; i++)
         {
             drItems[i].dayTittle.text = lastdayID.ToString();
             lastdayID++;
         }
 
         lastdayID = nextDayReward + 1;
-        for (int j = reminder; j < 7; j++)
+        for (int j = remainder; j < 7; j++)
         {
             drItems[j].dayTittle.text = lastdayID.ToString();
             lastdayID++;

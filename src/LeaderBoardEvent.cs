@@ -84,7 +84,7 @@ public class LeaderBoardEvent : MonoBehaviour
                 {
                     SetInfo(result.data.headerData.endTime);
                 }
-                InitLeaderBoarItems(result.data);
+                InitLeaderBoardItems(result.data);
             }
             else
             {
@@ -142,7 +142,7 @@ public class LeaderBoardEvent : MonoBehaviour
             lbItem.lbData.tokenIcon.gameObject.SetActive(true);
         }
     }
-    void InitLeaderBoarItems(Norvenex.Entity.LeaderBoardData lboardData)
+    void InitLeaderBoardItems(Norvenex.Entity.LeaderBoardData lboardData)
     {
         RemoveItems();
 

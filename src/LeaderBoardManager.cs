@@ -83,7 +83,7 @@ public class LeaderBoardManager : MonoBehaviour
                     SetInfo(result.data.prizeEndTime);
                 }
 
-                InitLeaderBoarItems(result.data);
+                InitLeaderBoardItems(result.data);
             }
             else
             {
@@ -118,7 +118,7 @@ public class LeaderBoardManager : MonoBehaviour
         }
     }
 
-    void InitLeaderBoarItems(Norvenex.Entity.LeaderBoardData lboardData)
+    void InitLeaderBoardItems(Norvenex.Entity.LeaderBoardData lboardData)
     {
         RemoveItems();
 

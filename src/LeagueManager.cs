@@ -54,7 +54,7 @@ public class LeagueManager : MonoBehaviour
                 Tittle.text = result.title;
                 description.text = result.des;
                 rankHeader.text = result.data.yourRank.ToString();
-                InitLeaderBoarItems(result.data);
+                InitLeaderBoardItems(result.data);
             }
             else
             {
@@ -88,7 +88,7 @@ public class LeagueManager : MonoBehaviour
         }
     }
 
-    void InitLeaderBoarItems(Norvenex.Entity.LeaderBoardData lboardData)
+    void InitLeaderBoardItems(Norvenex.Entity.LeaderBoardData lboardData)
     {
         RemoveItems();
         // Reset for every load so the scroll logic in Update starts again.

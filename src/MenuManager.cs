@@ -219,7 +219,7 @@ public class MenuManager : MonoBehaviour
         EmailNewsApi.Instance.getQuests((err, msg) =>
         {
         });
-        CheckLeage();
+        CheckLeague();
 
         // leagueData stays null on error or when the player is in no league; the celebration logic
         // reads it to decide whether to show league stars.
@@ -236,7 +236,7 @@ public class MenuManager : MonoBehaviour
                 leagueManager.rankMain.text = msg.rank.ToString();
                 leagueData = msg;
 
-                leageEnd = msg.endTime;
+                leagueEnd = msg.endTime;
 
                 return;
             }
@@ -273,11 +273,11 @@ public class MenuManager : MonoBehaviour
         freeGemMenu.CheckVideoAdButton(freeGemMenu.videoButtons);
     }
 
-    private void CheckLeage()
+    private void CheckLeague()
     {
         if(leagueData != null)
         {
-            SetLeagueTimer(leageEnd);
+            SetLeagueTimer(leagueEnd);
         }
     }
 
@@ -916,7 +916,7 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    DateTime leageEnd;
+    DateTime leagueEnd;
     /// <summary>
     /// Shows whole hours past 24, so 1 day 6 h 5 min 9 s reads "30:05:09". The league button is
     /// hidden once the end time passes.

@@ -47,7 +47,7 @@ public class QuestItem : MonoBehaviour
         {
             sIconImage.sprite = stateIcons[0];
         }
-        SetSatate(initData);
+        SetState(initData);
 
         // The quest is always cast to NumberQuest; 3 collected of 10 gives fill 0.3 and label
         // "3/10".
@@ -61,16 +61,16 @@ public class QuestItem : MonoBehaviour
 
     }
 
-    void DeactivaAllStates()
+    void DeactivateAllStates()
     {
         foreach (var item in states)
         {
             item.gameObject.SetActive(false);
         }
     }
-    void SetSatate(Quest initData)
+    void SetState(Quest initData)
     {
-        DeactivaAllStates();
+        DeactivateAllStates();
         if (initData.state == Quest.State.Created)
         {
             states[0].SetActive(true);
@@ -94,7 +94,7 @@ public class QuestItem : MonoBehaviour
     /// </summary>
     void AfterClaim()
     {
-        DeactivaAllStates();
+        DeactivateAllStates();
         states[2].SetActive(true);
 
         sIconImage.sprite = stateIcons[1];

@@ -49,7 +49,7 @@ public class DRManager : MonoBehaviour
     /// </summary>
     private void SetDayTittles(int nextDayReward)
     {
-        int remainder = nextDayReward % 7;
+        int remainder = nextDayReward % rewardCycle;
 
         int lastdayID = nextDayReward + 1 - remainder;
         for (int i = 0; i <= remainder; i++)
@@ -59,7 +59,7 @@ public class DRManager : MonoBehaviour
         }
 
         lastdayID = nextDayReward + 1;
-        for (int j = remainder; j < 7; j++)
+        for (int j = remainder; j < rewardCycle; j++)
         {
             drItems[j].dayTittle.text = lastdayID.ToString();
             lastdayID++;

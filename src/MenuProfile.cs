@@ -149,7 +149,7 @@ public class MenuProfile : MonoBehaviour
     public void CheckForLinkedAcount()
     {
         // A missing key reads as 0, which counts as not linked and shows the recovery panel.
-        if (PlayerPrefs.GetInt("LinkedAccount",0) == 1)
+        if (PlayerPrefs.GetInt(RecoveryManager.LinkedAcount,0) == 1)
         {
             recoveryContainer.SetActive(false);
             EditContainer.SetActive(true);

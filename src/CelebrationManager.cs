@@ -25,7 +25,7 @@ public class CelebrationManager : MonoBehaviour
         DOTween.To(x => { }, 0, 1, .2f).OnComplete(() =>
         {
              skeleton.skeleton.SetSkin(skin);
-        }); ;
+        });
 
         // Listeners are cleared first so reusing the popup never fires an earlier action.
         button.onClick.RemoveAllListeners();

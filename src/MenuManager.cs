@@ -577,11 +577,10 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     private void SetCounter(int count, float duration)
     {
-        int diff = count;
         // The user data already holds the new total, so the reward is taken off to find the
         // starting value.
-        int currentGem = (int)UserDataManager.getMyUserData().gem - diff;
-        int endValue = diff + currentGem;
+        int currentGem = (int)UserDataManager.getMyUserData().gem - count;
+        int endValue = count + currentGem;
         DOTween.To(() => currentGem, x => currentGem = x, endValue, duration).OnStart(() =>
         {
             gemCurrencyCount.transform.localScale = Vector3.one * 1.3f;

@@ -51,7 +51,7 @@ public class QuestItem : MonoBehaviour
 
         // The quest is always cast to NumberQuest; 3 collected of 10 gives fill 0.3 and label
         // "3/10".
-        barImage.fillAmount = (float)(initData as NumberQuest).colloctedNumber / (float)(initData as NumberQuest).richToNumber;
+        barImage.fillAmount = (float)(initData as NumberQuest).colloctedNumber / (initData as NumberQuest).richToNumber;
         doneNumsTxt.text = (initData as NumberQuest).colloctedNumber + "/" + (initData as NumberQuest).richToNumber;
 
 

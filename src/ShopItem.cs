@@ -67,7 +67,7 @@ public class ShopItem : MonoBehaviour
             int gem = (int) (iAPProduct.realGem - iAPProduct.gem);
             realGemNum.text = " # الماس".Replace("#", iAPProduct.gem.ToString());
             badgeOff.gameObject.SetActive(true);
-            moreOffTxt.text = (((int) (((float) gem / (float) iAPProduct.gem) * 100))) + "%";
+            moreOffTxt.text = (((int) (((float) gem / iAPProduct.gem) * 100))) + "%";
             moreTxt.text = "+" + gem;
             moreTxt.gameObject.SetActive(true);
         }

@@ -12,7 +12,6 @@ namespace Norvenex.Entity
             /// </summary>
             public static implicit operator Button(string v)
             {
-                Button ret = new Button();
                 return Newtonsoft.Json.Linq.JToken.Parse(v).ToObject<Button>();
             }
 

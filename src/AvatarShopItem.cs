@@ -109,11 +109,11 @@ public class AvatarShopItem : EnhancedScrollerCellView
 
     void EquipAvatar(int targetId)
     {
-        int pid = BuyableItem.Manager.get(targetId).pid;
+        int avatarPid = BuyableItem.Manager.get(targetId).pid;
         // All cells are reset before this one is marked Selected so only one avatar shows as
         // selected.
         MenuManager.Instance.shopManager.scrollerAvatars.ResetState();
-        UserDataManager.getMyUserData().avatarId = pid;
+        UserDataManager.getMyUserData().avatarId = avatarPid;
         MenuManager.Instance.shopManager.scrollerAvatars.ChangeDataState(id, ShopManager.AvaterState.Selected);
         MenuManager.Instance.shopManager.scrollerAvatars.scroller.ReloadData();
         // Nudges the scroll position slightly after reloading the data.

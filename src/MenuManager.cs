@@ -498,10 +498,10 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Plays a fixed five gems, 0.5 s apart, whatever addedGem is; addedGem only sets the label and
-    /// how far the counter runs. Callback p runs about 2.5 s in, right after the fifth gem is
+    /// how far the counter runs. Callback onEnd runs about 2.5 s in, right after the fifth gem is
     /// spawned and before its 1 s flight lands.
     /// </summary>
-    public IEnumerator SpinGem(Vector3 start, Vector3 target, int addedGem = 300, Action p = null)
+    public IEnumerator SpinGem(Vector3 start, Vector3 target, int addedGem = 300, Action onEnd = null)
     {
         gemTarget.parent.position = target;
         gemContainer.parent.gameObject.SetActive(true);
@@ -540,14 +540,14 @@ public class MenuManager : MonoBehaviour
             });
             yield return new WaitForSeconds(.5f);
         }
-        if (p != null)
-            p();
+        if (onEnd != null)
+            onEnd();
     }
     /// <summary>
     /// Spawns one star per star count, 1 s apart. A count of 0 or less spawns none and only flashes
     /// the label.
     /// </summary>
-    public IEnumerator SpinStar(Vector3 start, int addedStar = 3, Action p = null)
+    public IEnumerator SpinStar(Vector3 start, int addedStar = 3, Action onEnd = null)
     {
         starContainer.parent.gameObject.SetActive(true);
         ShowInfo("+" + addedStar.ToString(), addedStar, new Vector2(start.x, start.y + .5f), 2, 80, false);

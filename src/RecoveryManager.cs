@@ -305,12 +305,12 @@ public class RecoveryManager : MonoBehaviour
 
             // SingleOrDefault gives null with no candidate, and throws with several candidates
             // when none is matched.
-            var list = recUser.FindAll((x) => x.options.Any((y) => y.method == method));
+            var candidates = recUser.FindAll((x) => x.options.Any((y) => y.method == method));
 
             // if there are many users and one of them is matched
             // for current method, pick that user
-            rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == method))
-                ?? list.SingleOrDefault();
+            rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == method))
+                ?? candidates.SingleOrDefault();
 
             if (rsd.alterUSer == null)
             {
@@ -403,12 +403,12 @@ public class RecoveryManager : MonoBehaviour
             }
 
             Initializer.RecoveryStateData rsd = Initializer.RecoveryStateData.getInstance();
-            var list = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Email));
+            var candidates = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Email));
 
             // if there are many users and one of them is matched
             // for current method, pick that user
-            rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Email))
-                ?? list.SingleOrDefault();
+            rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Email))
+                ?? candidates.SingleOrDefault();
 
             if (rsd.alterUSer == null)
             {
@@ -502,12 +502,12 @@ public class RecoveryManager : MonoBehaviour
            }
 
            Initializer.RecoveryStateData rsd = Initializer.RecoveryStateData.getInstance();
-           var list = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Telegram));
+           var candidates = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Telegram));
 
            // if there are many users and one of them is matched
            // for current method, pick that user
-           rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Telegram))
-               ?? list.SingleOrDefault();
+           rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Telegram))
+               ?? candidates.SingleOrDefault();
 
            if (rsd.alterUSer == null)
            {

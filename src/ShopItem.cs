@@ -64,11 +64,11 @@ public class ShopItem : MonoBehaviour
         {
             // Bonus is realGem minus gem; with gem 100 and realGem 130 this shows "+30" and "30%".
             // Zero gem divides by zero.
-            int gem = (int) (iAPProduct.realGem - iAPProduct.gem);
+            int bonusGem = (int) (iAPProduct.realGem - iAPProduct.gem);
             realGemNum.text = " # الماس".Replace("#", iAPProduct.gem.ToString());
             badgeOff.gameObject.SetActive(true);
-            moreOffTxt.text = (((int) (((float) gem / iAPProduct.gem) * 100))) + "%";
-            moreTxt.text = "+" + gem;
+            moreOffTxt.text = (((int) (((float) bonusGem / iAPProduct.gem) * 100))) + "%";
+            moreTxt.text = "+" + bonusGem;
             moreTxt.gameObject.SetActive(true);
         }
 

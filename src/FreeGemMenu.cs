@@ -95,10 +95,10 @@ public class FreeGemMenu : MonoBehaviour
 
     public void CloseDialogRefGift()
     {
-        StartCoroutine(CloseDialogeRG());
+        StartCoroutine(CloseDialogRefGiftRoutine());
     }
 
-    IEnumerator CloseDialogeRG()
+    IEnumerator CloseDialogRefGiftRoutine()
     {
         MenuManager.Instance.LockBack = false;
         refGiftWinAnim.SetTrigger("Close");

@@ -159,10 +159,10 @@ public class LeaderBoardEvent : MonoBehaviour
             scrollviewRTransform.sizeDelta = new Vector2(scrollviewRTransform.sizeDelta.x, normalViewportH);
         }
 
-        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.bests)
+        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.bests)
         {
             LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, bestPlayerContainer);
-            lbItem.Init(d, lboardData);
+            lbItem.Init(row, lboardData);
             lbItems.Add(lbItem);
             SetRankBaseTxt(lbItem , lboardData.headerData.propertyType);
 
@@ -170,10 +170,10 @@ public class LeaderBoardEvent : MonoBehaviour
 
         if (lboardData.yourRank > 10)
         {
-            foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.nears)
+            foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.nears)
             {
                 LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, nearPlayerContainer);
-                lbItem.Init(d, lboardData);
+                lbItem.Init(row, lboardData);
                 SetRankBaseTxt(lbItem , lboardData.headerData.propertyType);
                 lbItems.Add(lbItem);
             }

@@ -133,20 +133,20 @@ public class LeaderBoardManager : MonoBehaviour
             scrollviewRTransform.sizeDelta = new Vector2(scrollviewRTransform.sizeDelta.x, normalViewportH);
         }
 
-        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.bests)
+        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.bests)
         {
             LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, bestPlayerContainer);
-            lbItem.Init(d, lboardData);
+            lbItem.Init(row, lboardData);
             lbItems.Add(lbItem);
 
         }
 
         if (lboardData.yourRank > 10)
         {
-            foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.nears)
+            foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.nears)
             {
                 LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, nearPlayerContainer);
-                lbItem.Init(d, lboardData);
+                lbItem.Init(row, lboardData);
                 lbItems.Add(lbItem);
             }
         }

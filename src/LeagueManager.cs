@@ -93,29 +93,29 @@ public class LeagueManager : MonoBehaviour
         RemoveItems();
         // Reset for every load so the scroll logic in Update starts again.
         isMyPlayerTop = false;
-        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.bests)
+        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.bests)
         {
             LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, allPlayerContainer);
-            var userData = UserDataManager.getUserData(d.userId);
+            var userData = UserDataManager.getUserData(row.userId);
             // Profiles are requested for each row; rows are refreshed later through changeHandler.
-            RalbeZa.RalbeZa.Instance.getUserProfile2(d.userId, new System.TimeSpan(10, 0, 0, 0));
-            lbItem.Init(d, lboardData, userData);
+            RalbeZa.RalbeZa.Instance.getUserProfile2(row.userId, new System.TimeSpan(10, 0, 0, 0));
+            lbItem.Init(row, lboardData, userData);
             lbItems.Add(lbItem);
 
-            if (d.userId == UserDataManager.getMyUserData().id)
+            if (row.userId == UserDataManager.getMyUserData().id)
             {
                 currentPlayerItem = lbItem;
                 // A prize is shown only when the rank falls within the prize list.
-                if (lboardData.priz != null && d.rank > 0 && lboardData.priz.Count >= d.rank)
+                if (lboardData.priz != null && row.rank > 0 && lboardData.priz.Count >= row.rank)
                 {
-                    prizeHeader.text = lboardData.priz[(int)(d.rank - 1)].ToString();
+                    prizeHeader.text = lboardData.priz[(int)(row.rank - 1)].ToString();
                 }
 
-                rankMain.text = d.rank.ToString();
+                rankMain.text = row.rank.ToString();
                 // A second copy of the player's row is created for the pinned panel, without user
                 // data, so it is not subscribed to changeHandler.
                 LeaderboardItem pinnedItem = Instantiate(leaderboardItemPrefab, currentPlayerContainer);
-                pinnedItem.Init(d, lboardData);
+                pinnedItem.Init(row, lboardData);
                 lbItems.Add(pinnedItem);
             }
         }

@@ -82,7 +82,7 @@ public class AvatarShopItem : EnhancedScrollerCellView
 
             AnalyticsHandler.SpentGems(price, AnalyticsHandler.SpentGemsChannel.avatar);
             AnalyticsHandler.BuyAvatar(id);
-            EqiupAvatar(result.targetId);
+            EquipAvatar(result.targetId);
             AnalyticsHandler.SetResource(GAResourceFlowType.Sink, price, "Avatar", id.ToString());
         });
     }
@@ -103,17 +103,17 @@ public class AvatarShopItem : EnhancedScrollerCellView
                 Dialog.OpenDefault(result.msg, null, null);
                 return;
             }
-            EqiupAvatar(result.targetId);
+            EquipAvatar(result.targetId);
         });
     }
 
-    void EqiupAvatar(int targetId)
+    void EquipAvatar(int targetId)
     {
-        int pid = BuyableItem.Manager.get(targetId).pid;
+        int avatarPid = BuyableItem.Manager.get(targetId).pid;
         // All cells are reset before this one is marked Selected so only one avatar shows as
         // selected.
         MenuManager.Instance.shopManager.scrollerAvatars.ResetState();
-        UserDataManager.getMyUserData().avatarId = pid;
+        UserDataManager.getMyUserData().avatarId = avatarPid;
         MenuManager.Instance.shopManager.scrollerAvatars.ChangeDataState(id, ShopManager.AvaterState.Selected);
         MenuManager.Instance.shopManager.scrollerAvatars.scroller.ReloadData();
         // Nudges the scroll position slightly after reloading the data.
@@ -127,10 +127,10 @@ public class AvatarShopItem : EnhancedScrollerCellView
     {
         // Shakes the button under the first Status entry; any running tween is paused and rotation
         // reset so repeated shakes do not accumulate.
-        Transform tmp = Status[0].GetComponentInChildren<Button>().transform;
-        tmp.DOPause();
-        tmp.rotation = Quaternion.identity;
-        tmp.DOShakeRotation(0.5f, 10, 10, 90).OnComplete(() => { tmp.rotation = Quaternion.identity; });
+        Transform button = Status[0].GetComponentInChildren<Button>().transform;
+        button.DOPause();
+        button.rotation = Quaternion.identity;
+        button.DOShakeRotation(0.5f, 10, 10, 90).OnComplete(() => { button.rotation = Quaternion.identity; });
     }
 
 

@@ -54,7 +54,7 @@ public class LeagueManager : MonoBehaviour
                 Tittle.text = result.title;
                 description.text = result.des;
                 rankHeader.text = result.data.yourRank.ToString();
-                InitLeaderBoarItems(result.data);
+                InitLeaderBoardItems(result.data);
             }
             else
             {
@@ -88,35 +88,35 @@ public class LeagueManager : MonoBehaviour
         }
     }
 
-    void InitLeaderBoarItems(Norvenex.Entity.LeaderBoardData lboardData)
+    void InitLeaderBoardItems(Norvenex.Entity.LeaderBoardData lboardData)
     {
         RemoveItems();
         // Reset for every load so the scroll logic in Update starts again.
         isMyPlayerTop = false;
-        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow d in lboardData.bests)
+        foreach (Norvenex.Entity.LeaderBoardData.LeaderBoardRow row in lboardData.bests)
         {
             LeaderboardItem lbItem = Instantiate(leaderboardItemPrefab, allPlayerContainer);
-            var userData = UserDataManager.getUserData(d.userId);
+            var userData = UserDataManager.getUserData(row.userId);
             // Profiles are requested for each row; rows are refreshed later through changeHandler.
-            RalbeZa.RalbeZa.Instance.getUserProfile2(d.userId, new System.TimeSpan(10, 0, 0, 0));
-            lbItem.Init(d, lboardData, userData);
+            RalbeZa.RalbeZa.Instance.getUserProfile2(row.userId, new System.TimeSpan(10, 0, 0, 0));
+            lbItem.Init(row, lboardData, userData);
             lbItems.Add(lbItem);
 
-            if (d.userId == UserDataManager.getMyUserData().id)
+            if (row.userId == UserDataManager.getMyUserData().id)
             {
                 currentPlayerItem = lbItem;
                 // A prize is shown only when the rank falls within the prize list.
-                if (lboardData.priz != null && d.rank > 0 && lboardData.priz.Count >= d.rank)
+                if (lboardData.priz != null && row.rank > 0 && lboardData.priz.Count >= row.rank)
                 {
-                    prizeHeader.text = lboardData.priz[(int)(d.rank - 1)].ToString();
+                    prizeHeader.text = lboardData.priz[(int)(row.rank - 1)].ToString();
                 }
 
-                rankMain.text = d.rank.ToString();
+                rankMain.text = row.rank.ToString();
                 // A second copy of the player's row is created for the pinned panel, without user
                 // data, so it is not subscribed to changeHandler.
-                LeaderboardItem lbItem2 = Instantiate(leaderboardItemPrefab, currentPlayerContainer);
-                lbItem2.Init(d, lboardData);
-                lbItems.Add(lbItem2);
+                LeaderboardItem pinnedItem = Instantiate(leaderboardItemPrefab, currentPlayerContainer);
+                pinnedItem.Init(row, lboardData);
+                lbItems.Add(pinnedItem);
             }
         }
 

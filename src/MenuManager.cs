@@ -219,7 +219,7 @@ public class MenuManager : MonoBehaviour
         EmailNewsApi.Instance.getQuests((err, msg) =>
         {
         });
-        CheckLeage();
+        CheckLeague();
 
         // leagueData stays null on error or when the player is in no league; the celebration logic
         // reads it to decide whether to show league stars.
@@ -236,7 +236,7 @@ public class MenuManager : MonoBehaviour
                 leagueManager.rankMain.text = msg.rank.ToString();
                 leagueData = msg;
 
-                leageEnd = msg.endTime;
+                leagueEnd = msg.endTime;
 
                 return;
             }
@@ -273,11 +273,11 @@ public class MenuManager : MonoBehaviour
         freeGemMenu.CheckVideoAdButton(freeGemMenu.videoButtons);
     }
 
-    private void CheckLeage()
+    private void CheckLeague()
     {
         if(leagueData != null)
         {
-            SetLeagueTimer(leageEnd);
+            SetLeagueTimer(leagueEnd);
         }
     }
 
@@ -341,15 +341,15 @@ public class MenuManager : MonoBehaviour
     {
         if (PlayerPrefs.GetInt(proKey, 0) == 0)
         {
-            var l = EmailNewsApi.Instance.getCailmList().data;
-            for (int i = 0; i < l.Count; i++)
+            var claims = EmailNewsApi.Instance.getCailmList().data;
+            for (int i = 0; i < claims.Count; i++)
             {
-                if (l[i].announcetype == ForClaim.AnnounceType.ProPlayer && l[i].collected == false)
+                if (claims[i].announcetype == ForClaim.AnnounceType.ProPlayer && claims[i].collected == false)
                 {
-                    StartCelebrationPro(l[i].gem);
+                    StartCelebrationPro(claims[i].gem);
                     // GetProPrize claims by this id, so it must be set before the player can press
                     // the celebration button.
-                    claimIdProCeleb = l[i].id;
+                    claimIdProCeleb = claims[i].id;
                     return true;
                 }
             }
@@ -498,10 +498,10 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Plays a fixed five gems, 0.5 s apart, whatever addedGem is; addedGem only sets the label and
-    /// how far the counter runs. Callback p runs about 2.5 s in, right after the fifth gem is
+    /// how far the counter runs. Callback onEnd runs about 2.5 s in, right after the fifth gem is
     /// spawned and before its 1 s flight lands.
     /// </summary>
-    public IEnumerator SpinGem(Vector3 start, Vector3 target, int addedGem = 300, Action p = null)
+    public IEnumerator SpinGem(Vector3 start, Vector3 target, int addedGem = 300, Action onEnd = null)
     {
         gemTarget.parent.position = target;
         gemContainer.parent.gameObject.SetActive(true);
@@ -511,11 +511,11 @@ public class MenuManager : MonoBehaviour
         bool startcounter = false;
         for (int i = 0; i < 5; i++)
         {
-            var t1 = UnityEngine.Random.Range(-.5f, .5f);
-            var tmp = Instantiate(gemClaim, gemContainer.transform);
+            var offsetX = UnityEngine.Random.Range(-.5f, .5f);
+            var gem = Instantiate(gemClaim, gemContainer.transform);
             AudioManager.PlayGemCollect(0);
-            tmp.transform.position = new Vector2(start.x + t1, start.y);
-            tmp.transform.DOMove(gemTarget.position, 1).OnStart(() =>
+            gem.transform.position = new Vector2(start.x + offsetX, start.y);
+            gem.transform.DOMove(gemTarget.position, 1).OnStart(() =>
             {
                 StartCoroutine(Utils.DoDelayed(.35f, () =>
                 {
@@ -524,7 +524,7 @@ public class MenuManager : MonoBehaviour
             }).SetEase(ease).OnComplete(() =>
             {
                 gemTarget.DOShakeScale(.2f, .5f);
-                Destroy(tmp.gameObject);
+                Destroy(gem.gameObject);
                 StartCoroutine(Utils.DoDelayed(.1f, () =>
                 {
                     AudioManager.PlayGemCollect(2);
@@ -540,23 +540,23 @@ public class MenuManager : MonoBehaviour
             });
             yield return new WaitForSeconds(.5f);
         }
-        if (p != null)
-            p();
+        if (onEnd != null)
+            onEnd();
     }
     /// <summary>
     /// Spawns one star per star count, 1 s apart. A count of 0 or less spawns none and only flashes
     /// the label.
     /// </summary>
-    public IEnumerator SpinStar(Vector3 start, int addedStar = 3, Action p = null)
+    public IEnumerator SpinStar(Vector3 start, int addedStar = 3, Action onEnd = null)
     {
         starContainer.parent.gameObject.SetActive(true);
         ShowInfo("+" + addedStar.ToString(), addedStar, new Vector2(start.x, start.y + .5f), 2, 80, false);
         for (int i = 0; i < addedStar; i++)
         {
-            var t1 = UnityEngine.Random.Range(-.5f, .5f);
-            var tmp = Instantiate(starLeague, starContainer);
-            tmp.transform.position = new Vector2(start.x + t1, start.y);
-            tmp.transform.DOMove(leagueBtn.transform.position, 1).OnStart(() =>
+            var offsetX = UnityEngine.Random.Range(-.5f, .5f);
+            var star = Instantiate(starLeague, starContainer);
+            star.transform.position = new Vector2(start.x + offsetX, start.y);
+            star.transform.DOMove(leagueBtn.transform.position, 1).OnStart(() =>
             {
                 StartCoroutine(Utils.DoDelayed(.35f, () =>
                 {
@@ -565,7 +565,7 @@ public class MenuManager : MonoBehaviour
             }).SetEase(ease).OnComplete(() =>
             {
                 leagueBtn.transform.GetChild(0).DOShakeScale(.2f, .5f);
-                Destroy(tmp.gameObject);
+                Destroy(star.gameObject);
             });
             yield return new WaitForSeconds(1f);
         }
@@ -577,11 +577,10 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     private void SetCounter(int count, float duration)
     {
-        int diff = count;
         // The user data already holds the new total, so the reward is taken off to find the
         // starting value.
-        int currentGem = (int)UserDataManager.getMyUserData().gem - diff;
-        int endValue = diff + currentGem;
+        int currentGem = (int)UserDataManager.getMyUserData().gem - count;
+        int endValue = count + currentGem;
         DOTween.To(() => currentGem, x => currentGem = x, endValue, duration).OnStart(() =>
         {
             gemCurrencyCount.transform.localScale = Vector3.one * 1.3f;
@@ -725,15 +724,15 @@ public class MenuManager : MonoBehaviour
 
         if (stack.Count > 0)
         {
-            var t = stack.Peek().GetComponent<TransformManager>();
-            t.SetMovement(0, true);
+            var oldTop = stack.Peek().GetComponent<TransformManager>();
+            oldTop.SetMovement(0, true);
         }
 
         stack.Push(menu);
         stack.Peek().SetActive(true);
 
-        var t2 = stack.Peek().GetComponent<TransformManager>();
-        t2.SetMovementFromTo(2, 1);
+        var newTop = stack.Peek().GetComponent<TransformManager>();
+        newTop.SetMovementFromTo(2, 1);
 
         // The new menu goes to the front, and the leaf is put after it so it stays drawn above
         // every panel.
@@ -884,8 +883,8 @@ public class MenuManager : MonoBehaviour
         drManager.timerMenuTxt.transform.parent.gameObject.SetActive(true);
         while (MainApi.CurrentUtc < target)
         {
-            TimeSpan t = target.Subtract(MainApi.CurrentUtc);
-            drManager.timerMenuTxt.text = t.ToString(@"hh\:mm\:ss");
+            TimeSpan span = target.Subtract(MainApi.CurrentUtc);
+            drManager.timerMenuTxt.text = span.ToString(@"hh\:mm\:ss");
             yield return new WaitForSeconds(1f);
         }
         drManager.timerMenuTxt.transform.parent.gameObject.SetActive(false);
@@ -916,7 +915,7 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    DateTime leageEnd;
+    DateTime leagueEnd;
     /// <summary>
     /// Shows whole hours past 24, so 1 day 6 h 5 min 9 s reads "30:05:09". The league button is
     /// hidden once the end time passes.

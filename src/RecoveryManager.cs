@@ -198,18 +198,18 @@ public class RecoveryManager : MonoBehaviour
             // The panel opens only after a successful check; on error a dialog is shown instead.
             OpenRecoveryPanel();
 
-            foreach (var item in result)
+            foreach (var user in result)
             {
-                foreach (var item2 in item.options)
+                foreach (var option in user.options)
                 {
-                    if (item2.method == DravoliaAuthentication.RecoveryMethod.Email)
+                    if (option.method == DravoliaAuthentication.RecoveryMethod.Email)
                     {
                         EmailConnected.SetActive(true);
                         PlayerPrefs.SetInt(RecoveryManager.LinkedAcount, 1);
                         PlayerPrefs.Save();
                         menuProfile.CheckForLinkedAcount();
                     }
-                    if (item2.method == DravoliaAuthentication.RecoveryMethod.Telegram)
+                    if (option.method == DravoliaAuthentication.RecoveryMethod.Telegram)
                     {
                         TelegramConnected.SetActive(true);
                         PlayerPrefs.SetInt(RecoveryManager.LinkedAcount, 1);
@@ -305,12 +305,12 @@ public class RecoveryManager : MonoBehaviour
 
             // SingleOrDefault gives null with no candidate, and throws with several candidates
             // when none is matched.
-            var list = recUser.FindAll((x) => x.options.Any((y) => y.method == method));
+            var candidates = recUser.FindAll((x) => x.options.Any((y) => y.method == method));
 
             // if there are many users and one of them is matched
             // for current method, pick that user
-            rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == method))
-                ?? list.SingleOrDefault();
+            rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == method))
+                ?? candidates.SingleOrDefault();
 
             if (rsd.alterUSer == null)
             {
@@ -403,12 +403,12 @@ public class RecoveryManager : MonoBehaviour
             }
 
             Initializer.RecoveryStateData rsd = Initializer.RecoveryStateData.getInstance();
-            var list = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Email));
+            var candidates = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Email));
 
             // if there are many users and one of them is matched
             // for current method, pick that user
-            rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Email))
-                ?? list.SingleOrDefault();
+            rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Email))
+                ?? candidates.SingleOrDefault();
 
             if (rsd.alterUSer == null)
             {
@@ -502,12 +502,12 @@ public class RecoveryManager : MonoBehaviour
            }
 
            Initializer.RecoveryStateData rsd = Initializer.RecoveryStateData.getInstance();
-           var list = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Telegram));
+           var candidates = result.FindAll((x) => x.options.Any((y) => y.method == DravoliaAuthentication.RecoveryMethod.Telegram));
 
            // if there are many users and one of them is matched
            // for current method, pick that user
-           rsd.alterUSer = list.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Telegram))
-               ?? list.SingleOrDefault();
+           rsd.alterUSer = candidates.Find((x) => x.options.Any((y) => y.matched && y.method == DravoliaAuthentication.RecoveryMethod.Telegram))
+               ?? candidates.SingleOrDefault();
 
            if (rsd.alterUSer == null)
            {

@@ -53,7 +53,7 @@ internal class IAPApi
         public IAPVerifyRequest sendMsg;
         public Action<RPCError, IAPVerifyResponse> onResult;
 
-        public override bool run0()
+        public override bool run()
         {
             MainApi.Instance.SendRPC<IAPVerifyResponse>(sendMsg,
                 (er, msg) =>

@@ -27,7 +27,7 @@ namespace RalbeZa {
         }
         void Start() {
             StartCoroutine(userFetcherUpdate());
-            StartCoroutine(sendLoop0());
+            StartCoroutine(sendLoop());
         }
         public void setup() {
 
@@ -158,7 +158,7 @@ namespace RalbeZa {
 
         public class ImportantRequest {
             public State done = State.Created;
-            public virtual bool run0() {
+            public virtual bool run() {
                 return true;
             }
             public enum State {
@@ -175,7 +175,7 @@ namespace RalbeZa {
         /// Requests go one at a time in queue order. The head stays in place until its state
         /// becomes Done, so a failing request blocks every request behind it.
         /// </summary>
-        private IEnumerator sendLoop0() {
+        private IEnumerator sendLoop() {
             while (true) {
                 yield return new WaitForEndOfFrame();
                 if (reqs.Count == 0) continue;
@@ -186,7 +186,7 @@ namespace RalbeZa {
                         // The state is marked Sended before sending, so the head is not resent on
                         // the next frame while its reply is pending.
                         req.done = ImportantRequest.State.Sended;
-                        req.run0();
+                        req.run();
                     }
                     if (req.done == ImportantRequest.State.Done) {
                         Debug.Log("--------------video add Dequeue--------------");
@@ -200,7 +200,7 @@ namespace RalbeZa {
             public AddVideoSeenRequeset msg;
             public Action<RPCError, AddVideoWatchedResult> onResult;
 
-            public override bool run0() {
+            public override bool run() {
                 MainApi.Instance.SendRPC<AddVideoWatchedResult>(msg, (er, msg) => {
                     if (er != null) {
                         Debug.Log("--------------video add er--------------");

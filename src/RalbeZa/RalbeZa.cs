@@ -31,19 +31,19 @@ namespace RalbeZa {
         }
         public void setup() {
 
-            MainApi.Instance.addToDirectHandler(typeof(ShowMsgFromServer), da => {
-                if (da is ShowMsgFromServer ds) {
-                    OverlayCanvas.instance.ToastMsg(ds.msg, 5);
+            MainApi.Instance.addToDirectHandler(typeof(ShowMsgFromServer), msg => {
+                if (msg is ShowMsgFromServer show) {
+                    OverlayCanvas.instance.ToastMsg(show.msg, 5);
                 }
             });
-            MainApi.Instance.addToDirectHandler(typeof(MyUserProfileResult), (da) => {
-                if (da is MyUserProfileResult ds) {
-                    if (ds.data != null) UserDataManager.addUser(ds.data);
+            MainApi.Instance.addToDirectHandler(typeof(MyUserProfileResult), (msg) => {
+                if (msg is MyUserProfileResult result) {
+                    if (result.data != null) UserDataManager.addUser(result.data);
                 }
             });
-            MainApi.Instance.addToDirectHandler(typeof(UserProfileResult), (da) => {
-                if (da is UserProfileResult ds) {
-                    if (ds.data != null) UserDataManager.addUser(ds.data, true);
+            MainApi.Instance.addToDirectHandler(typeof(UserProfileResult), (msg) => {
+                if (msg is UserProfileResult result) {
+                    if (result.data != null) UserDataManager.addUser(result.data, true);
                 }
             });
         }
@@ -62,11 +62,10 @@ namespace RalbeZa {
                 // change notification. The callback runs in every case, including errors, and args
                 // may be null on error.
                 if (err == null && args.done) {
-                    var tt = UserDataManager.getMyUserData();
-                    tt.displayName = args.displayName;
-                    tt.triggerChange(null);
+                    var me = UserDataManager.getMyUserData();
+                    me.displayName = args.displayName;
+                    me.triggerChange(null);
                 }
-                var tmiu = UserDataManager.getMyUserData();
                 onResult(err, args);
             });
         }
@@ -103,23 +102,23 @@ namespace RalbeZa {
                     CatalogManager.set(imr.catalog);
                 }
                 if (imr.buyableItems != null) {
-                    foreach (var x in imr.buyableItems) {
+                    foreach (var item in imr.buyableItems) {
                         // Items from the server overwrite local entries by id. Entries the server
                         // leaves out stay as they are.
-                        var it = BuyableItem.Manager.data[x.id] = x;
+                        BuyableItem.Manager.data[item.id] = item;
                     }
                     BuyableItem.Manager.globalDataVersion = imr.globalDataVersion;
                     BuyableItem.Manager.saveAll();
                 }
                 Config.SetPref("lastClientVersion", Application.version);
                 if (imr.profile != null) {
-                    var tyu = UserDataManager.getMyUserData();
+                    var me = UserDataManager.getMyUserData();
                     // An empty segment stands in for "no current profile", so a first login always
                     // unsubscribes the empty topic and subscribes the new one.
                     var currentSegment = "";
-                    if (tyu != null) currentSegment = tyu.segmentId;
-                    var ted = UserDataManager.addUser(imr.profile);
-                    Config.SetPref("myUser", ted);
+                    if (me != null) currentSegment = me.segmentId;
+                    var myUser = UserDataManager.addUser(imr.profile);
+                    Config.SetPref("myUser", myUser);
                     if (currentSegment != imr.profile.segmentId) {
                         try {
                             // Subscription tasks are discarded without awaiting, so their
@@ -218,20 +217,20 @@ namespace RalbeZa {
             }
         }
         public void videoSeen(VideoAdProvider chanel, Action<RPCError, AddVideoWatchedResult> onResult) {
-            var ads = new VideoAddSeen {
+            var request = new VideoAddSeen {
                 chanel = chanel,
                 msg = new AddVideoSeenRequeset {
                     chanel = chanel
                 },
                 onResult = onResult
             };
-            reqs.Enqueue(ads);
+            reqs.Enqueue(request);
         }
         public void videoSeen0(VideoAdProvider chanel, Action<RPCError, AddVideoWatchedResult> onResult) {
-            var ads = new AddVideoSeenRequeset {
+            var request = new AddVideoSeenRequeset {
                 chanel = chanel
             };
-            MainApi.Instance.SendRPC<AddVideoWatchedResult>(ads, onResult);
+            MainApi.Instance.SendRPC<AddVideoWatchedResult>(request, onResult);
         }
 
         public void sendFcmToken(string token, Action<RPCError, BooleanRPCResult> onResult) {
@@ -244,13 +243,13 @@ namespace RalbeZa {
         public void getUserProfile(string userId, Action<RPCError, UserProfileResult> onResult) {
         }
 
-        public UserDataEsencial getUserProfile2(string userId, TimeSpan x) {
+        public UserDataEsencial getUserProfile2(string userId, TimeSpan maxAge) {
             var exist = UserDataManager.getUserData(userId);
             Debug.Log("  user catch " + (MainApi.CurrentUtc - exist.lastUpdateFromServer).TotalSeconds);
             // A cached entry newer than the given age is returned as is. Otherwise it is queued
             // for a batched fetch, and the stale entry is still returned now. exist must not be
             // null, or the age check throws.
-            if (MainApi.CurrentUtc - exist.lastUpdateFromServer < x) return exist;
+            if (MainApi.CurrentUtc - exist.lastUpdateFromServer < maxAge) return exist;
             Debug.Log("---------------------------------------------get target user data from server ----------------------");
             // The batch window starts with the first queued id. The same id can be queued more
             // than once.

@@ -302,7 +302,7 @@ public class MainApi : MonoBehaviour {
         client.SendRPC(body, timeout, onResult);
     }
 
-    public DataContainer2 SendRoomMessage(string roomId, RoomMsg message, bool immediate = false)
+    public DataContainer SendRoomMessage(string roomId, RoomMsg message, bool immediate = false)
     {
         return client.SendRoomMessage(roomId,message,immediate);
     }

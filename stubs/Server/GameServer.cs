@@ -1,5 +1,5 @@
 // Stand-in for the game server's WebSocket side, speaking as RALVORIA.Client/WebSocketWrapper expect: client
-// frames are DataContainer2 JSON text, server frames are LZ4-wrapped UTF-8 JSON numbered 1,2,3… per session.
+// frames are DataContainer JSON text, server frames are LZ4-wrapped UTF-8 JSON numbered 1,2,3… per session.
 // StartMsg (checked against the account service) opens or resumes a session; RPCs go to the handler registered
 // for their type, room messages to the room handler for theirs.
 using System;
@@ -43,7 +43,7 @@ namespace StandInServer
             await conn.gate.WaitAsync();
             try
             {
-                var frame = new DataContainer2(msg) { msgId = ++sendSeq, ackId = recSeq, _sessionId = id };
+                var frame = new DataContainer(msg) { msgId = ++sendSeq, ackId = recSeq, _sessionId = id };
                 var bytes = LZ4.LZ4Codec.Wrap(Encoding.UTF8.GetBytes(frame.Serialize()));
                 await conn.socket.SendAsync(bytes, WebSocketMessageType.Binary, true, CancellationToken.None);
             }
@@ -105,7 +105,7 @@ namespace StandInServer
                     var text = await receive(socket, buffer);
                     if (text == null)
                         break;
-                    var frame = DataContainer2.Deserialize(text);
+                    var frame = DataContainer.Deserialize(text);
                     var msg = ClientSerilizer.deserilizerAll(frame.body, typeof(BaseMsg)) as BaseMsg;
                     if (msg is StartMsg start)
                     {

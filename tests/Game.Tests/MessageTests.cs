@@ -16,10 +16,10 @@ public class MessageTests
 {
     static BaseMsg roundTrip(BaseMsg msg, out JToken sent)
     {
-        var frame = new DataContainer2(msg) { msgId = 1, _sessionId = "s1" };
+        var frame = new DataContainer(msg) { msgId = 1, _sessionId = "s1" };
         sent = frame.body;
         var wire = LZ4Codec.Wrap(Encoding.UTF8.GetBytes(frame.Serialize()));
-        var back = DataContainer2.Deserialize(Encoding.UTF8.GetString(LZ4Codec.Unwrap(wire)));
+        var back = DataContainer.Deserialize(Encoding.UTF8.GetString(LZ4Codec.Unwrap(wire)));
         Assert.Equal(1, back.msgId);
         return (BaseMsg)ClientSerilizer.deserilizerAll(back.body, typeof(BaseMsg));
     }

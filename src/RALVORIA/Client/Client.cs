@@ -64,10 +64,10 @@ namespace RALVORIA.Client {
 			public bool sended;
 			public Action<RPCMsg, RPCError> action;
 		}
-		private class DataContainer3:DataContainer2 {
+		private class OutgoingContainer:DataContainer {
 			public bool ackRequire = true;
-			public DataContainer3(BaseMsg body2):base(body2){
-				ackRequire = body2.ackRequire;
+			public OutgoingContainer(BaseMsg body):base(body){
+				ackRequire = body.ackRequire;
 			}
 		}
 		
@@ -80,8 +80,8 @@ namespace RALVORIA.Client {
 		private Dictionary<ClientEventType, List<Action<ClientEventArgs>>> listeners = new Dictionary<ClientEventType, List<Action<ClientEventArgs>>>();
 		private FastList<string, RPCCall> rpcCallbacks = new FastList<string, RPCCall>();
 		private Dictionary<string, Coroutine> rpcTimeoutRoutines = new Dictionary<string, Coroutine>();
-		private Queue<DataContainer3> sendQ = new Queue<DataContainer3>();
-		private Queue<DataContainer3> outBox = new Queue<DataContainer3>();
+		private Queue<OutgoingContainer> sendQ = new Queue<OutgoingContainer>();
+		private Queue<OutgoingContainer> outBox = new Queue<OutgoingContainer>();
 		
 		private bool connected;
 		private bool connecting;
@@ -199,7 +199,7 @@ namespace RALVORIA.Client {
 				// StartMsg is sent once per open socket because the state moves straight to
 				// StartingSession afterwards.
 				if(SessionState == ClientEventType.Connected) {
-					sendRaw(new DataContainer2(new StartMsg() {
+					sendRaw(new DataContainer(new StartMsg() {
 						userId = UserId,
 						loginToken = loginToken,
 						token = token,
@@ -235,7 +235,7 @@ namespace RALVORIA.Client {
 				if(diffLR > pingInterval || diffLS > pingInterval) {
 					if(SessionState == ClientEventType.SessionStarted && !pingSent) {
 						pingSent = true;
-						sendRaw(new DataContainer2(new PingMsg()));
+						sendRaw(new DataContainer(new PingMsg()));
 					}
 				}
 				// With no incoming event for pingInterval + pingTimeout seconds (13 with the
@@ -343,14 +343,14 @@ namespace RALVORIA.Client {
 			}
 		}
 
-		private void resendPacket(DataContainer2 packet) {
+		private void resendPacket(DataContainer packet) {
 			packet.ackId = recSeq;
 			sendRaw(packet);
 		}
 
 		private void onMessage(WebSocketWrapper.MessageEvent ev) {
 			// this is from server
-			DataContainer2 resp = ev.msg;
+			DataContainer resp = ev.msg;
 
 			var msg = ClientSerilizer.deserilizerAll(resp.body, typeof(BaseMsg)) as BaseMsg;
 			Debug.Log(" onMessage: [" + msg + "] [" + resp.msgId + "]");
@@ -470,8 +470,8 @@ namespace RALVORIA.Client {
 			
 		}
 
-		private DataContainer2 send(BaseMsg msg) {
-			var c = new DataContainer3(msg);
+		private DataContainer send(BaseMsg msg) {
+			var c = new OutgoingContainer(msg);
 			outBox.Enqueue(c);
 			Debug.Log(" ------- add to out box msg --------- "+ msg);
 			return c;
@@ -552,7 +552,7 @@ namespace RALVORIA.Client {
 			SendRPC(body, 20, onResult, bypassParallelCheck);
 		}
 		
-		public DataContainer2 SendRoomMessage(string roomId, RoomMsg msg, bool immediate = false) {
+		public DataContainer SendRoomMessage(string roomId, RoomMsg msg, bool immediate = false) {
 			msg.roomId = roomId;
 			var d = this.send(msg);
 
@@ -593,7 +593,7 @@ namespace RALVORIA.Client {
 		}
 
 		// send msg to backend
-		private bool sendRaw(DataContainer2 msg) {
+		private bool sendRaw(DataContainer msg) {
 			Debug.Log("Sending [" + msg + "]");
 			lastSent = Time.unscaledTime;
 			if (socket != null) {

@@ -84,7 +84,7 @@ namespace RALVORIA.Client
         public class MessageEvent : WebSocketEvent
         {
             public string socketId;
-            public DataContainer2 msg;
+            public DataContainer msg;
 
             public MessageEvent() {
                 
@@ -130,7 +130,7 @@ namespace RALVORIA.Client
                 // message is dropped with a warning and nothing is queued.
                 var unwrapResult = LZ4.LZ4Codec.Unwrap(e.RawData, 0);
                 UnityEngine.Debug.Log("recive txt :" + System.Text.Encoding.UTF8.GetString(unwrapResult));
-                var msg = DataContainer2.Deserialize(System.Text.Encoding.UTF8.GetString(unwrapResult));
+                var msg = DataContainer.Deserialize(System.Text.Encoding.UTF8.GetString(unwrapResult));
                 
                 eventQ.Enqueue(new MessageEvent() {socketId = this.uniqId, msg = msg});
             }
@@ -154,7 +154,7 @@ namespace RALVORIA.Client
             return null;
         }
 
-        public bool Send(DataContainer2 msg)
+        public bool Send(DataContainer msg)
         {
             try
             {

@@ -197,7 +197,7 @@ namespace RALVORIAStandalone.Core.ClientMessage
     }
 
     /// <summary>
-    /// The Serilizer that writes for the client; Client and DataContainer2 use it.
+    /// The Serilizer that writes for the client; Client and DataContainer use it.
     /// </summary>
     public static class ClientSerilizer
     {

@@ -7,18 +7,18 @@ namespace RALVORIAStandalone.Core.ClientMessage
     /// Frame envelope: msgId numbers the frame, ackId acknowledges every frame received up to it,
     /// body is the message written by ClientSerilizer with its concrete type.
     /// </summary>
-    public class DataContainer2
+    public class DataContainer
     {
         public int msgId;
         public int ackId;
         public string _sessionId;
         public JToken body;
 
-        public DataContainer2()
+        public DataContainer()
         {
         }
 
-        public DataContainer2(BaseMsg body)
+        public DataContainer(BaseMsg body)
         {
             this.body = ClientSerilizer.serilizerAll(body, typeof(BaseMsg));
         }
@@ -32,9 +32,9 @@ namespace RALVORIAStandalone.Core.ClientMessage
         /// Date strings are left as strings here; the Serilizer reads them when it knows the field
         /// type.
         /// </summary>
-        public static DataContainer2 Deserialize(string data)
+        public static DataContainer Deserialize(string data)
         {
-            return JsonConvert.DeserializeObject<DataContainer2>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            return JsonConvert.DeserializeObject<DataContainer>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
     }
 }

@@ -61,7 +61,7 @@ namespace RALVORIA.Client {
 
 		private class RPCCall {
 			public RPCMsg msg;
-			public bool sended;
+			public bool sent;
 			public Action<RPCMsg, RPCError> action;
 		}
 		private class OutgoingContainer:DataContainer {
@@ -228,11 +228,11 @@ namespace RALVORIA.Client {
 						onMessage((WebSocketWrapper.MessageEvent) ev);
 					}
 				}
-				float diffLR = Time.unscaledTime - lastReceived;
-				float diffLS = Time.unscaledTime - lastSent;
+				float sinceReceived = Time.unscaledTime - lastReceived;
+				float sinceSent = Time.unscaledTime - lastSent;
 				// A ping goes out when either direction has been quiet longer than pingInterval,
 				// but only one is outstanding until any event or a PingMsg clears pingSent.
-				if(diffLR > pingInterval || diffLS > pingInterval) {
+				if(sinceReceived > pingInterval || sinceSent > pingInterval) {
 					if(SessionState == ClientEventType.SessionStarted && !pingSent) {
 						pingSent = true;
 						sendRaw(new DataContainer(new PingMsg()));
@@ -241,7 +241,7 @@ namespace RALVORIA.Client {
 				// With no incoming event for pingInterval + pingTimeout seconds (13 with the
 				// defaults) the connection is treated as dead and the reconnect branch runs next
 				// frame.
-				if(diffLR > idleTimeout) {
+				if(sinceReceived > idleTimeout) {
 					SessionState = ClientEventType.Disconnected;
 				}
 				
@@ -298,12 +298,12 @@ namespace RALVORIA.Client {
 		/// </summary>
 		private void refreshRpcCallbacks() {
 			if(SessionState == ClientEventType.SessionStarted) {
-				foreach(var pair in rpcCallbacks) {
-					if(!pair.sended){
+				foreach(var call in rpcCallbacks) {
+					if(!call.sent){
 						Debug.Log("------------ send out box rpc now --------------");
 
-						pair.sended = true;
-						send(pair.msg);
+						call.sent = true;
+						send(call.msg);
 						return;
 					}
 				}
@@ -377,7 +377,7 @@ namespace RALVORIA.Client {
 				var m = (msg as RoomMsg);
 				callEvent(ClientEventType.RoomMessage, new RoomMessageEventArgs {
 					roomId = m.roomId,
-					message = (RoomMsg)msg,
+					message = m,
 					senderId = m.senderId
 				});
 			} else if(msg is RoomNotFoundMsg) {
@@ -452,8 +452,8 @@ namespace RALVORIA.Client {
 					token = 0;
 					reconnectionServer = null;
 					sendQ.Clear();
-					foreach(var pair in new List<RPCCall>(rpcCallbacks)) {
-						invokeRpcTimeout(pair);
+					foreach(var call in new List<RPCCall>(rpcCallbacks)) {
+						invokeRpcTimeout(call);
 					}
 					callEvent(ClientEventType.SessionReset, new ClientEventArgs());
 			}
@@ -512,9 +512,9 @@ namespace RALVORIA.Client {
 			body.reqId = reqId;
 			
 			if (!rpcCallbacks.ContainsKey(reqId)) {
-				var callb = new RPCCall {
+				var call = new RPCCall {
 					msg = body,
-					sended = false,
+					sent = false,
 					action = (resp, er) => {
 						try {
 							try {
@@ -537,12 +537,12 @@ namespace RALVORIA.Client {
 						}
 					}
 				};
-				rpcCallbacks.Add(callb.msg.reqId, callb);
+				rpcCallbacks.Add(call.msg.reqId, call);
 
 			
 	            // The coroutine handle is kept so invokeRpc can stop it when a real response
 	            // arrives first.
-	            rpcTimeoutRoutines[callb.msg.reqId] = monoHost.StartCoroutine(handleRpcTimeout(callb, timeoutSeconds));
+	            rpcTimeoutRoutines[call.msg.reqId] = monoHost.StartCoroutine(handleRpcTimeout(call, timeoutSeconds));
 			}
 
 			this.refreshRpcCallbacks();
@@ -554,9 +554,7 @@ namespace RALVORIA.Client {
 		
 		public DataContainer SendRoomMessage(string roomId, RoomMsg msg, bool immediate = false) {
 			msg.roomId = roomId;
-			var d = this.send(msg);
-
-			return d;
+			return this.send(msg);
 		}
 
 		public void SendRoomCheckMessage(string roomId) {

@@ -28,7 +28,7 @@ namespace RALVORIA.Client
                 socket.SslConfiguration.CheckCertificateRevocation = false;
 
                 // The server certificate is accepted only when there are no policy errors.
-                socket.SslConfiguration.ServerCertificateValidationCallback = (x, y, z, t) => t == SslPolicyErrors.None;
+                socket.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None;
             }
             
             foreach (var c in cookies)
@@ -161,12 +161,12 @@ namespace RALVORIA.Client
                 if(socket.ReadyState == WebSocketState.Open)
                 {
                     UnityEngine.Debug.Log("socket .senidng");
-                    var _msg =           msg.Serialize();
-                    UnityEngine.Debug.Log("SendingString [" + msg + "] " + _msg);
+                    var text = msg.Serialize();
+                    UnityEngine.Debug.Log("SendingString [" + msg + "] " + text);
 
                     // A true result means the message was handed to the socket while it was open,
                     // not that it was delivered.
-                    socket.Send(_msg);
+                    socket.Send(text);
                     
                     return true;
 

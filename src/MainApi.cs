@@ -115,15 +115,15 @@ public class MainApi : MonoBehaviour {
 
     public void onRoomMesg(RoomMsg message)
     {
-        var name = message.GetType();
-        if (roomMessags.ContainsKey(name))
+        var type = message.GetType();
+        if (roomMessags.ContainsKey(type))
         {
-            Debug.Log("roomMessags  contain ["+name+"] ");
-            roomMessags[name](message);
+            Debug.Log("roomMessags  contain ["+type+"] ");
+            roomMessags[type](message);
         }
         else
         {
-            Debug.Log("roomMessags not contain ["+name+"] ");
+            Debug.Log("roomMessags not contain ["+type+"] ");
 
         }
     }
@@ -147,10 +147,10 @@ public class MainApi : MonoBehaviour {
         
         Instance.onRoomError = (RoomErrorEventArgs args) =>
         {
-            var name = args.error;
-            if (roomErros.ContainsKey(name))
+            var error = args.error;
+            if (roomErros.ContainsKey(error))
             {
-                roomErros[name](args);
+                roomErros[error](args);
             }
             
         };
@@ -161,19 +161,19 @@ public class MainApi : MonoBehaviour {
         connect();
         setup();
     }
-    public void addToDirectHandler(Type name, Action<BaseMsg> action)
+    public void addToDirectHandler(Type type, Action<BaseMsg> action)
     {
-        directs[name] = action;
+        directs[type] = action;
     }
     
-    public void addToRoomHandler(Type name, Action<RoomMsg> action)
+    public void addToRoomHandler(Type type, Action<RoomMsg> action)
     {
-        roomMessags[name] = action;
+        roomMessags[type] = action;
     }
     
-    public void addToRoomError(RoomErrorType name, Action<RoomErrorEventArgs> action)
+    public void addToRoomError(RoomErrorType error, Action<RoomErrorEventArgs> action)
     {
-        roomErros[name] = action;
+        roomErros[error] = action;
     }
 
     void connectionStatusChanged(ClientEventType type) {
@@ -318,10 +318,10 @@ public class MainApi : MonoBehaviour {
     public void sendTimeSyncRequestMeta()
     {
         long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds;
-        TimeSyncRequestMeta obj = new TimeSyncRequestMeta();
-        obj.client_time = now;
+        TimeSyncRequestMeta request = new TimeSyncRequestMeta();
+        request.client_time = now;
 
-        this.SendRPC<TimeSyncResultMeta>(obj,(RPCError er, TimeSyncResultMeta inp) =>
+        this.SendRPC<TimeSyncResultMeta>(request,(RPCError er, TimeSyncResultMeta result) =>
         {
             if (er != null)
             {
@@ -329,8 +329,8 @@ public class MainApi : MonoBehaviour {
             }
             else
             {
-                long clientSend = inp.client_time;
-                long serverSend = inp.server_time;
+                long clientSend = result.client_time;
+                long serverSend = result.server_time;
 
                 long afterReceiveResponse = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds;
 

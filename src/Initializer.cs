@@ -99,10 +99,10 @@ public class Initializer : MonoBehaviour
         Match.Manager.loadAll();
         AudioManager.Init();
 
-        var rsd = RecoveryStateData.getInstance();
-        if (rsd.state != RecoveryStateData.State.None)
+        var recoveryState = RecoveryStateData.getInstance();
+        if (recoveryState.state != RecoveryStateData.State.None)
         {
-            openRecovery(rsd);
+            openRecovery(recoveryState);
             yield break;
         }
 
@@ -203,22 +203,22 @@ public class Initializer : MonoBehaviour
     /// </summary>
     private void startTutorial()
     {
-        var t = new GameTutorialTerminal();
-        AbstractGameTerminal.terminal = t;
-        MatchFindingApi.Instance.game_terminal = t;
-        t.createMatch(null);
+        var terminal = new GameTutorialTerminal();
+        AbstractGameTerminal.terminal = terminal;
+        MatchFindingApi.Instance.game_terminal = terminal;
+        terminal.createMatch(null);
     }
 
     /// <summary>
     /// The recovery panel opens on the page of its stored step: asking for the account for GetUserData, the code
     /// for GetTempPass (of the method RecoveryManager keeps in the RecoveryMethod pref: 1 e-mail, 2 Telegram).
     /// </summary>
-    private void openRecovery(RecoveryStateData rsd)
+    private void openRecovery(RecoveryStateData recoveryState)
     {
         recoveryManager.OpenRecoveryInStart();
-        var email = rsd.method == DravoliaAuthentication.RecoveryMethod.Email;
-        var telegram = rsd.method == DravoliaAuthentication.RecoveryMethod.Telegram;
-        if (rsd.state == RecoveryStateData.State.GetUserData)
+        var email = recoveryState.method == DravoliaAuthentication.RecoveryMethod.Email;
+        var telegram = recoveryState.method == DravoliaAuthentication.RecoveryMethod.Telegram;
+        if (recoveryState.state == RecoveryStateData.State.GetUserData)
         {
             if (email) recoveryManager.GoToEmailSet();
             if (telegram) recoveryManager.GoToTelegramSetUsernamePage();

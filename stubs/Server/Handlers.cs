@@ -1,5 +1,5 @@
 // The stand-in server's answers, one handler per request type, each computed from the request and the player's
-// state. Later messages add their handlers in Register.
+// state. The handlers of each area (news, meta, shop, profile, tutorial, friends, matches) are added by Register.
 using System;
 using Norvenex.MetaMessage;
 using RALVORIAStandalone.Core.ClientMessage;

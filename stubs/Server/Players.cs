@@ -30,7 +30,8 @@ namespace StandInServer
     }
 
     /// <summary>
-    /// What the server keeps for one player. Handlers for later messages add their fields here.
+    /// What the server keeps for one player; the files of the other areas (friends, meta, matches, news, shop) add their
+    /// fields to this partial class.
     /// </summary>
     public partial class Player
     {

@@ -287,7 +287,7 @@ public class AnalyticsHandler : MonoBehaviour
     {
         // Wins plus losses below 1 means no match has finished yet, so first_match is sent ahead
         // of this start_game.
-        if (countOfPalys() < 1)
+        if (countOfPlays() < 1)
             FirstMatch();
         
         wrapFirebase(() =>
@@ -445,7 +445,7 @@ public class AnalyticsHandler : MonoBehaviour
     /// Counts games played as wins plus losses; draws or abandoned games are counted only if the
     /// user data adds them to one of these.
     /// </summary>
-    private static int countOfPalys()
+    private static int countOfPlays()
     {
         // Reads the user data without a null check, so callers need the user data to be loaded.
         return UserDataManager.getMyUserData().win + UserDataManager.getMyUserData().lose;
@@ -456,7 +456,7 @@ public class AnalyticsHandler : MonoBehaviour
     /// </summary>
     private static string playCount()
     {
-        return countOfPalys() + "";
+        return countOfPlays() + "";
     }
 
     public static void EditUsername()

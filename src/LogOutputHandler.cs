@@ -236,9 +236,9 @@ public class LogOutputHandler : MonoBehaviour
   public void save()
   {
     var serializedObject = Newtonsoft.Json.JsonConvert.SerializeObject(data);
-    var p = System.Text.Encoding.UTF8.GetBytes(serializedObject);
+    var bytes = System.Text.Encoding.UTF8.GetBytes(serializedObject);
     // This overwrites log.json with only the rows not yet uploaded.
-    System.IO.File.WriteAllBytes(Application.persistentDataPath + "/log.json", p);
+    System.IO.File.WriteAllBytes(Application.persistentDataPath + "/log.json", bytes);
   }
 
   private class DataBlock

@@ -61,13 +61,13 @@ namespace RALVORIA.Client {
 
 		private class RPCCall {
 			public RPCMsg msg;
-			public bool sended;
+			public bool sent;
 			public Action<RPCMsg, RPCError> action;
 		}
-		private class DataContainer3:DataContainer2 {
+		private class OutgoingContainer:DataContainer {
 			public bool ackRequire = true;
-			public DataContainer3(BaseMsg body2):base(body2){
-				ackRequire = body2.ackRequire;
+			public OutgoingContainer(BaseMsg body):base(body){
+				ackRequire = body.ackRequire;
 			}
 		}
 		
@@ -80,8 +80,8 @@ namespace RALVORIA.Client {
 		private Dictionary<ClientEventType, List<Action<ClientEventArgs>>> listeners = new Dictionary<ClientEventType, List<Action<ClientEventArgs>>>();
 		private FastList<string, RPCCall> rpcCallbacks = new FastList<string, RPCCall>();
 		private Dictionary<string, Coroutine> rpcTimeoutRoutines = new Dictionary<string, Coroutine>();
-		private Queue<DataContainer3> sendQ = new Queue<DataContainer3>();
-		private Queue<DataContainer3> outBox = new Queue<DataContainer3>();
+		private Queue<OutgoingContainer> sendQ = new Queue<OutgoingContainer>();
+		private Queue<OutgoingContainer> outBox = new Queue<OutgoingContainer>();
 		
 		private bool connected;
 		private bool connecting;
@@ -199,7 +199,7 @@ namespace RALVORIA.Client {
 				// StartMsg is sent once per open socket because the state moves straight to
 				// StartingSession afterwards.
 				if(SessionState == ClientEventType.Connected) {
-					sendRaw(new DataContainer2(new StartMsg() {
+					sendRaw(new DataContainer(new StartMsg() {
 						userId = UserId,
 						loginToken = loginToken,
 						token = token,
@@ -228,20 +228,20 @@ namespace RALVORIA.Client {
 						onMessage((WebSocketWrapper.MessageEvent) ev);
 					}
 				}
-				float diffLR = Time.unscaledTime - lastReceived;
-				float diffLS = Time.unscaledTime - lastSent;
+				float sinceReceived = Time.unscaledTime - lastReceived;
+				float sinceSent = Time.unscaledTime - lastSent;
 				// A ping goes out when either direction has been quiet longer than pingInterval,
 				// but only one is outstanding until any event or a PingMsg clears pingSent.
-				if(diffLR > pingInterval || diffLS > pingInterval) {
+				if(sinceReceived > pingInterval || sinceSent > pingInterval) {
 					if(SessionState == ClientEventType.SessionStarted && !pingSent) {
 						pingSent = true;
-						sendRaw(new DataContainer2(new PingMsg()));
+						sendRaw(new DataContainer(new PingMsg()));
 					}
 				}
 				// With no incoming event for pingInterval + pingTimeout seconds (13 with the
 				// defaults) the connection is treated as dead and the reconnect branch runs next
 				// frame.
-				if(diffLR > idleTimeout) {
+				if(sinceReceived > idleTimeout) {
 					SessionState = ClientEventType.Disconnected;
 				}
 				
@@ -298,12 +298,12 @@ namespace RALVORIA.Client {
 		/// </summary>
 		private void refreshRpcCallbacks() {
 			if(SessionState == ClientEventType.SessionStarted) {
-				foreach(var pair in rpcCallbacks) {
-					if(!pair.sended){
+				foreach(var call in rpcCallbacks) {
+					if(!call.sent){
 						Debug.Log("------------ send out box rpc now --------------");
 
-						pair.sended = true;
-						send(pair.msg);
+						call.sent = true;
+						send(call.msg);
 						return;
 					}
 				}
@@ -343,14 +343,14 @@ namespace RALVORIA.Client {
 			}
 		}
 
-		private void resendPacket(DataContainer2 packet) {
+		private void resendPacket(DataContainer packet) {
 			packet.ackId = recSeq;
 			sendRaw(packet);
 		}
 
 		private void onMessage(WebSocketWrapper.MessageEvent ev) {
 			// this is from server
-			DataContainer2 resp = ev.msg;
+			DataContainer resp = ev.msg;
 
 			var msg = ClientSerilizer.deserilizerAll(resp.body, typeof(BaseMsg)) as BaseMsg;
 			Debug.Log(" onMessage: [" + msg + "] [" + resp.msgId + "]");
@@ -377,7 +377,7 @@ namespace RALVORIA.Client {
 				var m = (msg as RoomMsg);
 				callEvent(ClientEventType.RoomMessage, new RoomMessageEventArgs {
 					roomId = m.roomId,
-					message = (RoomMsg)msg,
+					message = m,
 					senderId = m.senderId
 				});
 			} else if(msg is RoomNotFoundMsg) {
@@ -452,8 +452,8 @@ namespace RALVORIA.Client {
 					token = 0;
 					reconnectionServer = null;
 					sendQ.Clear();
-					foreach(var pair in new List<RPCCall>(rpcCallbacks)) {
-						invokeRpcTimeout(pair);
+					foreach(var call in new List<RPCCall>(rpcCallbacks)) {
+						invokeRpcTimeout(call);
 					}
 					callEvent(ClientEventType.SessionReset, new ClientEventArgs());
 			}
@@ -470,8 +470,8 @@ namespace RALVORIA.Client {
 			
 		}
 
-		private DataContainer2 send(BaseMsg msg) {
-			var c = new DataContainer3(msg);
+		private DataContainer send(BaseMsg msg) {
+			var c = new OutgoingContainer(msg);
 			outBox.Enqueue(c);
 			Debug.Log(" ------- add to out box msg --------- "+ msg);
 			return c;
@@ -512,9 +512,9 @@ namespace RALVORIA.Client {
 			body.reqId = reqId;
 			
 			if (!rpcCallbacks.ContainsKey(reqId)) {
-				var callb = new RPCCall {
+				var call = new RPCCall {
 					msg = body,
-					sended = false,
+					sent = false,
 					action = (resp, er) => {
 						try {
 							try {
@@ -537,12 +537,12 @@ namespace RALVORIA.Client {
 						}
 					}
 				};
-				rpcCallbacks.Add(callb.msg.reqId, callb);
+				rpcCallbacks.Add(call.msg.reqId, call);
 
 			
 	            // The coroutine handle is kept so invokeRpc can stop it when a real response
 	            // arrives first.
-	            rpcTimeoutRoutines[callb.msg.reqId] = monoHost.StartCoroutine(handleRpcTimeout(callb, timeoutSeconds));
+	            rpcTimeoutRoutines[call.msg.reqId] = monoHost.StartCoroutine(handleRpcTimeout(call, timeoutSeconds));
 			}
 
 			this.refreshRpcCallbacks();
@@ -552,11 +552,9 @@ namespace RALVORIA.Client {
 			SendRPC(body, 20, onResult, bypassParallelCheck);
 		}
 		
-		public DataContainer2 SendRoomMessage(string roomId, RoomMsg msg, bool immediate = false) {
+		public DataContainer SendRoomMessage(string roomId, RoomMsg msg, bool immediate = false) {
 			msg.roomId = roomId;
-			var d = this.send(msg);
-
-			return d;
+			return this.send(msg);
 		}
 
 		public void SendRoomCheckMessage(string roomId) {
@@ -593,7 +591,7 @@ namespace RALVORIA.Client {
 		}
 
 		// send msg to backend
-		private bool sendRaw(DataContainer2 msg) {
+		private bool sendRaw(DataContainer msg) {
 			Debug.Log("Sending [" + msg + "]");
 			lastSent = Time.unscaledTime;
 			if (socket != null) {

@@ -28,7 +28,7 @@ namespace RALVORIA.Client
                 socket.SslConfiguration.CheckCertificateRevocation = false;
 
                 // The server certificate is accepted only when there are no policy errors.
-                socket.SslConfiguration.ServerCertificateValidationCallback = (x, y, z, t) => t == SslPolicyErrors.None;
+                socket.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None;
             }
             
             foreach (var c in cookies)
@@ -84,7 +84,7 @@ namespace RALVORIA.Client
         public class MessageEvent : WebSocketEvent
         {
             public string socketId;
-            public DataContainer2 msg;
+            public DataContainer msg;
 
             public MessageEvent() {
                 
@@ -130,7 +130,7 @@ namespace RALVORIA.Client
                 // message is dropped with a warning and nothing is queued.
                 var unwrapResult = LZ4.LZ4Codec.Unwrap(e.RawData, 0);
                 UnityEngine.Debug.Log("recive txt :" + System.Text.Encoding.UTF8.GetString(unwrapResult));
-                var msg = DataContainer2.Deserialize(System.Text.Encoding.UTF8.GetString(unwrapResult));
+                var msg = DataContainer.Deserialize(System.Text.Encoding.UTF8.GetString(unwrapResult));
                 
                 eventQ.Enqueue(new MessageEvent() {socketId = this.uniqId, msg = msg});
             }
@@ -154,19 +154,19 @@ namespace RALVORIA.Client
             return null;
         }
 
-        public bool Send(DataContainer2 msg)
+        public bool Send(DataContainer msg)
         {
             try
             {
                 if(socket.ReadyState == WebSocketState.Open)
                 {
                     UnityEngine.Debug.Log("socket .senidng");
-                    var _msg =           msg.Serialize();
-                    UnityEngine.Debug.Log("SendingString [" + msg + "] " + _msg);
+                    var text = msg.Serialize();
+                    UnityEngine.Debug.Log("SendingString [" + msg + "] " + text);
 
                     // A true result means the message was handed to the socket while it was open,
                     // not that it was delivered.
-                    socket.Send(_msg);
+                    socket.Send(text);
                     
                     return true;
 

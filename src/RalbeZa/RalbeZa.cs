@@ -66,6 +66,7 @@ namespace RalbeZa {
                     me.displayName = args.displayName;
                     me.triggerChange(null);
                 }
+                UserDataManager.getMyUserData();
                 onResult(err, args);
             });
         }

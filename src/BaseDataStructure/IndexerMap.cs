@@ -7,7 +7,7 @@ namespace BaseDataStructure
     /// </summary>
     public class IndexerMap<TValue, TSortObject> : SortedSet<IndexerMap<TValue, TSortObject>.Entry>
     {
-        public IndexerMap() : base(new BlahComparer())
+        public IndexerMap() : base(new EntryComparer())
         {
         }
 
@@ -17,37 +17,37 @@ namespace BaseDataStructure
         /// The old entry is removed before the new one is added because its position in the set
         /// depends on its sort key, so each value has at most one entry.
         /// </summary>
-        public void addOrUpdate(TValue v , TSortObject a)
+        public void addOrUpdate(TValue value , TSortObject sortKey)
         {
-            if (map.ContainsKey(v))
+            if (map.ContainsKey(value))
             {
-                this.Remove(map[v]);
+                this.Remove(map[value]);
             }
-            var e = new Entry() { v = v, index = a };
+            var e = new Entry() { value = value, sortKey = sortKey };
             this.Add(e);
-            map[v] = e;
+            map[value] = e;
         }
-        public void remove(TValue v)
+        public void remove(TValue value)
         {
-            if (map.ContainsKey(v))
+            if (map.ContainsKey(value))
             {
-                this.Remove(map[v]);
-                map.Remove(v);
+                this.Remove(map[value]);
+                map.Remove(value);
             }
         }
         /// <summary>
         /// Removes by the entry itself, from both the set and the dictionary.
         /// </summary>
-        public void remove0(Entry v)
+        public void removeEntry(Entry entry)
         {
-            this.Remove(v);
-            map.Remove(v.v);
+            this.Remove(entry);
+            map.Remove(entry.value);
         }
-        public bool TryGet(TValue v, out Entry res)
+        public bool TryGet(TValue value, out Entry res)
         {
-            if (map.ContainsKey(v))
+            if (map.ContainsKey(value))
             {
-                res = map[v];
+                res = map[value];
                 return true;
             }
             res = null;
@@ -56,26 +56,26 @@ namespace BaseDataStructure
 
         public class Entry
         {
-            public TValue v;
-            public TSortObject index;
+            public TValue value;
+            public TSortObject sortKey;
         }
 
         /// <summary>
         /// Orders by sort key, then by value, so different values with equal sort keys stay as
         /// separate entries.
         /// </summary>
-        public class BlahComparer : Comparer<Entry>
+        public class EntryComparer : Comparer<Entry>
         {
             public override int Compare(Entry x, Entry y)
             {
                 var c = Comparer<TSortObject>.Default;
-                var res = c.Compare(x.index, y.index);
+                var res = c.Compare(x.sortKey, y.sortKey);
                 if (res != 0)
                 {
                     return res;
                 }
                 var c2 = Comparer<TValue>.Default;
-                return c2.Compare(x.v, y.v);
+                return c2.Compare(x.value, y.value);
             }
         }
     }

@@ -174,8 +174,8 @@ public class RulesTests
         ranks.addOrUpdate("reza", 30);
         ranks.addOrUpdate("ali", 40);
         ranks.remove("reza");
-        Assert.Equal(new[] { "sara", "ali" }, ranks.Select(e => e.v));
-        Assert.True(ranks.TryGet("ali", out var ali) && ali.index == 40);
+        Assert.Equal(new[] { "sara", "ali" }, ranks.Select(e => e.value));
+        Assert.True(ranks.TryGet("ali", out var ali) && ali.sortKey == 40);
         Assert.False(ranks.TryGet("reza", out _));
     }
 }

@@ -32,22 +32,22 @@ namespace BaseDataStructure
         /// <summary>
         /// Returns default(T) for an unknown key rather than throwing.
         /// </summary>
-        public T get(Tkey reqId)
+        public T get(Tkey key)
         {
             DData d = null;
-            index.TryGetValue(reqId, out d);
+            index.TryGetValue(key, out d);
             return d == null ? default(T) : d.data;
         }
-        public void remove(Tkey reqId)
+        public void remove(Tkey key)
         {
             DData d = null;
-            index.TryGetValue(reqId, out d);
+            index.TryGetValue(key, out d);
             if (d == null)
             {
                 return;
             }
             keys.Remove(d.ln);
-            index.Remove(reqId);
+            index.Remove(key);
         }
 
         internal bool ContainsKey(Tkey id)
@@ -59,30 +59,30 @@ namespace BaseDataStructure
         /// Dictionary.Add throws on a duplicate key before the node is appended, so the list is
         /// left unchanged.
         /// </summary>
-        internal void Add(Tkey reqId, T rr)
+        internal void Add(Tkey key, T item)
         {
             DData d = new DData();
-            d.data = rr;
-            index.Add(reqId, d);
+            d.data = item;
+            index.Add(key, d);
             d.ln = keys.AddLast(d);
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new PeopleEnum(this);
+            return new Enumerator(this);
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new PeopleEnum(this);
+            return new Enumerator(this);
         }
-        public class PeopleEnum : IEnumerator<T>
+        public class Enumerator : IEnumerator<T>
         {
-            public FastList<Tkey,T> _people;
+            public FastList<Tkey,T> _list;
             LinkedListNode<DData> cur;
 
-            public PeopleEnum(FastList<Tkey, T> list)
+            public Enumerator(FastList<Tkey, T> list)
             {
-                _people = list;
+                _list = list;
                 cur = null;
             }
 
@@ -95,7 +95,7 @@ namespace BaseDataStructure
             {
                 if (cur == null)
                 {
-                    cur = this._people.keys.First;
+                    cur = this._list.keys.First;
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace BaseDataStructure
             public void Dispose()
             {
                 cur = null;
-                _people = null;
+                _list = null;
                 GC.SuppressFinalize(this);
             }
             #endregion

@@ -13,29 +13,28 @@ namespace Norvenex.Entity
         internal virtual Dictionary<string,object> getDataBaseRow()
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            var fiels = new List<FieldInfo>(this.GetType().GetFields());
-            foreach(var k in fiels)
+            var fields = new List<FieldInfo>(this.GetType().GetFields());
+            foreach(var field in fields)
             {
-                List<DbName> cAttributes = k.GetCustomAttributes<DbName>(false).ToList();
-                if (cAttributes.Count == 0) continue;
-                var o = k.GetValue(this);
-                string name = cAttributes[0].name;
-                var dbType = cAttributes[0].dbType;
+                List<DbName> dbNames = field.GetCustomAttributes<DbName>(false).ToList();
+                if (dbNames.Count == 0) continue;
+                var value = field.GetValue(this);
+                string name = dbNames[0].name;
+                var dbType = dbNames[0].dbType;
                 if(name == null)
                 {
-                    name = k.Name.ToTitleCase();
+                    name = field.Name.ToSnakeCase();
                 }
-                if (o != null)
+                if (value != null)
                 {
                     // Int columns that hold strings are parsed; non-numeric text throws
                     // FormatException.
-                    if (dbType != null && dbType == DbName.DbType.Int && o is string)
+                    if (dbType != null && dbType == DbName.DbType.Int && value is string)
                     {
-                        var ss = o as string;
-                        ret[name] = int.Parse(ss);
+                        ret[name] = int.Parse(value as string);
                         continue;
                     }
-                    ret[name] = o;
+                    ret[name] = value;
                 }
             }
             return ret;

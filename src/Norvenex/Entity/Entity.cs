@@ -10,6 +10,6 @@ namespace Norvenex.Entity {
         /// <summary>
         /// Takes an untyped object, so the compiler never checks the element type.
         /// </summary>
-        bool Add0(object a);
+        bool AddObject(object item);
     }
 }

@@ -20,7 +20,7 @@ namespace Norvenex.Entity
         /// Turns camelCase into snake_case: "publishDate" gives "publish_date". Only ASCII A–Z
         /// count; a leading capital gives a leading underscore.
         /// </summary>
-        public static string ToTitleCase(this string thiz)
+        public static string ToSnakeCase(this string thiz)
         {
             string ret = "";
             foreach (var c in thiz)

@@ -11,12 +11,12 @@ namespace Norvenex.Entity
         /// <summary>
         /// Adds without checking duplicates and always returns true, despite the set name.
         /// </summary>
-        public bool Add0(object a)
+        public bool AddObject(object item)
         {
-            this.Add((T)a);
+            this.Add((T)item);
             return true;
         }
-        internal static void RegisterGeneric2()
+        internal static void RegisterGeneric()
         {
             Serilizer.serilizerGenericMap[typeof(MySet<>)] = Serilizer.serilizerGenericMap[typeof(List<>)];
             Serilizer.deserilizerGenericMap[typeof(MySet<>)] = Serilizer.deserilizerGenericMap[typeof(List<>)];
@@ -24,7 +24,7 @@ namespace Norvenex.Entity
         }
         static MySet()
         {
-            RegisterGeneric2();
+            RegisterGeneric();
         }
         /// <summary>
         /// Per-element-type registration: each item is serialized with its runtime type and read
@@ -34,26 +34,25 @@ namespace Norvenex.Entity
         {
             Serilizer.serilizerMap[typeof(MySet<T>)] = (Serilizer s, object data) =>
             {
-                var a1 = (data as MySet<T>);
-                var a2 = new JArray();
-                foreach(var k in a1)
+                var set = (data as MySet<T>);
+                var array = new JArray();
+                foreach(var item in set)
                 {
-                    a2.Add(s.serilizerAll(k, k.GetType()));
+                    array.Add(s.serilizerAll(item, item.GetType()));
                 }
-                return a2;
+                return array;
                 
             };
             Serilizer.deserilizerMap[typeof(MySet<T>)] = (Serilizer s, JToken data) =>
             {
                 // Expects a JSON array; any other token fails here.
-                var a1 = data.ToObject<List<JToken>>();
-                var a2 = new MySet<T>();
-                foreach (var k in a1)
+                var tokens = data.ToObject<List<JToken>>();
+                var set = new MySet<T>();
+                foreach (var token in tokens)
                 {
-                    var a3 = (T)s.deserilizerAll(k, typeof(T));
-                    a2.Add(a3);
+                    set.Add((T)s.deserilizerAll(token, typeof(T)));
                 }
-                return a2;
+                return set;
 
             };
         }

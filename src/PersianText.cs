@@ -26,11 +26,11 @@ public class PersianText : Text
 		base.Awake();
 		// Unassigned fonts fall back to the current font, so the script-based swap in the text
 		// setter never assigns null.
-		if (!(EnglishFont != null))
+		if (EnglishFont == null)
 		{
 			EnglishFont = base.font;
 		}
-		if (!(PersianFont != null))
+		if (PersianFont == null)
 		{
 			PersianFont = base.font;
 		}
@@ -51,11 +51,11 @@ public class PersianText : Text
 		set
 		{
 			RawText = value;
-			if (!(EnglishFont != null))
+			if (EnglishFont == null)
 			{
 				EnglishFont = base.font;
 			}
-			if (!(PersianFont != null))
+			if (PersianFont == null)
 			{
 				PersianFont = base.font;
 			}

@@ -103,52 +103,52 @@ public class PersianText : Text
 			// Text the generator rejects is shown unwrapped.
 			return text;
 		}
-		string text2 = "";
-		List<UILineInfo> list = predictGen.lines as List<UILineInfo>;
-		if (list == null)
+		string linedText = "";
+		List<UILineInfo> lines = predictGen.lines as List<UILineInfo>;
+		if (lines == null)
 		{
 			return null;
 		}
-		if (list.Count <= 1)
+		if (lines.Count <= 1)
 		{
 			return text;
 		}
-		int num = 1;
+		int line = 1;
 		for (int i = 0; i < textForTest.Length; i++)
 		{
 			// Line 0 needs no break, so counting starts at 1. A break goes before the char just
 			// ahead of each measured line start, and that char is dropped if it is a space or
 			// newline.
-			if (num < predictGen.lineCount && i == list[num].startCharIdx - 1)
+			if (line < predictGen.lineCount && i == lines[line].startCharIdx - 1)
 			{
-				num++;
-				text2 += "\n";
+				line++;
+				linedText += "\n";
 				if ("\n ".Contains(textForTest[i].ToString()))
 				{
 					continue;
 				}
 			}
-			text2 += textForTest[i].ToString();
+			linedText += textForTest[i].ToString();
 		}
 		// The same double reversal restores each line's character order.
-		return text2.Reverse().ReverseLines();
+		return linedText.Reverse().ReverseLines();
 	}
 
 	public string GetLimitedLinedText(string txt, int lineLimit, bool verticalLayout = false)
 	{
-		string[] array = getLinedText(txt, base.rectTransform.rect.size, verticalLayout).Split('\n');
-		List<string> list = new List<string>();
+		string[] lines = getLinedText(txt, base.rectTransform.rect.size, verticalLayout).Split('\n');
+		List<string> keptLines = new List<string>();
 		for (int i = 0; i < lineLimit; i++)
 		{
-			if (i >= array.Length)
+			if (i >= lines.Length)
 			{
 				break;
 			}
-			list.Add(array[i]);
+			keptLines.Add(lines[i]);
 		}
-		string text = string.Join("\n", list.ToArray());
+		string text = string.Join("\n", keptLines.ToArray());
 		// A "..." line is added only when lines were cut.
-		if (list.Count != array.Length)
+		if (keptLines.Count != lines.Length)
 		{
 			text += "\n...";
 		}

@@ -12,36 +12,36 @@ public static class StringExtensions
 		{
 			return str;
 		}
-		char[] array = new char[str.Length];
-		for (int i = 0; i < array.Length; i++)
+		char[] reversed = new char[str.Length];
+		for (int i = 0; i < reversed.Length; i++)
 		{
-			array[i] = str[str.Length - i - 1];
+			reversed[i] = str[str.Length - i - 1];
 		}
-		return new string(array);
+		return new string(reversed);
 	}
 
 	public static string ReverseLines(this string str)
 	{
 		// Splits on either '\r' or '\n', so "a\r\nb" gives "a", "" and "b". Output always joins
 		// with "\n".
-		string[] array = str.Split("\r\n".ToCharArray());
-		string[] array2 = new string[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] lines = str.Split("\r\n".ToCharArray());
+		string[] reversed = new string[lines.Length];
+		for (int i = 0; i < lines.Length; i++)
 		{
-			array2[i] = array[array.Length - i - 1];
+			reversed[i] = lines[lines.Length - i - 1];
 		}
-		return string.Join("\n", array2);
+		return string.Join("\n", reversed);
 	}
 
 	public static string ReverseEachLine(this string str)
 	{
-		string[] array = str.Split("\r\n".ToCharArray());
-		string[] array2 = new string[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] lines = str.Split("\r\n".ToCharArray());
+		string[] reversed = new string[lines.Length];
+		for (int i = 0; i < lines.Length; i++)
 		{
-			array2[i] = array[i].Reverse();
+			reversed[i] = lines[i].Reverse();
 		}
-		return string.Join("\n", array2);
+		return string.Join("\n", reversed);
 	}
 
 	public static string Get(this string key, params object[] args) => Localize.Get(key, args);

@@ -333,7 +333,7 @@ class WordChecker
     {
         try
         {
-            var m = new System.Net.Mail.MailAddress(emailaddress);
+            new System.Net.Mail.MailAddress(emailaddress);
 
             return true;
         }
@@ -352,13 +352,13 @@ class WordChecker
         var censored = word;
         var lowerWord = unify(word.ToLower(), false);
         // Replacing 'u' with 'o' lets one list entry match both vowel spellings.
-        var o0fusWord = lowerWord.Replace("u", "o");
+        var uToOWord = lowerWord.Replace("u", "o");
 
         var filteredLowerWord = filterSingleRep(lowerWord);
-        var filteredo0fusWord = filterSingleRep(o0fusWord);
+        var filteredUToOWord = filterSingleRep(uToOWord);
 
         var filteredDualRepLowerWord = filterDualRep(lowerWord);
-        var filteredDualRepo0fusWord = filterDualRep(o0fusWord);
+        var filteredDualRepUToOWord = filterDualRep(uToOWord);
 
         // Persian words are checked against the single-rep form and, for entries with a doubled
         // letter, the dual-rep form.
@@ -377,7 +377,7 @@ class WordChecker
         {
             foreach (var b in badWords1)
             {
-                if (filteredLowerWord.Contains(b) || filteredo0fusWord.Contains(b))
+                if (filteredLowerWord.Contains(b) || filteredUToOWord.Contains(b))
                 {
                     censored = "****";
                     break;
@@ -386,7 +386,7 @@ class WordChecker
 
             foreach (var b in badWords2)
             {
-                if (filteredDualRepLowerWord.Contains(b) || filteredDualRepo0fusWord.Contains(b))
+                if (filteredDualRepLowerWord.Contains(b) || filteredDualRepUToOWord.Contains(b))
                 {
                     censored = "****";
                     break;

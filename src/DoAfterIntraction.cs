@@ -43,23 +43,23 @@ public class DoAfterIntraction : MonoBehaviour
         button.onClick.AddListener(() =>
         {
          
-            Func(open);
+            HandleClick(open);
         });
 
 
 
     }
 
-    void doAction()
+    void PlayClickAnimation()
     {
         animator.SetBool("OnClick", true);
     }
 
-    void Func(bool oppening)
+    void HandleClick(bool oppening)
     {
         print("Going in 3 seconds");
 
-        doAction();
+        PlayClickAnimation();
         PlaySound(oppening);
         // The button is disabled to block repeat clicks: the actions run after 0.15 s and it is
         // enabled again a second later.

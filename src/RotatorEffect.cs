@@ -8,7 +8,7 @@ public class RotatorEffect : MonoBehaviour
     public float moveSpeed = 10;
     public float rotaionDeg = 10;
 
-    private Coroutine tmp;
+    private Coroutine rotateRoutine;
 
     private void Start()
     {
@@ -18,9 +18,9 @@ public class RotatorEffect : MonoBehaviour
     public void StopRotate()
     {
         transform.rotation = Quaternion.identity;
-        if (tmp != null)
+        if (rotateRoutine != null)
         {
-            StopCoroutine(tmp);
+            StopCoroutine(rotateRoutine);
         }
     }
 
@@ -31,7 +31,7 @@ public class RotatorEffect : MonoBehaviour
     public void StartRotate()
     {
         moveSpeed = UnityEngine.Random.Range(20, 30);
-        tmp = StartCoroutine(ObjectRotate());
+        rotateRoutine = StartCoroutine(ObjectRotate());
     }
 
     IEnumerator ObjectRotate()

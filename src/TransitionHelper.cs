@@ -9,18 +9,18 @@ public class TransitionHelper : MonoBehaviour
 {
     public TransitionHelper[] preTransit;
     public TransformManager[] transforms;
-    List<Vector2> premitivePositions = new List<Vector2>();
+    List<Vector2> startPositions = new List<Vector2>();
     bool alreadyOut;
 
     public void transit(bool status, System.Action action = null)
     {
         // The start positions are read on the first call only, so the first call must happen while
         // everything is in place.
-        if (premitivePositions.Count == 0)
+        if (startPositions.Count == 0)
         {
             foreach (var t in transforms)
             {
-                premitivePositions.Add(t.gameObject.transform.position);
+                startPositions.Add(t.gameObject.transform.position);
             }
         }
 
@@ -81,7 +81,7 @@ public class TransitionHelper : MonoBehaviour
             // Counts finished moves and runs action only after the last one; with no transforms it
             // never runs.
             int endCount = 0;
-            int transformCount = premitivePositions.Count;
+            int transformCount = startPositions.Count;
             System.Action a = () =>
             {
                 if (++endCount == transformCount)
@@ -92,10 +92,10 @@ public class TransitionHelper : MonoBehaviour
                     }
                 }
             };
-            for (int i = 0; i < premitivePositions.Count; i++)
+            for (int i = 0; i < startPositions.Count; i++)
             {
                 // Each tween starts from path[0], then goes back to its saved start position.
-                transforms[i].SetMovementFromToPosition(0, premitivePositions[i], a);
+                transforms[i].SetMovementFromToPosition(0, startPositions[i], a);
             }
         }
     }

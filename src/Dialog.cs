@@ -82,12 +82,12 @@ public class Dialog : MonoBehaviour
             DialogElementBehaviour behaviorInstance = null;
             if (element is DialogButton)
             {
-                var Element = element as DialogButton;
+                var button = element as DialogButton;
                 // A null action becomes a no-op so that Close can be chained onto it.
-                Element.action = Element.action ?? (() => { });
-                if (Element.autoClose)
+                button.action = button.action ?? (() => { });
+                if (button.autoClose)
                 {
-                    Element.action += Close;
+                    button.action += Close;
                 }
                 // Clones are placed beside the hidden prefab templates, in element order.
                 behaviorInstance = Instantiate(dialogButtonPrefab, dialogButtonPrefab.transform.parent);

@@ -12,15 +12,15 @@ public class DialogButtonBehaviour : DialogElementBehaviour
       
     public override void Init(DialogElement elem)
     {
-        DialogButton Element = elem as DialogButton;
+        DialogButton button = elem as DialogButton;
         // spriteIndex must be inside the sprites array.
-        buttonImage.sprite = sprites[Element.spriteIndex];
-        textComponent.text = Element.text;
+        buttonImage.sprite = sprites[button.spriteIndex];
+        textComponent.text = button.text;
         // Listeners are added, not replaced, so reusing an instance would fire old actions too.
         buttonComponent.onClick.AddListener(delegate ()
         {
             AudioManager.PlayClickOpen();
-            Element.action();
+            button.action();
         });
     }
 }

@@ -8,7 +8,7 @@ public class DialogTextBehaviour : DialogElementBehaviour
     public override void Init(DialogElement elem)
     {
         // A wrong element type becomes null and throws on the next line.
-        DialogText Element = elem as DialogText;
-        textComponent.text = Element.text;
+        DialogText dialogText = elem as DialogText;
+        textComponent.text = dialogText.text;
     }
 }

@@ -8,8 +8,8 @@ public class DialogTitleBehaviour : DialogElementBehaviour
     public override void Init(DialogElement elem)
     {
         // Same rule as the text element: a non-title element throws.
-        DialogTitle Element = elem as DialogTitle;
-        textComponent.text = Element.text;
+        DialogTitle title = elem as DialogTitle;
+        textComponent.text = title.text;
     }
     
 }

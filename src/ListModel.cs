@@ -11,9 +11,9 @@ public class ListModel<T>
     public event RefreshData onRefresh;
     public delegate void CountChange(ListModel<T> sender, int count);
     public event CountChange onCountChange;
-    public delegate void AddItem(ListModel<T> sender, T userId);
+    public delegate void AddItem(ListModel<T> sender, T item);
     public event AddItem onAdd;
-    public delegate void RemoveItem(ListModel<T> sender, T userId);
+    public delegate void RemoveItem(ListModel<T> sender, T item);
     public event RemoveItem onRemove;
 
     public List<T> data = new List<T>();

@@ -17,9 +17,9 @@ public class SpriteLayerFixer : MonoBehaviour
 
     public void ChangeLayerName(string layerName)
     {
-        var arr = GetComponentsInChildren<SpriteRenderer>(true);
+        var renderers = GetComponentsInChildren<SpriteRenderer>(true);
 
-        foreach (var s in arr)
+        foreach (var s in renderers)
         {
             s.sortingLayerName = layerName;
         }

@@ -175,14 +175,14 @@ namespace EnhancedScrollerDemos.SuperSimpleDemo
             foreach (Transform t in container )
             {
                 // Children without a CellView are skipped.
-                CellView t1 = t.GetComponent<CellView>();
-                if (t1 != null)
+                CellView cellView = t.GetComponent<CellView>();
+                if (cellView != null)
                 {
-                    for (int i = 0; i < t1.AvatarShopItems.Length; i++)
+                    for (int i = 0; i < cellView.AvatarShopItems.Length; i++)
                     {
-                        if (t1.AvatarShopItems[i].pid == lastId)
+                        if (cellView.AvatarShopItems[i].pid == lastId)
                         {
-                            t1.AvatarShopItems[i].SetState(ShopManager.AvaterState.Selectable);
+                            cellView.AvatarShopItems[i].SetState(ShopManager.AvaterState.Selectable);
                         }
                     }
                 }

@@ -47,7 +47,7 @@ public class TransformItween
 
     public void setDestination(Vector2 pos)
     {
-        to = (pos);
+        to = pos;
     }
 
     public void setAnimationCurve(AnimationCurve curve)

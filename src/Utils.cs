@@ -235,24 +235,24 @@ public static class Utils {
         // after the last loop restores the starting scale.
         for (int i = 0; i < frames; i++)
         {
-            transform.transform.localScale = Vector3.Lerp(startScale, target1Scale, (float)i / (float)frames);
+            transform.localScale = Vector3.Lerp(startScale, target1Scale, (float)i / frames);
             yield return new WaitForEndOfFrame();
         }
         for (int i = 0; i < frames; i++)
         {
-            transform.localScale = Vector3.Lerp(target1Scale, target2Scale, (float)i / (float)frames);
-            yield return new WaitForEndOfFrame();
-        }
-
-        for (int i = 0; i < frames; i++)
-        {
-            transform.localScale = Vector3.Lerp(target2Scale, target3Scale, (float)i / (float)frames);
+            transform.localScale = Vector3.Lerp(target1Scale, target2Scale, (float)i / frames);
             yield return new WaitForEndOfFrame();
         }
 
         for (int i = 0; i < frames; i++)
         {
-            transform.localScale = Vector3.Lerp(target3Scale, startScale, (float)i / (float)frames);
+            transform.localScale = Vector3.Lerp(target2Scale, target3Scale, (float)i / frames);
+            yield return new WaitForEndOfFrame();
+        }
+
+        for (int i = 0; i < frames; i++)
+        {
+            transform.localScale = Vector3.Lerp(target3Scale, startScale, (float)i / frames);
             yield return new WaitForEndOfFrame();
         }
         

@@ -20,12 +20,12 @@ public class TransformItween
     {
         if (autoChange)
         {
-            timer = Manager(timer);
+            timer = Advance(timer);
         }
         return autoChange;
     }
 
-    protected virtual float Manager(float time)
+    protected virtual float Advance(float time)
     {
         return time;
     }
@@ -34,14 +34,14 @@ public class TransformItween
     /// Set once the start value has been captured on the first tick after play, so the tween starts
     /// from wherever the transform is at that moment.
     /// </summary>
-    protected bool fix = false;
+    protected bool fromCaptured = false;
     /// <summary>
-    /// Restarts from zero and clears fix so the start value is read again.
+    /// Restarts from zero and clears fromCaptured so the start value is read again.
     /// </summary>
     public void play()
     {
         timer = 0;
-        fix = false;
+        fromCaptured = false;
         autoChange = true;
     }
 
@@ -74,16 +74,16 @@ public class PositionTween : TransformItween
     /// time grows by deltaTime/changeSpeed, so changeSpeed is the duration in seconds; zero gives
     /// an infinite step.
     /// </summary>
-    protected override float Manager(float time)
+    protected override float Advance(float time)
     {
         time += Time.deltaTime / changeSpeed;
         float t = changeCurve.Evaluate(time);
         // z is kept as it is; only x and y move.
         float z = refTransform.position.z;
-        if (!fix)
+        if (!fromCaptured)
         {
             from = new Vector3(refTransform.position.x, refTransform.position.y, z);
-            fix = true;
+            fromCaptured = true;
         }
         float dX = to.x - from.x;
         float dY = to.y - from.y;
@@ -115,14 +115,14 @@ public class ScaleTween : TransformItween
     /// <summary>
     /// Same timing as PositionTween; writing a Vector2 to localScale sets z to 0.
     /// </summary>
-    protected override float Manager(float time)
+    protected override float Advance(float time)
     {
         time += Time.deltaTime / changeSpeed;
         float t = changeCurve.Evaluate(time);
-        if (!fix)
+        if (!fromCaptured)
         {
             from = new Vector2(refTransform.localScale.x, refTransform.localScale.y);
-            fix = true;
+            fromCaptured = true;
         }
 
         float dX = to.x - from.x;

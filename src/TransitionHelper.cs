@@ -35,7 +35,7 @@ public class TransitionHelper : MonoBehaviour
             alreadyOut = true;
             // Like the move back, action runs once, after the last transform's move ends.
             int outCount = 0;
-            System.Action a = () =>
+            System.Action onTransformEnd = () =>
             {
                 if (++outCount == transforms.Length)
                 {
@@ -58,7 +58,7 @@ public class TransitionHelper : MonoBehaviour
                 {
                     foreach (var t in transforms)
                     {
-                        t.SetMovement(0, false, a);
+                        t.SetMovement(0, false, onTransformEnd);
                     }
                 });
             }
@@ -66,7 +66,7 @@ public class TransitionHelper : MonoBehaviour
             {
                 foreach (var t in transforms)
                 {
-                    t.SetMovement(0, false, a);
+                    t.SetMovement(0, false, onTransformEnd);
                 }
             }
         }
@@ -82,7 +82,7 @@ public class TransitionHelper : MonoBehaviour
             // never runs.
             int endCount = 0;
             int transformCount = startPositions.Count;
-            System.Action a = () =>
+            System.Action onTransformEnd = () =>
             {
                 if (++endCount == transformCount)
                 {
@@ -95,7 +95,7 @@ public class TransitionHelper : MonoBehaviour
             for (int i = 0; i < startPositions.Count; i++)
             {
                 // Each tween starts from path[0], then goes back to its saved start position.
-                transforms[i].SetMovementFromToPosition(0, startPositions[i], a);
+                transforms[i].SetMovementFromToPosition(0, startPositions[i], onTransformEnd);
             }
         }
     }

@@ -113,9 +113,9 @@ namespace EnhancedScrollerDemos.SuperSimpleDemo
             }
 
             // Rows are filled two at a time. Example: 5 avatars give rows (0,1), (2,3) and (4), so
-            // 3 rows; 4 avatars give 2 rows. moludLength is 1 only for an odd count, which is also
+            // 3 rows; 4 avatars give 2 rows. unpairedCount is 1 only for an odd count, which is also
             // the only case where i+1 reaches the count.
-            int moludLength = avatarShopItems.Count%2;
+            int unpairedCount = avatarShopItems.Count%2;
             for (var i = 0; i < avatarShopItems.Count; i += 2)
             {
                 
@@ -127,7 +127,7 @@ namespace EnhancedScrollerDemos.SuperSimpleDemo
                         price = new[] {avatarShopItems[i].price, avatarShopItems[i+1].price},
                         avaterState = new[] {avatarShopItems[i].state, avatarShopItems[i+1].state}
                     });
-                else if (moludLength == 1)
+                else if (unpairedCount == 1)
                 {
                     _data.Add(new Data()
                     {

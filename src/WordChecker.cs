@@ -64,7 +64,6 @@ class WordChecker
     }
 
     public static bool IsPersian(string username) {
-        string persianChars = "ئءؤرلایيةوزژظشسيبپلاتنمكکگطضصثقفغعهخحچجدذْلآآلأأـلإإًٌٍَُِّْٰ";
         System.Text.RegularExpressions.Regex regex =
                      new System.Text.RegularExpressions.Regex($"[{persianChars}]");
 

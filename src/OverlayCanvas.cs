@@ -163,31 +163,31 @@ public class OverlayCanvas : MonoBehaviour
     /// One toast coroutine of each kind runs at a time; a new toast cancels the pending hide of
     /// the old one of its kind.
     /// </summary>
-    public void ToastLittleMsg(string msg, float Wtime)
+    public void ToastLittleMsg(string msg, float waitTime)
     {
         if (toastLittleCoroutine != null)
         {
             StopCoroutine(toastLittleCoroutine);
         }
 
-        toastLittleCoroutine = StartCoroutine(ToastMsgIEnum(msg, Wtime, true));
+        toastLittleCoroutine = StartCoroutine(ToastMsgIEnum(msg, waitTime, true));
     }
 
-    public void ToastMsg(string msg, float Wtime)
+    public void ToastMsg(string msg, float waitTime)
     {
         if (toastCoroutine != null)
         {
             StopCoroutine(toastCoroutine);
         }
 
-        toastCoroutine = StartCoroutine(ToastMsgIEnum(msg, Wtime));
+        toastCoroutine = StartCoroutine(ToastMsgIEnum(msg, waitTime));
     }
 
     /// <summary>
     /// Both texts get the message, but only one manager moves: step 0 shows it, and step 1 hides
-    /// and deactivates it after Wtime.
+    /// and deactivates it after waitTime.
     /// </summary>
-    private IEnumerator ToastMsgIEnum(string msg, float Wtime, bool isLittle = false)
+    private IEnumerator ToastMsgIEnum(string msg, float waitTime, bool isLittle = false)
     {
         toasttext.text = Localize.Get(msg);
         toastltext.text = Localize.Get(msg);
@@ -200,7 +200,7 @@ public class OverlayCanvas : MonoBehaviour
             toastTM.SetMovement(0, false);
         }
 
-        yield return new WaitForSeconds(Wtime);
+        yield return new WaitForSeconds(waitTime);
         if (isLittle)
         {
             toastLittleTM.SetMovement(1, true);

@@ -68,14 +68,14 @@ namespace BaseDataStructure
         {
             public override int Compare(Entry x, Entry y)
             {
-                var c = Comparer<TSortObject>.Default;
-                var res = c.Compare(x.sortKey, y.sortKey);
+                var sortKeyComparer = Comparer<TSortObject>.Default;
+                var res = sortKeyComparer.Compare(x.sortKey, y.sortKey);
                 if (res != 0)
                 {
                     return res;
                 }
-                var c2 = Comparer<TValue>.Default;
-                return c2.Compare(x.value, y.value);
+                var valueComparer = Comparer<TValue>.Default;
+                return valueComparer.Compare(x.value, y.value);
             }
         }
     }

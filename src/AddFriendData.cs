@@ -76,10 +76,9 @@ public class AddFriendData : MonoBehaviour
 
     public void SetMute()
     {
-        var x = GameController.Instance.gameSceneManager.chatEnables;
-        var ud = userData;
+        var chatEnables = GameController.Instance.gameSceneManager.chatEnables;
         // Assumes InitAddFriendBox already seeded this key; otherwise the indexer read throws.
-        x[ud] = !x[userData];
+        chatEnables[userData] = !chatEnables[userData];
         SetMuteState();
     }
 
@@ -139,11 +138,9 @@ public class AddFriendData : MonoBehaviour
         if (msg.res)
         {
             AnalyticsHandler.AddFriend("game_play");
-            var n = userData.displayName;
             // The "#" placeholder is replaced with the player's display name.
-            var s = "# به لیست دوستان شما اضافه شد";
-            var final = s.Replace("#", n);
-            OverlayCanvas.instance.ToastLittleMsg(final, 3.0f);
+            var text = "# به لیست دوستان شما اضافه شد".Replace("#", userData.displayName);
+            OverlayCanvas.instance.ToastLittleMsg(text, 3.0f);
             SetAddIcon(false);
         }
         else

@@ -156,7 +156,6 @@ public class EmailNewsApi
         {
             if (ContainsKey(key))
             {
-                T find = get(key);
                 remove(get(key));
             }
         }

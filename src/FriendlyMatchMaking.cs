@@ -123,7 +123,7 @@ public class FriendlyMatchMaking : MonoBehaviour
         time = diff.Seconds;
         StartCoroutine(UpdateTime());
 
-        isAdmin = data.ownerId == UserDataManager.getMyUserData().id ? true : false;
+        isAdmin = data.ownerId == UserDataManager.getMyUserData().id;
 
         // Every user in the process except the local player; the order of this list sets which
         // card slot each friend gets.

@@ -59,7 +59,6 @@ public class  PwfApi
         {
             if (ContainsKey(key))
             {
-                var item = get(key);
                 remove(get(key));
             }
         }
@@ -132,7 +131,6 @@ public class  PwfApi
                 Norvenex.PWF.Messages.PwfUpdateEvent a = (Norvenex.PWF.Messages.PwfUpdateEvent)da;
                 Debug.Log("get d PwfClientInviteServerEvent<<<<<<<<<<<<");
 
-                getProccessList();
                 // An update with no data leaves the list unchanged.
                 if (a.data != null)
                 {
@@ -231,10 +229,6 @@ public class  PwfApi
         {
             name = name
         };
-        Norvenex.PWF.Messages.SearchUserListByNameResult stubResult = new SearchUserListByNameResult();
-        System.Collections.Generic.List<Norvenex.Entity.UserDataEsencial> users = new System.Collections.Generic.List<Norvenex.Entity.UserDataEsencial>();
-        users.Add(new UserDataEsencial() { id = "LLLXLLXR", avatarId = 1, displayName = "stub-" + name });
-        stubResult.users = users;
         MainApi.Instance.SendRPC(d,
            onResult
            );

@@ -128,13 +128,13 @@ public class  PwfApi
           directs[typeof(Norvenex.PWF.Messages.PwfUpdateEvent)] = (da) =>
             {
               
-                Norvenex.PWF.Messages.PwfUpdateEvent a = (Norvenex.PWF.Messages.PwfUpdateEvent)da;
+                var msg = (PwfUpdateEvent)da;
                 Debug.Log("get d PwfClientInviteServerEvent<<<<<<<<<<<<");
 
                 // An update with no data leaves the list unchanged.
-                if (a.data != null)
+                if (msg.data != null)
                 {
-                    pwfProcess.updateOrPush(a.data);
+                    pwfProcess.updateOrPush(msg.data);
                 }
 
                 Debug.Log("get d PwfClientInviteServerEvent>>>>>>>>>>>>>>>>>>");
@@ -142,9 +142,9 @@ public class  PwfApi
         directs[typeof(Norvenex.PWF.Messages.PwfClientAnswerResponse)] = (da) =>
         {
 
-            Norvenex.PWF.Messages.PwfClientAnswerResponse a = (Norvenex.PWF.Messages.PwfClientAnswerResponse)da;
+            var msg = (PwfClientAnswerResponse)da;
 
-            pwfProcess.updateOrPush(a.data);
+            pwfProcess.updateOrPush(msg.data);
       
 
             Debug.Log("get PwfClientInviteClientAnswer");
@@ -152,26 +152,26 @@ public class  PwfApi
         directs[typeof(Norvenex.PWF.Messages.PwfCloseServerEvent)] = (da) =>
         {
 
-            Norvenex.PWF.Messages.PwfCloseServerEvent a = (Norvenex.PWF.Messages.PwfCloseServerEvent)da;
+            var msg = (PwfCloseServerEvent)da;
 
             // Close events for processes that are not tracked are ignored.
-            if (pwfProcess.ContainsKey(a.matchingProccessId))
+            if (pwfProcess.ContainsKey(msg.matchingProccessId))
             {
 
                 // removeText is set before removal, so code still holding the item can read why it
                 // closed. An admin cancel gets a localized message, a game start clears it, and
                 // any other close type leaves it unchanged.
-                if (a.closeType == PwfCloseServerEvent.CloseType.AdminCancel)
+                if (msg.closeType == PwfCloseServerEvent.CloseType.AdminCancel)
                 {
-                    pwfProcess.get(a.matchingProccessId).removeText = Localize.Get("friendly match is closed by admin");
+                    pwfProcess.get(msg.matchingProccessId).removeText = Localize.Get("friendly match is closed by admin");
                 }
-                else if (a.closeType == PwfCloseServerEvent.CloseType.GameStarted)
+                else if (msg.closeType == PwfCloseServerEvent.CloseType.GameStarted)
                 {
-                    pwfProcess.get(a.matchingProccessId).removeText = null;
+                    pwfProcess.get(msg.matchingProccessId).removeText = null;
 
                 }
 
-                pwfProcess.removeWithKey(a.matchingProccessId);
+                pwfProcess.removeWithKey(msg.matchingProccessId);
             }
             
 
@@ -180,17 +180,17 @@ public class  PwfApi
         directs[typeof(AddFriendsListResult)] = (da) =>
         {
 
-            AddFriendsListResult a = (AddFriendsListResult)da;
-            FriendsManager.getFreinds(UserDataManager.getMyUserData()).add(UserDataManager.getUserData(a.user_id));
+            var msg = (AddFriendsListResult)da;
+            FriendsManager.getFreinds(UserDataManager.getMyUserData()).add(UserDataManager.getUserData(msg.user_id));
             Debug.Log("get AddFrindsListResult");
         };
         directs[typeof(UserStateListResult)] = (da) =>
         {
 
-            UserStateListResult a = (UserStateListResult)da;
-            if (a.data != null)
+            var msg = (UserStateListResult)da;
+            if (msg.data != null)
             {
-                foreach (var item in a.data)
+                foreach (var item in msg.data)
                 {
                     UserDataEsencial u = UserDataManager.getUserData(item.userId);
                     // triggerChange fires only when the state actually differs, so unchanged users
@@ -225,11 +225,11 @@ public class  PwfApi
 
     public void searchUserListByNameRequst(string name, Action<RPCError, SearchUserListByNameResult> onResult)
     {
-        SearchUserListByNameRequst d = new SearchUserListByNameRequst()
+        SearchUserListByNameRequst request = new SearchUserListByNameRequst()
         {
             name = name
         };
-        MainApi.Instance.SendRPC(d,
+        MainApi.Instance.SendRPC(request,
            onResult
            );
     }
@@ -267,12 +267,12 @@ public class  PwfApi
 
     public void sendBlockRequest(string targetUserId, bool isAdd, Action<RPCError, BooleanRPCResult> onResult)
     {
-        Norvenex.PWF.Messages.BlockRequest addFriendRequest = new BlockRequest()
+        BlockRequest blockRequest = new BlockRequest()
         {
             targetUserId = targetUserId,
             isAdd = isAdd,
         };
-        MainApi.Instance.SendRPC(addFriendRequest,
+        MainApi.Instance.SendRPC(blockRequest,
            4,
            (RPCError err, BooleanRPCResult res) =>
            {
@@ -346,29 +346,29 @@ public class  PwfApi
     }
     void getInvitesListRequst(Action<RPCError, GetInvitesListResult> onResult)
     {
-        Norvenex.PWF.Messages.GetInvitesListRequst addFriendRequest = new GetInvitesListRequst()
+        GetInvitesListRequst request = new GetInvitesListRequst()
         {
         };
-        MainApi.Instance.SendRPC(addFriendRequest,  onResult
+        MainApi.Instance.SendRPC(request,  onResult
            );
     }
 
     public void sendGetFrindsListRequst(Action<RPCError, GetFriendsListResult> onResult)
     {
-        Norvenex.PWF.Messages.GetFriendsListRequst addFriendRequest = new GetFriendsListRequst()
+        GetFriendsListRequst request = new GetFriendsListRequst()
         {
         };
-        MainApi.Instance.SendRPC(addFriendRequest,
+        MainApi.Instance.SendRPC(request,
            onResult
            );
     }
 
     public void sendGetUserStateListRequst(Action<RPCError, UserStateListResult> onResult)
     {
-        Norvenex.PWF.Messages.UserStateListRequest addFriendRequest = new UserStateListRequest()
+        UserStateListRequest request = new UserStateListRequest()
         {
         };
-        MainApi.Instance.SendRPC(addFriendRequest,
+        MainApi.Instance.SendRPC(request,
            onResult
            );
     }
@@ -383,7 +383,7 @@ public class  PwfApi
         // On error a dialog is shown and onResult is not called. It is also not called when the
         // response carries no data.
         MainApi.Instance.SendRPC(pwfCreateMatchRequest,
-           (RPCError er,PwfCreateMatchResponse msg2) =>
+           (RPCError er,PwfCreateMatchResponse res) =>
            {
 
                if (er != null)
@@ -392,9 +392,9 @@ public class  PwfApi
                    Dialog.OpenDefault(er.message);
                    return;
                }
-               if (msg2.data != null)
+               if (res.data != null)
                {
-                   var item = Instance.getProccessList().updateOrPush(msg2.data);
+                   var item = Instance.getProccessList().updateOrPush(res.data);
                    onResult(er, item);
                }
            }
@@ -420,23 +420,23 @@ public class  PwfApi
 
         }
         MainApi.Instance.SendRPC(pwfClientInviteClientAnswer,
-           (RPCError er2, PwfClientAnswerResponse msg2) =>
+           (RPCError er, PwfClientAnswerResponse res) =>
            {
-               if (er2 != null)
+               if (er != null)
                {
-                   onResult(er2, msg2);
+                   onResult(er, res);
                    return;
                }
-               if (msg2.data != null)
+               if (res.data != null)
                {
                    // When the server reports that the process no longer exists, the local copy is
                    // dropped too.
-                   if (!msg2.data.exist)
+                   if (!res.data.exist)
                    {
                        pwfProcess.remove(pwfProcess.get(matchingProccessId));
                    }
                }
-             onResult(er2, msg2);
+             onResult(er, res);
            }
            );
     }
@@ -463,10 +463,10 @@ public class  PwfApi
 
     public void sendGetBlocksListRequst(Action<RPCError, GetFriendsListResult> onResult)
     {
-        Norvenex.PWF.Messages.GetBlocksListRequst addFriendRequest = new GetBlocksListRequst()
+        GetBlocksListRequst request = new GetBlocksListRequst()
         {
         };
-        MainApi.Instance.SendRPC(addFriendRequest,
+        MainApi.Instance.SendRPC(request,
            onResult
            );
     }

@@ -145,11 +145,11 @@ public class FriendlyMatchMaking : MonoBehaviour
 
         _data.usreStateChange += OnMMStateChange;
 
-        foreach (KeyValuePair<string, PwfState.UserState> obj in _data.usersState)
+        foreach (KeyValuePair<string, PwfState.UserState> entry in _data.usersState)
         {
             // Replays the current state of every user so players who answered before this screen
             // opened show correctly.
-            OnMMStateChange(_data, obj.Key, obj.Value);
+            OnMMStateChange(_data, entry.Key, entry.Value);
         }
 
         PwfApi.Instance.getProccessList().onRemove += OnRemove;
@@ -265,15 +265,15 @@ public class FriendlyMatchMaking : MonoBehaviour
 
     /// <summary>
     /// Fills the local player's card and team colour from its role; the role indexes both the
-    /// colour names and pI.colors.
+    /// colour names and the card's colors.
     /// </summary>
     public void OnCurrentPlayerAccept(string userId, int role)
     {
-        PlayerInfoMM pI = null;
+        PlayerInfoMM playerInfoMm = null;
         if (playersInfo.ContainsKey(role) == true)
-            pI = playersInfo[role];
+            playerInfoMm = playersInfo[role];
 
-        PlayerInfo pi = new PlayerInfo
+        PlayerInfo playerInfo = new PlayerInfo
         {
             role          = role,
             userData      = UserDataManager.getUserData(userId),
@@ -283,13 +283,13 @@ public class FriendlyMatchMaking : MonoBehaviour
         currentPlayerInfo.gameObject.SetActive(true);
         // Always uses the dedicated currentPlayerInfo card, so any entry found in playersInfo is
         // overwritten.
-        currentPlayerInfo.Init(pi, false, 15000f, -1);
-        pI = currentPlayerInfo;
+        currentPlayerInfo.Init(playerInfo, false, 15000f, -1);
+        playerInfoMm = currentPlayerInfo;
 
-        playersInfo[role] = pI;
-        pI.gameObject.SetActive(true);
+        playersInfo[role] = playerInfoMm;
+        playerInfoMm.gameObject.SetActive(true);
         colorText.text  = TeamIndexToTxtColor(role);
-        colorText.color = pI.colors[role];
+        colorText.color = playerInfoMm.colors[role];
     }
 
     /// <summary>
@@ -362,18 +362,18 @@ public class FriendlyMatchMaking : MonoBehaviour
         Debug.Log("OnOtherPlayerAccept " + userId);
         // The info card is child 1 of the slot; the waiting card, child 0, is hidden only if this
         // component is found.
-        PlayerInfoMM pI = cardMap[userId].transform.GetChild(1).GetComponent<PlayerInfoMM>();
-        if (pI != null)
+        PlayerInfoMM playerInfoMm = cardMap[userId].transform.GetChild(1).GetComponent<PlayerInfoMM>();
+        if (playerInfoMm != null)
         {
-            pI.gameObject.SetActive(true);
+            playerInfoMm.gameObject.SetActive(true);
             cardMap[userId].transform.GetChild(0).gameObject.SetActive(false);
-            PlayerInfo pi = new PlayerInfo
+            PlayerInfo playerInfo = new PlayerInfo
             {
                 role          = role,
                 userData      = UserDataManager.getUserData(userId),
                 isCurrentUser = (userId == DravoliaAuthentication.cachedUserId)
             };
-            pI.Init(pi, false, 15000f, -1);
+            playerInfoMm.Init(playerInfo, false, 15000f, -1);
         }
     }
 
@@ -448,7 +448,7 @@ public class FriendlyMatchMaking : MonoBehaviour
     string TeamIndexToTxtColor(int teamIndex)
     {
         // Indexed by role: red, green, blue, orange. A role outside 0–3 throws.
-        string[] heroBattleColors = new string[] { "قرمز", "سبز", "آبی", "نارنجی" };
-        return heroBattleColors[teamIndex];
+        string[] colorNames = new string[] { "قرمز", "سبز", "آبی", "نارنجی" };
+        return colorNames[teamIndex];
     }
 }

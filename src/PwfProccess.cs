@@ -35,20 +35,20 @@ public class PwfProccess
 		// here are not counted.
 		joinedUsers = (joinedOrWatingUsers = 0);
 		finishTime = data.finish_time;
-		foreach (KeyValuePair<string, PwfState.UserState> usersState in data.usersState)
+		foreach (KeyValuePair<string, PwfState.UserState> entry in data.usersState)
 		{
-			if (!this.usersState.ContainsKey(usersState.Key))
+			if (!this.usersState.ContainsKey(entry.Key))
 			{
-				this.usersState[usersState.Key] = usersState.Value;
+				this.usersState[entry.Key] = entry.Value;
 			}
-			this.usersState[usersState.Key] = usersState.Value;
+			this.usersState[entry.Key] = entry.Value;
 			// Accept counts toward both totals, while Pending counts only toward joinedOrWatingUsers.
-			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Accept)
+			if (this.usersState[entry.Key].state == PwfState.UserState.InvitationStatus.Accept)
 			{
 				joinedUsers++;
 				joinedOrWatingUsers++;
 			}
-			if (this.usersState[usersState.Key].state == PwfState.UserState.InvitationStatus.Pending)
+			if (this.usersState[entry.Key].state == PwfState.UserState.InvitationStatus.Pending)
 			{
 				joinedOrWatingUsers++;
 			}
@@ -57,7 +57,7 @@ public class PwfProccess
 				Debug.Log("state change and triger for listenr");
 				// The listener fires for every user in the message, whether or not their state
 				// changed.
-				usreStateChange(this, usersState.Key, usersState.Value);
+				usreStateChange(this, entry.Key, entry.Value);
 			}
 		}
 		Debug.Log("joinedOrWatingUsers :  " + joinedOrWatingUsers + " : " + joinedUsers);

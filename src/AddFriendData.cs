@@ -35,10 +35,10 @@ public class AddFriendData : MonoBehaviour
 
         line.gameObject.SetActive(false);
 
-        var freinds = Norvenex.Entity.FriendsManager.getFreinds(UserDataManager.getMyUserData());
+        var friends = Norvenex.Entity.FriendsManager.getFreinds(UserDataManager.getMyUserData());
         // Friendship is matched by display name ignoring case, not by id; a null display name on
         // the shown player never matches a friend.
-        var isFriend = freinds.data.Find(ud => ud.displayName.ToLower() == playerInfo.userData.displayName?.ToLower()) != null;
+        var isFriend = friends.data.Find(ud => ud.displayName.ToLower() == playerInfo.userData.displayName?.ToLower()) != null;
         if (isFriend)
             SetAddIcon(false);
         else
@@ -119,14 +119,14 @@ public class AddFriendData : MonoBehaviour
     {
         OverlayCanvas.setLoading(true);
 
-        PwfApi.Instance.sendAddFreindRequest(userData.id, true, tf);
+        PwfApi.Instance.sendAddFreindRequest(userData.id, true, OnAddFriendResult);
     }
 
     /// <summary>
     /// Callback for the friend request; the loading overlay is cleared first so it is hidden on
     /// every path.
     /// </summary>
-    void tf(RPCError er, BooleanRPCResult msg) {
+    void OnAddFriendResult(RPCError er, BooleanRPCResult msg) {
         OverlayCanvas.setLoading(false);
 
         if (er != null)

@@ -46,9 +46,9 @@ public class NewsHandler : MonoBehaviour
 
         EmptyItem(sender.data.Count == 0);
 
-        StartCoroutine(f());
+        StartCoroutine(RefreshContainerLayout());
     }
-    IEnumerator f()
+    IEnumerator RefreshContainerLayout()
     {
         yield return null;
 

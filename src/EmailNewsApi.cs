@@ -397,11 +397,11 @@ public void getOneNews(int id)
 {
     // Throws KeyNotFoundException if id has no stored version. Callers pass only keys taken from
     // newsDataBlock.versions.
-    DateTime lastNewsFetch = newsDataBlock.versions[id];
+    DateTime version = newsDataBlock.versions[id];
     News find = newsList.get(id);
     // If the cached copy already carries the server's version, no request is sent.
     if (find != null)
-        if(find.lastUpdate == lastNewsFetch)
+        if(find.lastUpdate == version)
         {
             return;
         }
@@ -439,8 +439,8 @@ public void fetchInboxList(GetEmailListRequest msg)
                   // Claims count as active while they are uncollected, so the claim list's actives
                   // equals the number of uncollected claims.
                   item.active = !item.collected;
-                  var mail = claimList.updateOrPush(item);
-                  userInboxItem.updateOrPush(mail);
+                  var claim = claimList.updateOrPush(item);
+                  userInboxItem.updateOrPush(claim);
               }
               saveAllEmail();
           });
@@ -449,10 +449,10 @@ public void fetchInboxList(GetEmailListRequest msg)
 public void getOneEmail(int id)
 {
     // Like getOneNews, this needs id to be present in emailsVersions.versions, or it throws.
-    DateTime lastNewsFetch = emailsVersions.versions[id];
+    DateTime version = emailsVersions.versions[id];
     UserEmailData.Email find = emailList.get(id);
     if (find != null)
-        if (find.lastUpdate == lastNewsFetch)
+        if (find.lastUpdate == version)
         {
             return;
         }
@@ -465,11 +465,11 @@ public void getOneEmail(int id)
 
 public void getOneClaim(int id)
 {
-    DateTime schupdate = cliamsVersions.versions[id];
+    DateTime version = cliamsVersions.versions[id];
 
     UserEmailData.ForClaim find = claimList.get(id);
     if (find != null)
-        if (find.lastUpdate == schupdate)
+        if (find.lastUpdate == version)
         {
             return;
         }
@@ -523,21 +523,21 @@ public void getAllNews(Action<RPCError, GetNewsResponse> onResult)
 
 public void getEmails(Action<RPCError, EmailListResponse> onResult)
 {
-    DateTime lastNewsFetch = new DateTime(1990, 1, 1);
+    DateTime lastFetch = new DateTime(1990, 1, 1);
 
     if (emailsVersions != null)
-        lastNewsFetch = emailsVersions.lastFetch;
+        lastFetch = emailsVersions.lastFetch;
 
     // The earlier of the two stamps is used so neither list misses changes. For example, emails at
     // 10:00 and claims at 09:00 send 09:00.
     if (cliamsVersions != null)
-        if (cliamsVersions.lastFetch < lastNewsFetch)
+        if (cliamsVersions.lastFetch < lastFetch)
         {
-            lastNewsFetch = cliamsVersions.lastFetch;
+            lastFetch = cliamsVersions.lastFetch;
         }
 
 
-    GetEmailRequest msg = new GetEmailRequest() { lastFetch = lastNewsFetch };
+    GetEmailRequest msg = new GetEmailRequest() { lastFetch = lastFetch };
     MainApi.Instance.SendRPC<EmailListResponse>(msg,
               (err, res) =>
               {

@@ -52,14 +52,14 @@ public class InboxItem : MonoBehaviour
 
         // One button object: every entry adds its listener to it while the label always comes from
         // the first entry.
-        foreach (var tempButton in EmailData.buttons)
+        foreach (var emailButton in EmailData.buttons)
         {
             button.gameObject.SetActive(true);
             button.transform.parent.gameObject.SetActive(true);
             
             buttonTxt.text = EmailData.buttons[0].text;
 
-            SetAction(tempButton.behaviour, tempButton.data);
+            SetAction(emailButton.behaviour, emailButton.data);
         }
     }
 

@@ -48,10 +48,10 @@ public class NewsManagerUI : MonoBehaviour
         {
             setDeactive();
             newsHandler.gameObject.SetActive(true);
-            var l = EmailNewsApi.Instance.getNewsList().data;
-            for (int i = 0; i < l.Count; i++)
+            var newsItems = EmailNewsApi.Instance.getNewsList().data;
+            for (int i = 0; i < newsItems.Count; i++)
             {
-                var news = l[i];
+                var news = newsItems[i];
                 news.isNew = false;
                 // Opening the news tab marks every item as seen. It also deactivates every item
                 // except those whose level is Never.
@@ -62,17 +62,17 @@ public class NewsManagerUI : MonoBehaviour
             }
             EmailNewsApi.Instance.getNewsList().resetNews();
             EmailNewsApi.Instance.saveAll();
-            newsHandler.EmptyItem(l.Count == 0);
+            newsHandler.EmptyItem(newsItems.Count == 0);
         }
         else if (id == 1)
         {
             setDeactive();
             inboxHandler.gameObject.SetActive(true);
 
-            var l = EmailNewsApi.Instance.getUserInboxItem().data;
-            for (int i = 0; i < l.Count; i++)
+            var inboxItems = EmailNewsApi.Instance.getUserInboxItem().data;
+            for (int i = 0; i < inboxItems.Count; i++)
             {
-                var item = l[i];
+                var item = inboxItems[i];
                 item.isNew = false;
                 // Only Email items are deactivated, and other inbox entries stay active.
                 if (item is Norvenex.Entity.UserEmailData.Email)
@@ -84,7 +84,7 @@ public class NewsManagerUI : MonoBehaviour
             EmailNewsApi.Instance.getEmailsList().resetNews();
             EmailNewsApi.Instance.claimList.resetNews();
             EmailNewsApi.Instance.saveAllEmail();
-            inboxHandler.EmptyItem(l.Count == 0);
+            inboxHandler.EmptyItem(inboxItems.Count == 0);
         }
         else
         {
@@ -103,13 +103,13 @@ public class NewsManagerUI : MonoBehaviour
     {
         // If the user data has a null name or id, "unknown" is used in the subject. The subject
         // order is id, then name.
-        string email = "unknown";
-        string n = "unknown";
-        email = UserDataManager.getMyUserData().displayName ?? email;
-        n = UserDataManager.getMyUserData().id ?? n;
+        string name = "unknown";
+        string id = "unknown";
+        name = UserDataManager.getMyUserData().displayName ?? name;
+        id = UserDataManager.getMyUserData().id ?? id;
 
         // The subject is joined without URL encoding, so spaces or symbols in the name go into the
         // mailto link as they are.
-        Application.OpenURL("mailto:support@privelix.example?subject=" + n + "-" + email +"-Norvenex "+Application.version);
+        Application.OpenURL("mailto:support@privelix.example?subject=" + id + "-" + name +"-Norvenex "+Application.version);
     }
 }

@@ -62,10 +62,10 @@ namespace Norvenex.Entity
             List<ForClaim> list = new List<ForClaim>();
             if (claims != null)
             {
-                foreach (ForClaim email in this.claims)
+                foreach (ForClaim claim in this.claims)
                 {
-                    if (email.ctime > lastFetch)
-                        list.Add(email);
+                    if (claim.ctime > lastFetch)
+                        list.Add(claim);
                 }
             }
             return list;

@@ -79,7 +79,7 @@ public class PWFManager : MonoBehaviour
     /// <summary>
     /// Invite rows keyed by process, so repeated add or refresh events re-init the same row.
     /// </summary>
-    private Dictionary<PwfProccess, InviteItem> pitemsViews = new Dictionary<PwfProccess, InviteItem>();
+    private Dictionary<PwfProccess, InviteItem> inviteViews = new Dictionary<PwfProccess, InviteItem>();
     [HideInInspector]
     PwfApi.PwfProccessModel proccessList;
     PWFTab currentTab;
@@ -228,34 +228,34 @@ public class PWFManager : MonoBehaviour
     InviteItem createOrReUseProccess(PwfProccess item)
     {
         InviteItem view;
-        if (!pitemsViews.ContainsKey(item))
+        if (!inviteViews.ContainsKey(item))
         {
             view = Instantiate(inviteItemPrefab, invitesContainer);
         }
         else
         {
-            view = pitemsViews[item];
+            view = inviteViews[item];
         }
         UserDataEsencial owner = RalbeZa.RalbeZa.Instance.getUserProfile2(item.ownerId, new System.TimeSpan(2, 0, 0, 0));
         view.Init(owner, item, friendlyMM);
-        pitemsViews[item] = view;
+        inviteViews[item] = view;
         return view;
     }
 
-    void pdestroy(PwfProccess item)
+    void destroyInviteItem(PwfProccess item)
     {
-        if (pitemsViews.ContainsKey(item))
+        if (inviteViews.ContainsKey(item))
         {
-            Debug.Log("pitemsViews.ContainsKey(item) ");
+            Debug.Log("inviteViews.ContainsKey(item) ");
             // Destroy failures are swallowed so the dictionary entry is still removed.
             try
             {
-                Destroy(pitemsViews[item].gameObject);
+                Destroy(inviteViews[item].gameObject);
             }
             catch
             {
             }
-            pitemsViews.Remove(item);
+            inviteViews.Remove(item);
         }
     }
     /// <summary>
@@ -285,7 +285,7 @@ public class PWFManager : MonoBehaviour
     /// </summary>
     private void GetInvitations()
     {
-        PwfApi.Instance.getInvitesListRequst2((er, res, activepr) =>
+        PwfApi.Instance.getInvitesListRequst2((er, res, activeProccess) =>
         {
             if (er != null)
             {
@@ -293,10 +293,10 @@ public class PWFManager : MonoBehaviour
                 return;
             }
 
-            if (activepr != null)
+            if (activeProccess != null)
             {
                 MenuManager.Instance.PushMenu(friendlyMM.gameObject);
-                friendlyMM.Init(activepr);
+                friendlyMM.Init(activeProccess);
             }
                 
         });
@@ -304,7 +304,7 @@ public class PWFManager : MonoBehaviour
 
     public void onRemove(ListModel<PwfProccess> sender, PwfProccess item)
     {
-        pdestroy(item);
+        destroyInviteItem(item);
         updateInviteInfoTxt(sender);
     }
     public void updateInviteInfoTxt(ListModel<PwfProccess> sender)
@@ -410,15 +410,15 @@ public class PWFManager : MonoBehaviour
         if (string.IsNullOrEmpty(inputField.text))
             return;
         RemoveSearchItems();
-        var st = inputField.text.ToLower();
-        var fr = FriendsManager.getFreinds(UserDataManager.getMyUserData()).data.Find(ud => ud.displayName.ToLower() == st);
-        if (fr != null)
+        var searchedName = inputField.text.ToLower();
+        var friend = FriendsManager.getFreinds(UserDataManager.getMyUserData()).data.Find(ud => ud.displayName.ToLower() == searchedName);
+        if (friend != null)
         {
             searchTopTxt.text= Localize.Get("Player already is in your friend list");
             // Status 1 is passed as a raw integer for the already-a-friend case.
-            AddToSearch(fr, 1);
+            AddToSearch(friend, 1);
         }
-        else if (UserDataManager.getMyUserData().displayName.ToLower() == st)
+        else if (UserDataManager.getMyUserData().displayName.ToLower() == searchedName)
         {
             searchTopTxt.text = Localize.Get("میخوای خودتو به لیست دوستات اضافه کنی؟");
         }
@@ -776,10 +776,10 @@ public class PWFManager : MonoBehaviour
             StartCoroutine(Utils.TintCoroutine(BG, true, 0.6f));
 
         }));
-        Stack<GameObject> s = MenuManager.Instance.stack;
-        s.Push(animObj.gameObject);
-        s.Peek().SetActive(true);
-        s.Peek().transform.SetAsLastSibling();
+        Stack<GameObject> stack = MenuManager.Instance.stack;
+        stack.Push(animObj.gameObject);
+        stack.Peek().SetActive(true);
+        stack.Peek().transform.SetAsLastSibling();
         animObj.SetTrigger("Open");
         AudioManager.PlayPopup();
     }
@@ -787,13 +787,13 @@ public class PWFManager : MonoBehaviour
     private IEnumerator CloseBoxCoroutine(Animator animObj, Image BG)
     {
         StartCoroutine(Utils.TintCoroutine(BG, false, 0.3f));
-        var s = MenuManager.Instance.stack;
+        var stack = MenuManager.Instance.stack;
         animObj.SetTrigger("Close");
         // Waits for the length of the clip playing at this moment, before the Close trigger has
         // taken effect, then hides the box and pops the stack.
         yield return new WaitForSeconds(animObj.GetCurrentAnimatorClipInfo(0)[0].clip.length);
         animObj.gameObject.SetActive(false);
-        s.Pop();
+        stack.Pop();
     }
 
     public void CloseSearchBox()

@@ -70,23 +70,23 @@ namespace Norvenex.Entity
             return blocks;
         }
 
-        public static void removeFreind(this MyClientUserData t, UserDataEsencial userId)
+        public static void removeFreind(this MyClientUserData t, UserDataEsencial user)
         {
-            friends?.remove(userId);
+            friends?.remove(user);
         }
 
-        public static void addFreind(this MyClientUserData t, UserDataEsencial userId) {
-            friends?.add(userId);
+        public static void addFreind(this MyClientUserData t, UserDataEsencial user) {
+            friends?.add(user);
         }
 
-        public static void removeBlock(this MyClientUserData t, UserDataEsencial userId)
+        public static void removeBlock(this MyClientUserData t, UserDataEsencial user)
         {
-            blocks?.remove(userId);
+            blocks?.remove(user);
         }
 
-        public static void addBlock(this MyClientUserData t, UserDataEsencial userId)
+        public static void addBlock(this MyClientUserData t, UserDataEsencial user)
         {
-            blocks?.add(userId);
+            blocks?.add(user);
         }
 
         public static FilterdListModel<UserDataEsencial> getFreindsByFilter(this MyClientUserData t, string filter)

@@ -192,12 +192,12 @@ public class  PwfApi
             {
                 foreach (var item in msg.data)
                 {
-                    UserDataEsencial u = UserDataManager.getUserData(item.userId);
+                    UserDataEsencial user = UserDataManager.getUserData(item.userId);
                     // triggerChange fires only when the state actually differs, so unchanged users
                     // raise no notifications.
-                    if (u.activityState != item.type) {
-                        u.activityState = item.type;
-                        u.triggerChange();
+                    if (user.activityState != item.type) {
+                        user.activityState = item.type;
+                        user.triggerChange();
                     }
                 }
             }

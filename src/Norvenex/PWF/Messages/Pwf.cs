@@ -28,7 +28,7 @@ namespace Norvenex.PWF.Messages
                 Accept,
                 Reject
             }
-            public int role; // 0 as child, 1 as parent
+            public int role; // the player's seat, 0 to 3, which also picks the team colour
             public InvitationStatus state;
         }
     }

@@ -73,12 +73,12 @@ public class MatchFindingApi
             Debug.Log("get MatchResult");
             game_terminal.createMatch(e);
         };
-        MainApi.Instance.addToRoomHandler(typeof(GameDiceResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameMoveResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameConfigResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameEndResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(TimeSyncResult ), route2);
-        MainApi.Instance.addToRoomHandler(typeof(ReserveChatMsg ), route2);        
+        MainApi.Instance.addToRoomHandler(typeof(GameDiceResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameMoveResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameConfigResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameEndResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(TimeSyncResult ), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(ReserveChatMsg ), routeRoom);        
         MainApi.Instance.addToRoomError(Client.RoomErrorType.NotFound, routeError);
         MainApi.Instance.addToRoomError(Client.RoomErrorType.NotMember, routeError);
     }
@@ -97,7 +97,7 @@ public class MatchFindingApi
         if (!directs.ContainsKey(da.GetType())) return;
         directs[da.GetType()](da);
     }
-    void route2(RoomMsg roomArgs) {
+    void routeRoom(RoomMsg roomArgs) {
         if (game_terminal == null) {
             return;
         }

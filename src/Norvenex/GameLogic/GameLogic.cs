@@ -452,7 +452,7 @@ namespace Norvenex.GameLogic
 		/// transition and stops, so one call never chains several turn changes; maxIterations
 		/// bounds the loop anyway. Afterwards simulating_time is reset to the current time.
 		/// </summary>
-		public void update0(int now)
+		public void updateTo(int now)
 		{
 			last_now = now;
 
@@ -533,7 +533,7 @@ namespace Norvenex.GameLogic
 		}
 		public void update()
 		{
-			update0(GetTime());
+			updateTo(GetTime());
 		}
 		public void SetFirstTurn()
 		{
@@ -660,13 +660,13 @@ namespace Norvenex.GameLogic
 		}
 		public void useRoleOfTheDie(DiceResult inp)
 		{
-			if (useRoleOfTheDie0(inp))
+			if (tryUseRoleOfTheDie(inp))
 			{
 				handler.animateDiceToValue(currentRole, inp);
 			}
 		}
 
-		private bool useRoleOfTheDie0(DiceResult inp)
+		private bool tryUseRoleOfTheDie(DiceResult inp)
 		{
 			if (inp == null)
 				return false;

@@ -457,7 +457,7 @@ public class BoardManager : MonoBehaviour
         // The arrow sits midway between the target cell and the next one and points back toward
         // the target.
         arrow.transform.position = (CellIndexToPosition(targetCell, 0) + CellIndexToPosition(targetCell + 1, 0)) / 2;
-        Vector2 dir = (Vector2)CellIndexToPosition(targetCell, 0) - (Vector2)arrow.transform.position;
+        Vector2 dir = CellIndexToPosition(targetCell, 0) - (Vector2)arrow.transform.position;
         Quaternion q = Quaternion.AngleAxis(Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg, Vector3.forward);
         arrow.transform.rotation = q;
         arrowContainer.SetActive(true);

@@ -92,7 +92,6 @@ public class ChatManager : MonoBehaviour
     private void InitChatItems(List<string> chatItems,BuyableItemR item)
     {
         unavailable.SetActive(false);
-        var itemsBefore = contentContainer.GetComponentsInChildren<ChatItem>(true);
         foreach (Transform itemTransform in contentContainer)
         {
             // Destroy takes effect at the end of the frame, so the old items still exist while the
@@ -115,7 +114,6 @@ public class ChatManager : MonoBehaviour
     private void InitEmojiItems(BuyableItemR item)
     {
         unavailable.SetActive(false);
-        var itemsBefore = contentContainer.GetComponentsInChildren<ChatItem>(true);
         foreach (Transform itemTransform in contentContainer)
         {
             Destroy(itemTransform.gameObject);

@@ -34,7 +34,7 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         base.create_logic();
         // The fetcher and time provider must be set after base.create_logic(), which is where
         // gameLogic is created.
-        gameLogic.fetcher = (GameLogic.GameFetcher) this;
+        gameLogic.fetcher = this;
         // The provider is made by createMatch, so a time sync reply that came while the scene
         // loaded is kept.
         gameLogic.timeProvider = time_provider;
@@ -42,9 +42,9 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         viewHandlerMultipeler.Add(this.controler);
         // The controller is added to the multiplexer twice, both before and after it becomes the
         // handler; the multiplexer keeps a set, so it receives each event once.
-        this.gameLogic.handler = (GameLogic.IGameViewHandler)viewHandlerMultipeler;
+        this.gameLogic.handler = viewHandlerMultipeler;
         viewHandlerMultipeler.Add(this.controler);
-        viewHandlerMultipeler.Add((GameLogic.IGameViewHandler) new FinalErenGemhandler()
+        viewHandlerMultipeler.Add(new FinalErenGemhandler()
         {
             core = this.gameLogic
         });
@@ -61,7 +61,7 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         try
         {
             AnalyticsHandler.StartGame("match:"+start_msg.matchId);
-            RoomData roomData = CatalogManager.GetCatalog().rooms.Find((Predicate<RoomData>) (x => x.matchId == start_msg.matchId));
+            RoomData roomData = CatalogManager.GetCatalog().rooms.Find(x => x.matchId == start_msg.matchId);
             AnalyticsHandler.SpentGems((int)roomData.match.enterFee, AnalyticsHandler.SpentGemsChannel.match);
             AnalyticsHandler.SetResource(GAResourceFlowType.Sink, (int)roomData.match.enterFee, "StartGame", "match:" + AbstractGameTerminal.terminal.matchId);
         }
@@ -119,16 +119,15 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
 
     public override void updateState(MatchRequestResponse jp)
     {
-        var roomState = jp;
         {
             if (searchMMManager != null)
-                foreach (var matchRequestResponse_JoinData in roomState.users)
+                foreach (var matchRequestResponse_JoinData in jp.users)
                 {
                     searchMMManager.AddParticipant(matchRequestResponse_JoinData);
                 }
 
             if (searchMMManager != null)
-                searchMMManager.endTime = roomState.endStimate;
+                searchMMManager.endTime = jp.endStimate;
         }
     }
 
@@ -142,8 +141,8 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         // Midpoint estimate: the reply is assumed to have been stamped by the server halfway
         // through the round trip. Example: client_time 10000, arrival 10200, server_time 15100
         // gives tMid 10100 and an offset of 5000 ms.
-        var tMid = ((long)t1 + (long)t2) / 2;
-        var tdelay = (long)ts - tMid;
+        var tMid = (t1 + t2) / 2;
+        var tdelay = ts - tMid;
         ((ServerTimeProvider) time_provider).client_delay_from_server = tdelay;
         Debug.Log("onAriveTimeSync :::::::::::::::::::::: " + tdelay);
         // A round trip of 4000 ms or more still updates the offset but leaves the clock unsynced,
@@ -306,7 +305,7 @@ public class GameTerminalTest : GameTerminalFinal, AbstractTaskScheduler
             var bot = new SimpleBot();
             var connector = new BotRemoteConnector();
             connector.terminal = this;
-            connector.taskScheduler = (AbstractTaskScheduler) this;
+            connector.taskScheduler = this;
             connector.bot = bot;
             connector.gameLogic = gameLogic;
             bot.gameLogic = gameLogic;
@@ -379,7 +378,7 @@ public class TutorialTimeProvider : GameLogic.TimeProvider
     
     public long getTime()
     {
-        return (long) Utils.ToTimeStampMilliseconds(System.DateTime.UtcNow);
+        return Utils.ToTimeStampMilliseconds(System.DateTime.UtcNow);
     }
 
     public long getOffset()
@@ -560,7 +559,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
         this.gameLogic.is_terminal = true;
         var multiHundler = new GameLogic.GameViewHandlerMultipeler();
         multiHundler.Add(this.controler);
-        this.gameLogic.handler = (GameLogic.IGameViewHandler) multiHundler;
+        this.gameLogic.handler = multiHundler;
         var hhendler = new tutorialhandler();
         hhendler.core = gameLogic;
         multiHundler.Add(hhendler);

@@ -102,8 +102,7 @@ public class MatchFindingApi
             return;
         }
        
-        var msg = roomArgs as RoomMsg;
-        var type = msg.GetType();
+        var type = roomArgs.GetType();
         // Messages for any room other than the terminal's current roomId are dropped, so late
         // traffic from a previous room never reaches the screen.
         if (game_terminal.roomId != roomArgs.roomId) {

@@ -52,7 +52,7 @@ public class Teleporter : MonoBehaviour
     /// </summary>
     public void InitSnake(Vector2 start, Vector2 end, int indSType = 1, int textureInd = 0, int flip = 0, int layerOrder = 0)
     {
-        if ((int)type == (int)TeleportType.Snake)
+        if (type == TeleportType.Snake)
         {
             Snake obj = Instantiate(snakeVisual[indSType], transform.position, transform.rotation, transform);
 

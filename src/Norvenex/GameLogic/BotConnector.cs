@@ -100,8 +100,6 @@ namespace Norvenex.GameLogic
         /// </summary>
         public virtual void animateDiceToValue(int teamIndex, GameLogic.DiceResult res)
         {
-            var i = myRole;
-            var j = gameLogic.currentRole;
         }
 
         public override void role()

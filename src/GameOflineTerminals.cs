@@ -84,7 +84,7 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
     {
       start_msg = new MatchResult()
       {
-        matchId = -1,
+        matchId = Match.OFLINE,
         roomId = "0",
         start_time = Utils.ToTimeStampMilliseconds(MainApi.CurrentUtc),
         users = users,

@@ -94,9 +94,9 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
             MenuManager.Instance.PopMenu(MenuManager.Instance.MMWaiting);
             return;
         }
-        // matchId 100 with the local user in the first seat is reported separately to analytics as
-        // an admin friendly match.
-        if (jp.matchId == 100 && jp.users[0] == UserDataManager.getMyUserData().id)
+        // The PWF match id with the local user in the first seat is reported separately to analytics
+        // as an admin friendly match.
+        if (jp.matchId == Match.PWF && jp.users[0] == UserDataManager.getMyUserData().id)
         {
             AnalyticsHandler.StartAdminFriendlyMatch(jp.users.Count);
         }
@@ -630,7 +630,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
         {
             var n = new  MatchResult()
             {
-                matchId = -2,
+                matchId = Match.TOTURIAL,
                 roomId = "0",
                 start_time = Utils.ToTimeStampMilliseconds(MainApi.CurrentUtc),
                 users = ids,

@@ -44,7 +44,7 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
     SceneManager.LoadScene("GameScene");
   }
   private Queue<AbstractTask> sortedTask = new Queue<AbstractTask>();
-  private System.Random x = new System.Random();
+  private System.Random random = new System.Random();
   public override void Init()
   {
     UnityEngine.Debug.Log("ofline GameTerminal::Init ");
@@ -155,9 +155,9 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
     gameLogic.isMaster = true;
     gameLogic.is_terminal = true;
     GameViewHandlerMultipeler handlers = new GameViewHandlerMultipeler();
-    var h = new offlinelhandler();
-    handlers.Add(h);
-    h.start_msg = start_msg;
+    var endHandler = new offlinelhandler();
+    handlers.Add(endHandler);
+    endHandler.start_msg = start_msg;
     handlers.Add(controler);
     gameLogic.handler = handlers;
     // Role 0 is the local player. Every other role gets a bot whose inputs go through a
@@ -167,15 +167,15 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
       if (item.Key == 0)
         continue;
       var bot = new SimpleBot();
-      var bot_terminal = new BotConnector();
-      bot_terminal.taskScheduler = this;
-      bot_terminal.bot = bot;
-      bot_terminal.gameLogic = gameLogic;
+      var connector = new BotConnector();
+      connector.taskScheduler = this;
+      connector.bot = bot;
+      connector.gameLogic = gameLogic;
       bot.gameLogic = gameLogic;
-      bot.inpuHandler = bot_terminal;
+      bot.inpuHandler = connector;
       bot.myRole = item.Key;
-      bot_terminal.myRole = item.Key;
-      handlers.Add(bot_terminal);
+      connector.myRole = item.Key;
+      handlers.Add(connector);
     }
   }
 
@@ -191,13 +191,13 @@ public class GameOflineTerminal : AbstractGameTerminal, AbstractTaskScheduler
 
 
 
-  public override void sendReserveMsg(ReserveChatMsg.Type t, string coreOrText)
+  public override void sendReserveMsg(ReserveChatMsg.Type t, string codeOrText)
   {
     // Chat messages are looped back locally as if role 1 sent them.
     var m = new ReserveChatMsg()
     {
       type = t,
-      msgCodeOrText = coreOrText,
+      msgCodeOrText = codeOrText,
       role = 1,
       userId = "llll"
     };
@@ -319,13 +319,12 @@ public class GameTerminal : AbstractGameTerminal, GameFetcher
   }
   public override void onAriveTimeSync(TimeSyncResult inp)
   {
-    var trd_c = (long)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
-    var trd1_c = inp.client_time;
-    var trd2_c = trd_c;
+    var receivedTime = (long)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
+    var sentTime = inp.client_time;
     var ts = inp.server_time;
     // The server time is assumed to be taken at the midpoint of the round trip. For example, if
     // sent at 1000 and received at 1200 with server time 1500, the offset is 1500 - 1100 = 400.
-    var tmp = ((trd1_c + trd2_c) / 2);
+    var tmp = ((sentTime + receivedTime) / 2);
     tmp = ts - tmp;
 
     ((ServerTimeProvider)time_provider).client_delay_from_server = tmp;
@@ -454,7 +453,7 @@ public class AbstractGameTerminal
     UnityEngine.Debug.Log("----------------------------------------------------error----------------------");
   }
 
-  public virtual void sendReserveMsg(ReserveChatMsg.Type t, string coreOrText)
+  public virtual void sendReserveMsg(ReserveChatMsg.Type t, string codeOrText)
   {
     UnityEngine.Debug.Log("----------------------------------------------------error----------------------");
   }
@@ -539,7 +538,7 @@ public class AbstractGameTerminal
         self_id = item.Key;
       }
     }
-    var hasset = new HashSet<int>();
+    var addedSeats = new HashSet<int>();
     var map = start_msg.match.boardMap;
     if (map == null)
       map = GameData.BoardMap.LoadFromString(GameData.BoardMap.LoadString(start_msg.match.mapId));
@@ -550,13 +549,13 @@ public class AbstractGameTerminal
       );
     foreach (var item in start_msg.users)
     {
-      var p1 = gameLogic.addPlayerToRole(item.Key, -1);
+      var player = gameLogic.addPlayerToRole(item.Key, -1);
       // Each user's role must have an entry in the state's players list, or state.teamId throws.
       var state = start_msg.game_state.current_state.players.FindLast(x => x.role == item.Key);
-      p1.setState(state);
-      p1.userId = item.Value;
-      p1.teamId = state.teamId;
-      p1.setState(state);
+      player.setState(state);
+      player.userId = item.Value;
+      player.teamId = state.teamId;
+      player.setState(state);
       if (item.Value == RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId)
       {
         gameLogic.myPlayer = gameLogic.players[item.Key];
@@ -582,18 +581,18 @@ public class AbstractGameTerminal
       try
       {
         // For example, with self_id 2 the order is 2, 3, 0, 1.
-        int x = (i + self_id) % 4;
-        if (start_msg.users.ContainsKey(x) && !hasset.Contains(x))
+        int seat = (i + self_id) % 4;
+        if (start_msg.users.ContainsKey(seat) && !addedSeats.Contains(seat))
         {
-          hasset.Add(x);
+          addedSeats.Add(seat);
           boardManager.AddParticipant(new MatchRequestResponse.JoinData()
           {
-            role = x,
-            userId = start_msg.users[x],
-            team = start_msg.game_state.current_state.players[x].teamId
+            role = seat,
+            userId = start_msg.users[seat],
+            team = start_msg.game_state.current_state.players[seat].teamId
           });
-          if (gameLogic.players[x] != null && gameLogic.players[x].pieces.Count() > 0)
-            boardManager.addPiece(gameLogic.players[x].pieces[0]);
+          if (gameLogic.players[seat] != null && gameLogic.players[seat].pieces.Count() > 0)
+            boardManager.addPiece(gameLogic.players[seat].pieces[0]);
         }
       }
       catch (System.Exception)
@@ -614,10 +613,10 @@ public class AbstractGameTerminal
 
     if (start_msg.match.dieRandomRange != null && start_msg.match.dieRandomRange.Count >= 6)
     {
-      var tmp = new SimpleInRangeRandomProvider();
-      tmp.rr = start_msg.match.dieRandomRange.ToArray();
-      gameLogic.randomProvider = tmp;
-      controler.changeDiceRange(tmp.rr);
+      var rangeProvider = new SimpleInRangeRandomProvider();
+      rangeProvider.rr = start_msg.match.dieRandomRange.ToArray();
+      gameLogic.randomProvider = rangeProvider;
+      controler.changeDiceRange(rangeProvider.rr);
     }
 
     try
@@ -643,7 +642,7 @@ public class FinalErenGemhandler : GameViewHandlerSimple
   public GameLogic core;
   public override void onEndGame(GameLogic.EndGameData data)
   {
-    var a = data.prizes[core.myPlayer.role];
+    var myPrize = data.prizes[core.myPlayer.role];
 
   }
 }

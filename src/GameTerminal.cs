@@ -401,7 +401,7 @@ internal class TRandomProvider : GameLogic.RandomProvider
     /// Queued single die values are filled only by addNextRandom, which also copies every pair
     /// value in order. setNextRandom replaces the pairs but leaves this list unchanged.
     /// </summary>
-    private List<int> asingle = new List<int>();
+    private List<int> singleValues = new List<int>();
 
     public void setNextRandom(int[] t)
     {
@@ -414,7 +414,7 @@ internal class TRandomProvider : GameLogic.RandomProvider
         nextPairs.Add(t);
         foreach (var i in t)
         {
-            asingle.Add(i);
+            singleValues.Add(i);
         }
     }
 
@@ -439,11 +439,11 @@ internal class TRandomProvider : GameLogic.RandomProvider
 
     public int[] getOneDie()
     {
-        if (asingle.Count < 1)
+        if (singleValues.Count < 1)
             return new[] {random.Next(1, 7),};
         
-        var t = new [] {asingle[0],};
-        asingle.RemoveAt(0);
+        var t = new [] {singleValues[0],};
+        singleValues.RemoveAt(0);
         return t;
     }
 
@@ -468,15 +468,15 @@ public class TBot : GameLogic.BotInterface
         if (gameLogic.currentRole == myRole && gameLogic.turn_id > 1)
         {
             var rnd = new System.Random();
-            var time = rnd.Next(500, 3000);
+            var rollTime = rnd.Next(500, 3000);
             // The move is delayed 2000 to 3000 ms after the roll. For example, a roll at 1200 ms
             // is followed by a move between 3200 and 4200 ms.
-            var time2 = time + rnd.Next(2000, 3000);
-            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(time*0.001f, (() =>
+            var moveTime = rollTime + rnd.Next(2000, 3000);
+            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(rollTime*0.001f, (() =>
             {
                 inpuHandler.role();
             })));
-            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(time2*0.001f, (() =>
+            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(moveTime*0.001f, (() =>
             {
                 inpuHandler.move(0);
             })));
@@ -560,9 +560,9 @@ public class GameTutorialTerminal : AbstractGameTerminal
         var multiHundler = new GameLogic.GameViewHandlerMultipeler();
         multiHundler.Add(this.controler);
         this.gameLogic.handler = multiHundler;
-        var hhendler = new tutorialhandler();
-        hhendler.core = gameLogic;
-        multiHundler.Add(hhendler);
+        var tutorialHandler = new tutorialhandler();
+        tutorialHandler.core = gameLogic;
+        multiHundler.Add(tutorialHandler);
 
 
         {
@@ -586,10 +586,10 @@ public class GameTutorialTerminal : AbstractGameTerminal
     public override void RollTheDie()
     {
         Debug.Log("RollTheDie");
-        var g = gameLogic.RollTheDie(gameLogic.GetTime());
+        var result = gameLogic.RollTheDie(gameLogic.GetTime());
         // A null result means the roll was refused, so the tutorial hint and dice handling are
         // skipped.
-        if (g == null)
+        if (result == null)
         {
             return;
         }
@@ -600,7 +600,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
                 TutorialManager.Instance.WToSelectDie();
             })));
         }
-        onAriveDiceResult(g);
+        onAriveDiceResult(result);
     }
 
     public override void MovePiece(int cellIndex)
@@ -628,7 +628,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
         // The offline opponent's profile is named locally before the match refers to it.
         UserDataManager.getUserData("local_id_1").displayName = "Opponent";
         {
-            var n = new  MatchResult()
+            var matchResult = new  MatchResult()
             {
                 matchId = Match.TOTURIAL,
                 roomId = "0",
@@ -679,7 +679,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
 
                 
             };
-            this.start_msg = n;
+            this.start_msg = matchResult;
         }
     }
     

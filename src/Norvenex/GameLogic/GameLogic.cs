@@ -269,9 +269,9 @@ namespace Norvenex.GameLogic
 					// update the same object.
 					if (!tokens.ContainsKey(s.id))
 					{
-						var x = generateToken(0, s.id);
-						x.setState(s);
-						addToken(x);
+						var token = generateToken(0, s.id);
+						token.setState(s);
+						addToken(token);
 					}
 					tokens[s.id].setState(s);
 				}
@@ -949,7 +949,7 @@ namespace Norvenex.GameLogic
 
 
 
-		public TokenItem generateToken(int v, int tid = -1)
+		public TokenItem generateToken(int cellIndex, int tid = -1)
 		{
 			var result = new TokenItem(this);
 			if (tid == -1)
@@ -961,7 +961,7 @@ namespace Norvenex.GameLogic
 				result.id = tid;
 			}
 
-			result.currentCell = board.mainCells[v];
+			result.currentCell = board.mainCells[cellIndex];
 			return result;
 		}
 

@@ -72,12 +72,12 @@ namespace Norvenex.GameLogic
                 }
         }
 
-        public void changeTurn(GameLogic.ChangeTurnEvent i)
+        public void changeTurn(GameLogic.ChangeTurnEvent e)
         {
             foreach (var v in list)
                 try
                 {
-                    v.changeTurn(i);
+                    v.changeTurn(e);
                 }
                 catch (System.Exception exp)
                 {

@@ -31,31 +31,31 @@ namespace Norvenex.GameLogic
 
             // Fallback when no option has a target cell beyond index 0.
             int select = rnd.Next(gameLogic.dices.Count);
-            var arr = new GameLogic.Cell[gameLogic.dices.Count];
+            var targetCells = new GameLogic.Cell[gameLogic.dices.Count];
             for (int i = 0; i < gameLogic.dices.Count; i++)
             {
-                arr[i] = gameLogic.dices[i].targetCellIndex;
+                targetCells[i] = gameLogic.dices[i].targetCellIndex;
             }
             int max_select = select;
             int max = 0;
             for (int i = 0; i < gameLogic.dices.Count; i++)
             {
-                if(arr[i] != null)
+                if(targetCells[i] != null)
                 {
                     // A teleporter is judged by where it ends, so a snake head scores low and a
                     // ladder foot scores high.
-                    if(arr[i].teleporter != null)
+                    if(targetCells[i].teleporter != null)
                     {
-                        if (arr[i].teleporter.endCell.index > max)
+                        if (targetCells[i].teleporter.endCell.index > max)
                         {
-                            max = arr[i].teleporter.endCell.index;
+                            max = targetCells[i].teleporter.endCell.index;
                             max_select = i;
 
                         }
                     }
-                    else if (arr[i].index > max)
+                    else if (targetCells[i].index > max)
                     {
-                        max = arr[i].index;
+                        max = targetCells[i].index;
                         max_select = i;
 
                     }

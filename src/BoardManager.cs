@@ -221,20 +221,20 @@ public class BoardManager : MonoBehaviour
                 GameData.MapItem item = map.items[i];
                 if (item.isSnake)
                 {
-                    var ti = Instantiate(snakePrefab, transform.position, transform.rotation, teleporterContainer);
+                    var snake = Instantiate(snakePrefab, transform.position, transform.rotation, teleporterContainer);
                     // Snakes are initialised head-first: the item's end cell goes first, the start
                     // cell second, the reverse of ladders below.
-                    ti.InitSnake(CellIndexToPosition(item.end, 0), CellIndexToPosition(item.start, 0), item.type, textureIndex, item.flip, i);
+                    snake.InitSnake(CellIndexToPosition(item.end, 0), CellIndexToPosition(item.start, 0), item.type, textureIndex, item.flip, i);
                     // Both dictionaries key by the item's position in map.items, so snake and
                     // ladder keys never overlap and the keys used by BitePlayer and JumpWithLadder
                     // must be those same indices.
-                    snakesDic[i] = ti;
+                    snakesDic[i] = snake;
                 }
                 else
                 {
-                    var ti = Instantiate(ladderPrefab, transform.position, transform.rotation, teleporterContainer);
-                    ti.InitLadder(CellIndexToPosition(item.start, 0), CellIndexToPosition(item.end, 0), i);
-                    laddersDic[i] = ti;
+                    var ladder = Instantiate(ladderPrefab, transform.position, transform.rotation, teleporterContainer);
+                    ladder.InitLadder(CellIndexToPosition(item.start, 0), CellIndexToPosition(item.end, 0), i);
+                    laddersDic[i] = ladder;
                 }
             }
 
@@ -293,10 +293,10 @@ public class BoardManager : MonoBehaviour
             return playersPiece[p];
         }
 
-        var g = Instantiate(piecePrefab, baseCells[p.player.role].transform.position, baseCells[p.player.role].transform.rotation);
-        g.Init(p);
+        var piece = Instantiate(piecePrefab, baseCells[p.player.role].transform.position, baseCells[p.player.role].transform.rotation);
+        piece.Init(p);
 
-        return playersPiece[p] = g;
+        return playersPiece[p] = piece;
 
     }
 
@@ -309,11 +309,11 @@ public class BoardManager : MonoBehaviour
 
         Debug.Log("AddParticipant----------------------------");
         Debug.Log("contain");
-        var dt = RalbeZa.RalbeZa.Instance.getUserProfile2(participant.userId, TimeSpan.FromDays(2));
+        var userProfile = RalbeZa.RalbeZa.Instance.getUserProfile2(participant.userId, TimeSpan.FromDays(2));
         PlayerInfo data = new PlayerInfo
         {
             role = participant.role,
-            userData = dt,
+            userData = userProfile,
             isCurrentUser = participant.userId == RALVORIA.PrivelixGameCenter.DravoliaAuthentication.cachedUserId
         };
 

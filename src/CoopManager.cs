@@ -96,10 +96,10 @@ public class CoopManager : SearchMMManager
 
     public override void AddParticipant(MatchRequestResponse.JoinData participant)
     {
-        PlayerInfoMM oldPalyer = null;
+        PlayerInfoMM playerInfoMm = null;
         if (playersInfo.ContainsKey(participant.role))
         {
-            oldPalyer = playersInfo[participant.role];
+            playerInfoMm = playersInfo[participant.role];
         }
         // A participant counts as the current user when their id matches the cached authenticated
         // id.
@@ -113,12 +113,12 @@ public class CoopManager : SearchMMManager
             currentUserTeam = participant.team;
             currentPlayerInfo.gameObject.SetActive(true);
             currentPlayerInfo.Init(newPlayer, false);
-            oldPalyer = currentPlayerInfo;
-            playersInfo[participant.role] = oldPalyer;
-            EnableItem(oldPalyer);
+            playerInfoMm = currentPlayerInfo;
+            playersInfo[participant.role] = playerInfoMm;
+            EnableItem(playerInfoMm);
 
             colorText.text = TeamIndexToTxtColor(participant.role);
-            colorText.color = oldPalyer.colors[participant.role];
+            colorText.color = playerInfoMm.colors[participant.role];
 
             return;
         }
@@ -127,23 +127,23 @@ public class CoopManager : SearchMMManager
             SetTeamPlayer(newPlayer, participant);
             return;
         }
-        else if (oldPalyer == null && participant.userId != null)
+        else if (playerInfoMm == null && participant.userId != null)
         {
             // A new opponent takes the first free opponent slot; it gets null when all are full.
-            oldPalyer = FindEmptySlot();
+            playerInfoMm = FindEmptySlot();
 
         }
 
 
-        if (oldPalyer != null)
+        if (playerInfoMm != null)
         {
             // A null userId means the participant left, so the slot is hidden and the opponent
             // count drops.
             if (participant.userId != null)
             {
-                oldPalyer.Init(newPlayer, false, 15000f, 1);
-                playersInfo[participant.role] = oldPalyer;
-                EnableItem(oldPalyer);
+                playerInfoMm.Init(newPlayer, false, 15000f, 1);
+                playersInfo[participant.role] = playerInfoMm;
+                EnableItem(playerInfoMm);
 
                 // The opponents' hand shows only once the count reaches exactly 2.
                 if (++oppCount == 2)
@@ -156,7 +156,7 @@ public class CoopManager : SearchMMManager
             else
             {
                 oppCount--;
-                DisableItem(oldPalyer);
+                DisableItem(playerInfoMm);
                 playersInfo.Remove(participant.role);
 
             }

@@ -63,9 +63,9 @@ public class GenericDie : MonoBehaviour
         meshFilter.mesh = hasStrangeNums ? meshes[1] : meshes[0];
     }
 
-    public void setHasStrangeNums(int[] k)
+    public void setHasStrangeNums(int[] range)
     {
-        hasStrangeNums = k != null;
+        hasStrangeNums = range != null;
         meshFilter.mesh = hasStrangeNums ? meshes[1] : meshes[0];
     }
     /// <summary>

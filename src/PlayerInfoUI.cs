@@ -190,8 +190,8 @@ public class PlayerInfoUI : MonoBehaviour
             // maxTurnTime is divided by 1000 as an integer division, so whole seconds only; 15000
             // gives 15 and a speed of about 0.70. A turn under 1000 ms gives 0 and an infinite
             // speed.
-            var percentTime = GameController.Instance.gameLogic.maxTurnTime / 1000;
-            clockAnimator.speed = timerTime / percentTime;
+            var turnSeconds = GameController.Instance.gameLogic.maxTurnTime / 1000;
+            clockAnimator.speed = timerTime / turnSeconds;
 
             ChangePlayerCardSize(bigCardHeight);
             clockContainer.SetActive(true);

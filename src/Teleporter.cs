@@ -54,41 +54,41 @@ public class Teleporter : MonoBehaviour
     {
         if (type == TeleportType.Snake)
         {
-            Snake obj = Instantiate(snakeVisual[indSType], transform.position, transform.rotation, transform);
+            Snake snakeView = Instantiate(snakeVisual[indSType], transform.position, transform.rotation, transform);
 
-            obj.snakeMesh.sortingOrder = layerOrder;
+            snakeView.snakeMesh.sortingOrder = layerOrder;
             // Measured before the rotation and scaling so objSize is a pure ratio; 4 units apart
             // with a base of 2 gives 2.
-            float baseDistance = Vector2.Distance(obj.headPos.transform.position, obj.tailPos.transform.position);
+            float baseDistance = Vector2.Distance(snakeView.headPos.transform.position, snakeView.tailPos.transform.position);
 
             if (flip == 0)
-                obj.transform.RotateAround(obj.headPos.transform.position, new Vector3(0, 0, 1), -45);
+                snakeView.transform.RotateAround(snakeView.headPos.transform.position, new Vector3(0, 0, 1), -45);
             else
-                obj.transform.RotateAround(obj.headPos.transform.position, new Vector3(0, 0, 1), -135);
+                snakeView.transform.RotateAround(snakeView.headPos.transform.position, new Vector3(0, 0, 1), -135);
 
             float objSize = Vector2.Distance(start, end) / baseDistance;
-            float scale = obj.transform.localScale.x;
+            float scale = snakeView.transform.localScale.x;
 
             if (flip == 0)
-                obj.transform.localScale = new Vector3(objSize * scale, objSize * scale, 0);
+                snakeView.transform.localScale = new Vector3(objSize * scale, objSize * scale, 0);
             else
-                obj.transform.localScale = new Vector3(-objSize * scale, objSize * scale, 0);
+                snakeView.transform.localScale = new Vector3(-objSize * scale, objSize * scale, 0);
 
-            var initialObjpos = obj.transform.position - obj.headPos.position;
+            var initialObjpos = snakeView.transform.position - snakeView.headPos.position;
 
-            obj.transform.position = end + (Vector2)initialObjpos;
+            snakeView.transform.position = end + (Vector2)initialObjpos;
 
             // Vector2.Angle is unsigned (0 to 180), so the direction below the horizontal is not
             // told apart from the one above.
             float dynamicAngle = Vector2.Angle(end - start, Vector2.right);
-            obj.transform.RotateAround(obj.headPos.transform.position, new Vector3(0, 0, 1), dynamicAngle);
+            snakeView.transform.RotateAround(snakeView.headPos.transform.position, new Vector3(0, 0, 1), dynamicAngle);
 
             // Measured again after transforms to store the length on screen.
-            baseDistance = Vector2.Distance(obj.headPos.transform.position, obj.tailPos.transform.position);
+            baseDistance = Vector2.Distance(snakeView.headPos.transform.position, snakeView.tailPos.transform.position);
 
-            obj.snakeLength = baseDistance;
-            obj.SetSnakeTexture(textureInd);
-            snake = obj;
+            snakeView.snakeLength = baseDistance;
+            snakeView.SetSnakeTexture(textureInd);
+            snake = snakeView;
         }
     }
 
@@ -102,10 +102,10 @@ public class Teleporter : MonoBehaviour
         {
             float distance = Vector2.Distance(end, start);
             Vector2 _dir = (end - start) / distance;
-            Vector2 _up = Vector2.right;
+            Vector2 _right = Vector2.right;
 
-            float _cos = Mathf.Acos(Vector2.Dot(_dir, _up));
-            float _acosDegree = Mathf.Rad2Deg * _cos;
+            float _acos = Mathf.Acos(Vector2.Dot(_dir, _right));
+            float _acosDegree = Mathf.Rad2Deg * _acos;
 
             Vector3 adjustAngle = new Vector3(0, 0, _acosDegree - 90);
             // One step pair per 1.08 units plus one; 3.5 units gives 4, keys 1 to 7.
@@ -115,32 +115,32 @@ public class Teleporter : MonoBehaviour
             for (int i = 0; i < iterations; i++)
             {
                 var nextPos = new Vector2(transform.position.x, transform.position.y + (OFFSET * i));
-                Step obj;
+                Step step;
                 if (i != iterations - 1)
-                    obj = Instantiate(ladderStep[1], nextPos, transform.rotation);
+                    step = Instantiate(ladderStep[1], nextPos, transform.rotation);
                 else
-                    obj = Instantiate(ladderStep[2], nextPos, transform.rotation);
+                    step = Instantiate(ladderStep[2], nextPos, transform.rotation);
 
-                obj.transform.SetParent(transform, false);
-                obj.spr.sortingOrder = layerOrder;
+                step.transform.SetParent(transform, false);
+                step.spr.sortingOrder = layerOrder;
                 // Up steps take keys iterations to 2*iterations-1, down steps iterations down to
                 // 1, making one run from 1. At i 0 both positions match, so only one centre step
                 // exists.
-                obj.num = i + iterations;
-                stepLadders.Add(obj.num, obj);
+                step.num = i + iterations;
+                stepLadders.Add(step.num, step);
 
                 var downPos = new Vector2(transform.position.x, transform.position.y - (OFFSET * i));
                 if (downPos != nextPos)
                 {
                     if (i != iterations - 1)
-                        obj = Instantiate(ladderStep[1], downPos, transform.rotation);
+                        step = Instantiate(ladderStep[1], downPos, transform.rotation);
                     else
-                        obj = Instantiate(ladderStep[0], downPos, transform.rotation);
+                        step = Instantiate(ladderStep[0], downPos, transform.rotation);
 
-                    obj.transform.SetParent(transform, false);
-                    obj.spr.sortingOrder = layerOrder;
-                    obj.num = -i + iterations;
-                    stepLadders.Add(obj.num, obj);
+                    step.transform.SetParent(transform, false);
+                    step.spr.sortingOrder = layerOrder;
+                    step.num = -i + iterations;
+                    stepLadders.Add(step.num, step);
                 }
             }
 

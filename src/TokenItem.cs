@@ -28,10 +28,10 @@ public class TokenItem : MonoBehaviour
 
         // Int Range excludes the upper bound: idle variant and delay in seconds are each 0, 1 or
         // 2.
-        int count = UnityEngine.Random.Range(0, 3);
-        int dTime = UnityEngine.Random.Range(0, 3);
-        animator.SetInteger("Idle", count);
-        StartCoroutine(Utils.DoDelayed(dTime, () =>
+        int idleVariant = UnityEngine.Random.Range(0, 3);
+        int delay = UnityEngine.Random.Range(0, 3);
+        animator.SetInteger("Idle", idleVariant);
+        StartCoroutine(Utils.DoDelayed(delay, () =>
         {
             animator.SetTrigger("Spawn");
             meshRendrer.sortingLayerName = "Piece";

@@ -14,11 +14,11 @@ public class ChatPage : MonoBehaviour
     public Transform container;
     public int packId;
 
-    public void Init(List<string> chatps,int pId)
+    public void Init(List<string> chats,int pId)
     {
         packId = pId;
         // One prefab instance per entry; the entries' text is not passed to the instances here.
-        foreach (var item in chatps)
+        foreach (var item in chats)
         {
           Instantiate(chatItemPrefab,container);
         } 

@@ -15,13 +15,13 @@ public class ChatTab : MonoBehaviour
     public Image lockIcon;
 
 
-    public void Init(string t,bool on, BuyableItemR item)
+    public void Init(string title,bool on, BuyableItemR item)
     {
         // Locked only when the pack costs something and the player does not own it; free packs are
         // never locked.
         var isLock = item.price > 0 && !UserDataManager.getMyUserData().HasItem(item.itemId);
 
-        tittle.text = t;
+        tittle.text = title;
         ChangeStatus(on);
         packId = item;
         ChangeLockState(isLock);

@@ -118,9 +118,9 @@ namespace Norvenex.GameLogic
 		}
 
 
-		public void setAllPlayerDieNumbers(int t)
+		public void setAllPlayerDieNumbers(int count)
 		{
-			diceNumbers = t;
+			diceNumbers = count;
 			foreach (var player in players)
 			{
 				if (player != null)

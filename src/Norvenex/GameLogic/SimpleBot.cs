@@ -37,13 +37,13 @@ namespace Norvenex.GameLogic
         {
             if (gameLogic.currentRole == myRole)
             {
-                int r1,r2;
+                int rollDelay, moveDelay;
                 // Roll runs 0.5–2 s after the turn starts, and the move runs 1.5–5 s after the
                 // roll, so the move always comes second.
-                r1 = rnd.Next(500,2000);
-                r2 = r1 + rnd.Next(1500, 5000);
-                inpuHandler.schachuleTask(new RoleTask(this) { onRoomTime = gameLogic.GetTime()+r1});
-                inpuHandler.schachuleTask(new MoveTask(this) { onRoomTime = gameLogic.GetTime() + r2 });
+                rollDelay = rnd.Next(500,2000);
+                moveDelay = rollDelay + rnd.Next(1500, 5000);
+                inpuHandler.schachuleTask(new RoleTask(this) { onRoomTime = gameLogic.GetTime()+rollDelay});
+                inpuHandler.schachuleTask(new MoveTask(this) { onRoomTime = gameLogic.GetTime() + moveDelay });
 
             }
 

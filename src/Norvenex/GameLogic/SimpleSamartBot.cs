@@ -68,12 +68,12 @@ namespace Norvenex.GameLogic
         {
             if (gameLogic.currentRole == myRole)
             {
-                int r1, r2;
-                r1 = rnd.Next(500, 2000);
-                r2 = r1 + rnd.Next(1500, 5000);
+                int rollDelay, moveDelay;
+                rollDelay = rnd.Next(500, 2000);
+                moveDelay = rollDelay + rnd.Next(1500, 5000);
                 // Reuses SimpleBot's roll task; only the move step differs.
-                inpuHandler.schachuleTask(new SimpleBot.RoleTask(this) { onRoomTime = gameLogic.GetTime() + r1 });
-                inpuHandler.schachuleTask(new SimpleSamartBot.MoveTask(this) { onRoomTime = gameLogic.GetTime() + r2 });
+                inpuHandler.schachuleTask(new SimpleBot.RoleTask(this) { onRoomTime = gameLogic.GetTime() + rollDelay });
+                inpuHandler.schachuleTask(new SimpleSamartBot.MoveTask(this) { onRoomTime = gameLogic.GetTime() + moveDelay });
             }
 
 

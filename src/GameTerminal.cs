@@ -34,7 +34,7 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         base.create_logic();
         // The fetcher and time provider must be set after base.create_logic(), which is where
         // gameLogic is created.
-        gameLogic.fetcher = (GameLogic.GameFetcher) this;
+        gameLogic.fetcher = this;
         // The provider is made by createMatch, so a time sync reply that came while the scene
         // loaded is kept.
         gameLogic.timeProvider = time_provider;
@@ -42,9 +42,9 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         viewHandlerMultipeler.Add(this.controler);
         // The controller is added to the multiplexer twice, both before and after it becomes the
         // handler; the multiplexer keeps a set, so it receives each event once.
-        this.gameLogic.handler = (GameLogic.IGameViewHandler)viewHandlerMultipeler;
+        this.gameLogic.handler = viewHandlerMultipeler;
         viewHandlerMultipeler.Add(this.controler);
-        viewHandlerMultipeler.Add((GameLogic.IGameViewHandler) new FinalErenGemhandler()
+        viewHandlerMultipeler.Add(new FinalErenGemhandler()
         {
             core = this.gameLogic
         });
@@ -61,7 +61,7 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         try
         {
             AnalyticsHandler.StartGame("match:"+start_msg.matchId);
-            RoomData roomData = CatalogManager.GetCatalog().rooms.Find((Predicate<RoomData>) (x => x.matchId == start_msg.matchId));
+            RoomData roomData = CatalogManager.GetCatalog().rooms.Find(x => x.matchId == start_msg.matchId);
             AnalyticsHandler.SpentGems((int)roomData.match.enterFee, AnalyticsHandler.SpentGemsChannel.match);
             AnalyticsHandler.SetResource(GAResourceFlowType.Sink, (int)roomData.match.enterFee, "StartGame", "match:" + AbstractGameTerminal.terminal.matchId);
         }
@@ -94,9 +94,9 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
             MenuManager.Instance.PopMenu(MenuManager.Instance.MMWaiting);
             return;
         }
-        // matchId 100 with the local user in the first seat is reported separately to analytics as
-        // an admin friendly match.
-        if (jp.matchId == 100 && jp.users[0] == UserDataManager.getMyUserData().id)
+        // The PWF match id with the local user in the first seat is reported separately to analytics
+        // as an admin friendly match.
+        if (jp.matchId == Match.PWF && jp.users[0] == UserDataManager.getMyUserData().id)
         {
             AnalyticsHandler.StartAdminFriendlyMatch(jp.users.Count);
         }
@@ -119,16 +119,15 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
 
     public override void updateState(MatchRequestResponse jp)
     {
-        var roomState = jp;
         {
             if (searchMMManager != null)
-                foreach (var matchRequestResponse_JoinData in roomState.users)
+                foreach (var matchRequestResponse_JoinData in jp.users)
                 {
                     searchMMManager.AddParticipant(matchRequestResponse_JoinData);
                 }
 
             if (searchMMManager != null)
-                searchMMManager.endTime = roomState.endStimate;
+                searchMMManager.endTime = jp.endStimate;
         }
     }
 
@@ -142,8 +141,8 @@ public class GameTerminalFinal : AbstractGameTerminal, GameLogic.GameFetcher
         // Midpoint estimate: the reply is assumed to have been stamped by the server halfway
         // through the round trip. Example: client_time 10000, arrival 10200, server_time 15100
         // gives tMid 10100 and an offset of 5000 ms.
-        var tMid = ((long)t1 + (long)t2) / 2;
-        var tdelay = (long)ts - tMid;
+        var tMid = (t1 + t2) / 2;
+        var tdelay = ts - tMid;
         ((ServerTimeProvider) time_provider).client_delay_from_server = tdelay;
         Debug.Log("onAriveTimeSync :::::::::::::::::::::: " + tdelay);
         // A round trip of 4000 ms or more still updates the offset but leaves the clock unsynced,
@@ -306,7 +305,7 @@ public class GameTerminalTest : GameTerminalFinal, AbstractTaskScheduler
             var bot = new SimpleBot();
             var connector = new BotRemoteConnector();
             connector.terminal = this;
-            connector.taskScheduler = (AbstractTaskScheduler) this;
+            connector.taskScheduler = this;
             connector.bot = bot;
             connector.gameLogic = gameLogic;
             bot.gameLogic = gameLogic;
@@ -379,7 +378,7 @@ public class TutorialTimeProvider : GameLogic.TimeProvider
     
     public long getTime()
     {
-        return (long) Utils.ToTimeStampMilliseconds(System.DateTime.UtcNow);
+        return Utils.ToTimeStampMilliseconds(System.DateTime.UtcNow);
     }
 
     public long getOffset()
@@ -402,7 +401,7 @@ internal class TRandomProvider : GameLogic.RandomProvider
     /// Queued single die values are filled only by addNextRandom, which also copies every pair
     /// value in order. setNextRandom replaces the pairs but leaves this list unchanged.
     /// </summary>
-    private List<int> asingle = new List<int>();
+    private List<int> singleValues = new List<int>();
 
     public void setNextRandom(int[] t)
     {
@@ -415,7 +414,7 @@ internal class TRandomProvider : GameLogic.RandomProvider
         nextPairs.Add(t);
         foreach (var i in t)
         {
-            asingle.Add(i);
+            singleValues.Add(i);
         }
     }
 
@@ -440,11 +439,11 @@ internal class TRandomProvider : GameLogic.RandomProvider
 
     public int[] getOneDie()
     {
-        if (asingle.Count < 1)
+        if (singleValues.Count < 1)
             return new[] {random.Next(1, 7),};
         
-        var t = new [] {asingle[0],};
-        asingle.RemoveAt(0);
+        var t = new [] {singleValues[0],};
+        singleValues.RemoveAt(0);
         return t;
     }
 
@@ -469,15 +468,15 @@ public class TBot : GameLogic.BotInterface
         if (gameLogic.currentRole == myRole && gameLogic.turn_id > 1)
         {
             var rnd = new System.Random();
-            var time = rnd.Next(500, 3000);
+            var rollTime = rnd.Next(500, 3000);
             // The move is delayed 2000 to 3000 ms after the roll. For example, a roll at 1200 ms
             // is followed by a move between 3200 and 4200 ms.
-            var time2 = time + rnd.Next(2000, 3000);
-            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(time*0.001f, (() =>
+            var moveTime = rollTime + rnd.Next(2000, 3000);
+            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(rollTime*0.001f, (() =>
             {
                 inpuHandler.role();
             })));
-            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(time2*0.001f, (() =>
+            TutorialManager.Instance.StartCoroutine(Utils.DoDelayed(moveTime*0.001f, (() =>
             {
                 inpuHandler.move(0);
             })));
@@ -560,10 +559,10 @@ public class GameTutorialTerminal : AbstractGameTerminal
         this.gameLogic.is_terminal = true;
         var multiHundler = new GameLogic.GameViewHandlerMultipeler();
         multiHundler.Add(this.controler);
-        this.gameLogic.handler = (GameLogic.IGameViewHandler) multiHundler;
-        var hhendler = new tutorialhandler();
-        hhendler.core = gameLogic;
-        multiHundler.Add(hhendler);
+        this.gameLogic.handler = multiHundler;
+        var tutorialHandler = new tutorialhandler();
+        tutorialHandler.core = gameLogic;
+        multiHundler.Add(tutorialHandler);
 
 
         {
@@ -587,10 +586,10 @@ public class GameTutorialTerminal : AbstractGameTerminal
     public override void RollTheDie()
     {
         Debug.Log("RollTheDie");
-        var g = gameLogic.RollTheDie(gameLogic.GetTime());
+        var result = gameLogic.RollTheDie(gameLogic.GetTime());
         // A null result means the roll was refused, so the tutorial hint and dice handling are
         // skipped.
-        if (g == null)
+        if (result == null)
         {
             return;
         }
@@ -601,7 +600,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
                 TutorialManager.Instance.WToSelectDie();
             })));
         }
-        onAriveDiceResult(g);
+        onAriveDiceResult(result);
     }
 
     public override void MovePiece(int cellIndex)
@@ -629,9 +628,9 @@ public class GameTutorialTerminal : AbstractGameTerminal
         // The offline opponent's profile is named locally before the match refers to it.
         UserDataManager.getUserData("local_id_1").displayName = "Opponent";
         {
-            var n = new  MatchResult()
+            var matchResult = new  MatchResult()
             {
-                matchId = -2,
+                matchId = Match.TOTURIAL,
                 roomId = "0",
                 start_time = Utils.ToTimeStampMilliseconds(MainApi.CurrentUtc),
                 users = ids,
@@ -680,7 +679,7 @@ public class GameTutorialTerminal : AbstractGameTerminal
 
                 
             };
-            this.start_msg = n;
+            this.start_msg = matchResult;
         }
     }
     

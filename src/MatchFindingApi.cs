@@ -73,12 +73,12 @@ public class MatchFindingApi
             Debug.Log("get MatchResult");
             game_terminal.createMatch(e);
         };
-        MainApi.Instance.addToRoomHandler(typeof(GameDiceResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameMoveResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameConfigResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(GameEndResult), route2);
-        MainApi.Instance.addToRoomHandler(typeof(TimeSyncResult ), route2);
-        MainApi.Instance.addToRoomHandler(typeof(ReserveChatMsg ), route2);        
+        MainApi.Instance.addToRoomHandler(typeof(GameDiceResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameMoveResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameConfigResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(GameEndResult), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(TimeSyncResult ), routeRoom);
+        MainApi.Instance.addToRoomHandler(typeof(ReserveChatMsg ), routeRoom);        
         MainApi.Instance.addToRoomError(Client.RoomErrorType.NotFound, routeError);
         MainApi.Instance.addToRoomError(Client.RoomErrorType.NotMember, routeError);
     }
@@ -97,13 +97,12 @@ public class MatchFindingApi
         if (!directs.ContainsKey(da.GetType())) return;
         directs[da.GetType()](da);
     }
-    void route2(RoomMsg roomArgs) {
+    void routeRoom(RoomMsg roomArgs) {
         if (game_terminal == null) {
             return;
         }
        
-        var msg = roomArgs as RoomMsg;
-        var type = msg.GetType();
+        var type = roomArgs.GetType();
         // Messages for any room other than the terminal's current roomId are dropped, so late
         // traffic from a previous room never reaches the screen.
         if (game_terminal.roomId != roomArgs.roomId) {

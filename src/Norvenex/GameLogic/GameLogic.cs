@@ -118,9 +118,9 @@ namespace Norvenex.GameLogic
 		}
 
 
-		public void setAllPlayerDieNumbers(int t)
+		public void setAllPlayerDieNumbers(int count)
 		{
-			diceNumbers = t;
+			diceNumbers = count;
 			foreach (var player in players)
 			{
 				if (player != null)
@@ -269,9 +269,9 @@ namespace Norvenex.GameLogic
 					// update the same object.
 					if (!tokens.ContainsKey(s.id))
 					{
-						var x = generateToken(0, s.id);
-						x.setState(s);
-						addToken(x);
+						var token = generateToken(0, s.id);
+						token.setState(s);
+						addToken(token);
 					}
 					tokens[s.id].setState(s);
 				}
@@ -452,7 +452,7 @@ namespace Norvenex.GameLogic
 		/// transition and stops, so one call never chains several turn changes; maxIterations
 		/// bounds the loop anyway. Afterwards simulating_time is reset to the current time.
 		/// </summary>
-		public void update0(int now)
+		public void updateTo(int now)
 		{
 			last_now = now;
 
@@ -533,7 +533,7 @@ namespace Norvenex.GameLogic
 		}
 		public void update()
 		{
-			update0(GetTime());
+			updateTo(GetTime());
 		}
 		public void SetFirstTurn()
 		{
@@ -660,13 +660,13 @@ namespace Norvenex.GameLogic
 		}
 		public void useRoleOfTheDie(DiceResult inp)
 		{
-			if (useRoleOfTheDie0(inp))
+			if (tryUseRoleOfTheDie(inp))
 			{
 				handler.animateDiceToValue(currentRole, inp);
 			}
 		}
 
-		private bool useRoleOfTheDie0(DiceResult inp)
+		private bool tryUseRoleOfTheDie(DiceResult inp)
 		{
 			if (inp == null)
 				return false;
@@ -949,7 +949,7 @@ namespace Norvenex.GameLogic
 
 
 
-		public TokenItem generateToken(int v, int tid = -1)
+		public TokenItem generateToken(int cellIndex, int tid = -1)
 		{
 			var result = new TokenItem(this);
 			if (tid == -1)
@@ -961,7 +961,7 @@ namespace Norvenex.GameLogic
 				result.id = tid;
 			}
 
-			result.currentCell = board.mainCells[v];
+			result.currentCell = board.mainCells[cellIndex];
 			return result;
 		}
 
